@@ -1,0 +1,9 @@
+using System;
+
+namespace Seltevik.App.Drafting
+{
+    public class InvalidBendorderException : Exception
+    {
+        public InvalidBendorderException() { }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seltevik.App.Messages
+{
+    public class MainWindowClosingMessage
+    {
+        public MainWindowClosingMessage()
+        {
+                
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.App.Core.DataCollection
+{
+    public enum VariableName
+    {
+        MachineState = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.App.Core
+{
+    public interface IView
+    {
+        void ViewChanged();
+    }
+}

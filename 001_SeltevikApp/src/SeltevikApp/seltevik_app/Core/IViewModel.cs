@@ -1,0 +1,10 @@
+using GalaSoft.MvvmLight.Command;
+
+namespace Seltevik.App.Core
+{
+    public interface IViewModel
+    {
+        RelayCommand NavigateBackCommand { get; }
+        Profile Profile { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.App.Core.Properties
+{
+    public enum SequenceStepProperty
+    {
+        eHemType = 0
+    }
+}

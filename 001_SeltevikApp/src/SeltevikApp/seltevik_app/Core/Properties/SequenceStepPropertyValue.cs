@@ -1,0 +1,6 @@
+namespace Seltevik.App.Core.Properties
+{
+    public class SequenceStepPropertyValue
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.App.Drafting
+{
+    public interface IBendEntity
+    {
+        string ID { get; set; }
+    }
+}

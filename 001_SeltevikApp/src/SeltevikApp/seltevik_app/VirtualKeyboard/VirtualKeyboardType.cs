@@ -1,0 +1,8 @@
+namespace Seltevik.App.VirtualKeyboard
+{
+    public enum VirtualKeyboardType
+    {
+        AlphaNumeric = 0,
+        NumPad = 1
+    }
+}

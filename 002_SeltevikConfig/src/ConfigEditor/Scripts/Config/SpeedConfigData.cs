@@ -1,0 +1,32 @@
+using Seltevik.Config.DataItems;
+using Seltevik.Config.Interfaces;
+
+namespace Seltevik.Config.Config
+{
+    public class SpeedConfigData : ModuleConfigData
+    {
+        public double PinchFeedSpeed
+        {
+            get => GetDouble();
+            set=> SetValue(value);
+        }
+
+        public double PinchSpeed
+        {
+            get => GetDouble();
+            set => SetValue(value);
+        }
+
+        public SpeedConfigData() : base("SpeedSettings")
+        {
+
+        }
+
+        protected override void AddSettings()
+        {
+            AddSettings(new DoubleSettingsValue("PinchFeedSpeed", 75.0, 10.0, 200.0));
+            AddSettings(new DoubleSettingsValue("PinchSpeed", 110.0, 10.0, 200.0));
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.Config;
+
+public enum MechDesignVersion
+{
+    V1,
+    V2
+}

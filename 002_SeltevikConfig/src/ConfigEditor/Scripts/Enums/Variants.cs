@@ -1,0 +1,33 @@
+namespace Seltevik.Config.Config;
+
+public enum MachineVariant
+{
+    D300_4G_STD,
+    D300_4G_SILENT,
+    D600_5G_STD,
+    D600_6G_STD,
+    D600_6G_SILENT,
+    D600_6G_STD_V2,
+    D600_7G_SILENT_V2,
+    D600_7G_STD,
+    D600_7G_SILENT,
+    D600_6G_SILENT_V2,
+    D800_7G_SILENT,
+    SIMULATION,
+    D300_3G_STD_PROTOTYP,
+    D600_7G_STD_V2,
+    D800_7G_STD,
+    D600_10G_SILENT_V2,
+    D600_7G_SILENT_V2_NC,
+    D300_4G_SILENT_NC,
+    D800_8G_SILENT,
+    D600_7G_V3,
+    D800_8G_V3,
+    D600_8G_V3,
+    D800_9G_V3,
+    D300_4G_V3,
+    D600_5G_V3,
+    D300_4G_SILENT_LBC,
+    D800_7G_STD_LBC
+    
+}

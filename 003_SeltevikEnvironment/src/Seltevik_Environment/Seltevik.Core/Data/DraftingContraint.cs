@@ -1,0 +1,10 @@
+namespace Seltevik.Core.Data
+{
+    public class DraftingContraint
+    {
+        public DraftingContraint()
+        {
+        }
+
+    }
+}

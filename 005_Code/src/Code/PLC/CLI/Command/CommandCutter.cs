@@ -1,0 +1,10 @@
+namespace Seltevik.PLC.CLI
+{
+    public class CommandModuleCutter : CommandModule
+    {
+        public CommandModuleCutter()
+            : base("cutter")
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Seltevik.PLC.CLI
+{
+    public class CommandBendingGearOut : Command
+    {
+        // Aufruf: PLC.Bending.GearOut
+        public CommandBendingGearOut()
+            : base("GearOut", "Bending")
+        {
+            PlcCommand.ID = CommandID.bending_gear_out;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace Seltevik.PLC.CLI
+{
+    public class CommandBendingMoveSync : Command
+    {
+
+        // Parameter :
+        //  - Träger   -> Längster Träger = 1, Kürzest = 2
+        //  - Winkel   -> Grad + (optional) Tool-Kompensation aus Verfahrweg errechnet
+
+
+        // Aufruf: PLC.Bending.MoveSync Träger Winkel
+        public CommandBendingMoveSync()
+            : base("MoveSync", "Bending")
+        {
+            PlcCommand.ID = CommandID.bending_move_sync;
+            RequiredParamTypeList.Add(typeof(int));
+            RequiredParamTypeList.Add(typeof(double));
+        }
+    }
+}

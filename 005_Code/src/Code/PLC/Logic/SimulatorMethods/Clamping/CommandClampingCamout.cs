@@ -1,0 +1,17 @@
+using Seltevik.PLC;
+using Seltevik.PLC.CLI;
+
+namespace Seltevik.PLC.CLI
+
+{
+    public class CommandClampingCamout : Command
+    {
+
+        // Aufruf: PLC.Clamping.CamOut
+        public CommandClampingCamout()
+            : base("CamOut", "clamping")
+        {
+            PlcCommand.ID = CommandID.clamping_cam_out;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Seltevik.PLC;
+using Seltevik.PLC.CLI;
+
+namespace Seltevik.PLC.CLI
+
+{
+    public class CommandClampingClose : Command
+    {
+        public CommandClampingClose()
+            : base("Close", "clamping")
+        {
+
+            PlcCommand.ID = CommandID.clamping_close;
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Seltevik.PLC;
+using Seltevik.PLC.CLI;
+
+namespace Seltevik.PLC.CLI
+{
+    public class CommandClampingMoveL : Command
+    {
+        // Aufruf: PLC.Clamping.moveL <Position>
+        public CommandClampingMoveL()
+            : base("moveL", "clamping")
+        {
+
+            PlcCommand.ID = CommandID.clamping_move_L;
+            RequiredParamTypeList.Add(typeof(double));
+        }
+
+        public CommandClampingMoveL(double moveToLight)
+            : base("moveL", "clamping")
+        //Kommandokonstruktor mit Bewegungsposition
+        {
+            PlcCommand.ID = CommandID.clamping_move_L;
+            RequiredParamTypeList.Add(typeof(double));
+
+            SetCommandParam(new object[] { moveToLight });
+        }
+    }
+}

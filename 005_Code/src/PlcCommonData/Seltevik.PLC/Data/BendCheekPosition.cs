@@ -1,0 +1,9 @@
+namespace Seltevik.PLC;
+
+public enum ManualFunction
+{
+    Unknown,
+    Bend,
+    Cut,
+    Emboss
+};

@@ -1,0 +1,7 @@
+namespace Seltevik.PLC;
+
+public interface ITuningController
+{
+    void EmbossSetOverbend(double val);
+    double EmbossGetOverbend();
+}

@@ -1,0 +1,9 @@
+namespace Seltevik.PLC.CLI;
+
+[Serializable]
+public enum SetupType
+{
+    Bending,
+    Cutting,
+    BendCutSequence
+}

@@ -1,0 +1,15 @@
+namespace Seltevik.PLC.Data;
+
+public enum BendCheekCommand
+{
+    CamIn,
+    CamOut,
+    Home,
+    MoveStart,
+    GearIn,
+    GearOut,
+    RefAxis,
+    StoreRef,
+    BendUp,
+    BendDown
+}

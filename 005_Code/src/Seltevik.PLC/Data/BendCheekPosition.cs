@@ -1,0 +1,7 @@
+namespace Seltevik.PLC.Data;
+
+public enum BendCheekPosition
+{
+    Lower,
+    Upper,
+}

@@ -1,0 +1,12 @@
+using Serilog;
+
+namespace Seltevik.PLC.CLI
+{
+    public class CommandEOP : Command
+    {
+        public CommandEOP() : base("EOP", "EOP")
+        {
+            PlcCommand.ID = Data.CommandID.eop;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seltevik.Simulation.Controller
+{
+    public interface IComponentConsumer
+    {
+        void ValueChanged(ValueObject value);
+    }
+}

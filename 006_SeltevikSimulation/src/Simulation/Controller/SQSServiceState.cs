@@ -1,0 +1,9 @@
+namespace Seltevik.Simulation.Controller
+{
+    public enum SQSServiceState
+    { 
+        Init,
+        Idle,
+        Executing
+    }
+}

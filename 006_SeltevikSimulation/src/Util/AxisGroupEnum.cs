@@ -1,0 +1,8 @@
+namespace Seltevik.Simulation.Util
+{
+    public enum AxisGroupEnum
+    { 
+        Wedge,
+        Bend
+    }
+}
