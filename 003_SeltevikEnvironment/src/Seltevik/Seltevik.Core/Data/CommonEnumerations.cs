@@ -28,6 +28,13 @@ namespace Seltevik.Core.Data
 		/// <summary>
 		///     distance is measured from the profile's A point
 		/// </summary>
-		Simplified = 3
+		Simplified = 3,
+
+		/// <summary>
+		///     distance is measured from the center line of the sheet
+		/// </summary>
+		Center = 4,
+
+		Bock = 5
 	}
 }

@@ -54,7 +54,7 @@ namespace Seltevik.Core.Data.Import.Variobend
                     return
                         (from SimulationStep simulationStep
                          in m_simulationSteps
-                         where simulationStep.SimulationStepType == SimulationStepType.FullBending ||
+                         where simulationStep.SimulationStepType == SimulationStepType.Bend ||
                                    simulationStep.SimulationStepType == SimulationStepType.Press ||
                                    simulationStep.SimulationStepType == SimulationStepType.Emboss ||
                                    simulationStep.SimulationStepType == SimulationStepType.Roll

@@ -1,0 +1,7 @@
+namespace Seltevik.Core.Data
+{
+    public class SheetSegment
+    {
+        public string Name { get; set; }
+    }
+}
