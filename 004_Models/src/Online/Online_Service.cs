@@ -12,12 +12,16 @@ namespace Seltevik.Online
 {
     internal class OnlineServiceConfig
     {
-        public string AuthUrl1 { get; set; } = "https://auth.example/";
+        public string AuthUrl1 { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_AUTH_URL") ?? "https://auth.example/";
         public string AuthUrl2 { get; set; } = "https://auth2.example/";
 
-        public string DocUrl { get; set; } = "https://doc2.example/";
+        public string DocUrl { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_DOC_URL") ?? "https://doc2.example/";
 
-        public string AppUrl { get; set; } = "https://machines.example/";
+        public string AppUrl { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_APP_URL") ?? "https://machines.example/";
+
+        public string UserName { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_USERNAME") ?? "<USERNAME>";
+        public string Password { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_PASSWORD") ?? "<PASSWORD>";
+        public string AppID { get; set; } = Environment.GetEnvironmentVariable("SELTEVIK_APP_ID") ?? "<APP_ID>";
     }
 
     public class OnlineService
@@ -58,7 +62,7 @@ namespace Seltevik.Online
 
             serviceConfig = new OnlineServiceConfig();
 
-            authenticationService = new AuthenticationService(serviceConfig.AuthUrl1, "<USERNAME>", "<PASSWORD>", "<APP_ID>");
+            authenticationService = new AuthenticationService(serviceConfig.AuthUrl1, serviceConfig.UserName, serviceConfig.Password, serviceConfig.AppID);
             authenticationService.AuthenticationSucceeded += AuthenticationService_AuthenticationSucceeded;
             authenticationService.AuthenticationFailed += AuthenticationService_AuthenticationFailed;
 
