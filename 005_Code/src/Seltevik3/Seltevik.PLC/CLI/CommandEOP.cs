@@ -6,7 +6,7 @@ namespace Seltevik.PLC.CLI
     {
         public CommandEOP() : base("EOP", "EOP")
         {
-            PlcCommand.ID = Data.CommandID.eop;
+            PlcCommand.ID = CommandID.eop;
         }
     }
 }

@@ -16,13 +16,13 @@ namespace Seltevik.PLC.CLI
     {
         internal CommandFenceMoveAbs() : base("move", "fence")
         {
-            PlcCommand.ID = Data.CommandID.fence_move;
+            PlcCommand.ID = CommandID.fence_move;
             RequiredParamTypeList.Add(typeof(double));
         }
 
         public CommandFenceMoveAbs(double position) : base("move", "fence")
         {
-            PlcCommand.ID = Data.CommandID.fence_move;
+            PlcCommand.ID = CommandID.fence_move;
             RequiredParamTypeList.Add(typeof(double));
             SetCommandParam(position);
         }

@@ -2,7 +2,6 @@ using Seltevik.PLC.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using Seltevik.PLC.Data.Database;
 using System.Security;
 
 namespace Seltevik.PLC.CLI

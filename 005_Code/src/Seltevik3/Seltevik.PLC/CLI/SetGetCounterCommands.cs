@@ -4,14 +4,14 @@ namespace Seltevik.PLC.CLI
     {
         private CommandSetCounter() : base("SET_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.set_counter;
+            PlcCommand.ID = CommandID.set_counter;
             RequiredParamTypeList.Add(typeof(int));
             RequiredParamTypeList.Add(typeof(int));
         }
 
         public CommandSetCounter(short counter, short value) : base("SET_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.set_counter;
+            PlcCommand.ID = CommandID.set_counter;
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
             SetCommandParam(counter, value);
@@ -22,13 +22,13 @@ namespace Seltevik.PLC.CLI
     {
         private CommandIncCounter() : base("INC_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.inc_counter;
+            PlcCommand.ID = CommandID.inc_counter;
             RequiredParamTypeList.Add(typeof(short));
         }
 
         public CommandIncCounter(short counter) : base("INC_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.inc_counter;
+            PlcCommand.ID = CommandID.inc_counter;
             RequiredParamTypeList.Add(typeof(short));
             SetCommandParam(counter);
         }
@@ -38,13 +38,13 @@ namespace Seltevik.PLC.CLI
     {
         private CommandDecCounter() : base("DEC_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.dec_counter;
+            PlcCommand.ID = CommandID.dec_counter;
             RequiredParamTypeList.Add(typeof(short));
         }
 
         public CommandDecCounter(short counter) : base("DEC_COUNTER", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.dec_counter;
+            PlcCommand.ID = CommandID.dec_counter;
             RequiredParamTypeList.Add(typeof(short));
             SetCommandParam(counter);
         }
@@ -55,7 +55,7 @@ namespace Seltevik.PLC.CLI
     {
         private CommandJumpEq() : base("JUMP_EQ", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.jump_eq;
+            PlcCommand.ID = CommandID.jump_eq;
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
@@ -63,7 +63,7 @@ namespace Seltevik.PLC.CLI
 
         public CommandJumpEq(short counter, short value, short address) : base("JUMP_EQ", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.jump_eq;
+            PlcCommand.ID = CommandID.jump_eq;
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
@@ -75,7 +75,7 @@ namespace Seltevik.PLC.CLI
     {
         private CommandJumpNeq() : base("JUMP_NEQ", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.jump_neq;
+            PlcCommand.ID = CommandID.jump_neq;
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
@@ -83,7 +83,7 @@ namespace Seltevik.PLC.CLI
 
         public CommandJumpNeq(short counter, short value, short address) : base("JUMP_NEQ", "COUNTER")
         {
-            PlcCommand.ID = Data.CommandID.jump_neq;
+            PlcCommand.ID = CommandID.jump_neq;
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));
             RequiredParamTypeList.Add(typeof(short));

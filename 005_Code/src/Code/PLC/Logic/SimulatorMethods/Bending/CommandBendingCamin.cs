@@ -9,7 +9,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingCamin()
             : base("CamIn", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_cam_in;
+            PlcCommand.ID = CommandID.bending_camin;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingCamout()
             : base("CamOut", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_cam_out;
+            PlcCommand.ID = CommandID.bending_camout;
         }
     }
 }

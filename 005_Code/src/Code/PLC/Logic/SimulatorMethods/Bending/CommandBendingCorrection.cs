@@ -15,7 +15,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingCorrection()
             : base("Correction", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_determine_correction;
+            PlcCommand.ID = CommandID.bending_correction;
             RequiredParamTypeList.Add(typeof(String));
             RequiredParamTypeList.Add(typeof(String));
             RequiredParamTypeList.Add(typeof(double));

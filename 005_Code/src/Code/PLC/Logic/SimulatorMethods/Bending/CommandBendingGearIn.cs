@@ -8,7 +8,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingGearIn()
             : base("GearIn", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_gear_in;
+            PlcCommand.ID = CommandID.bending_gearin;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingGearOut()
             : base("GearOut", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_gear_out;
+            PlcCommand.ID = CommandID.bending_gearout;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingMoveC()
             : base("MoveC", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_move_c;
+            PlcCommand.ID = CommandID.bending_move_bend;
             RequiredParamTypeList.Add(typeof(int));
             RequiredParamTypeList.Add(typeof(double));
             RequiredParamTypeList.Add(typeof(String));
@@ -20,7 +20,7 @@ namespace Seltevik.PLC.CLI
         public CommandBendingMoveC(int beamNr, double toolRadius, String material, String length, double kompensation)
             : base("MoveC", "Bending")
         {
-            PlcCommand.ID = CommandID.bending_move_c;
+            PlcCommand.ID = CommandID.bending_move_bend;
             RequiredParamTypeList.Add(typeof(int));
             RequiredParamTypeList.Add(typeof(double));
             RequiredParamTypeList.Add(typeof(String));

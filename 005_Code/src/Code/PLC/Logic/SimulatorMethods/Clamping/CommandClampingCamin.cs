@@ -11,14 +11,14 @@ namespace Seltevik.PLC.CLI
         public CommandClampingCamin()
             : base("CamIn", "clamping")
         {
-            PlcCommand.ID = CommandID.clamping_cam_in;
+            PlcCommand.ID = CommandID.clamping_camin;
             RequiredParamTypeList.Add(typeof(double));
         }
 
         public CommandClampingCamin(double speed)
         : base("CamIn", "clamping")
         {
-            PlcCommand.ID = CommandID.clamping_cam_in;
+            PlcCommand.ID = CommandID.clamping_camin;
             RequiredParamTypeList.Add(typeof(double));
             SetCommandParam(new object[] { speed });
         }

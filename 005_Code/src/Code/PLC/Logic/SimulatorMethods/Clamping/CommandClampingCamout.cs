@@ -11,7 +11,7 @@ namespace Seltevik.PLC.CLI
         public CommandClampingCamout()
             : base("CamOut", "clamping")
         {
-            PlcCommand.ID = CommandID.clamping_cam_out;
+            PlcCommand.ID = CommandID.clamping_camout;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Seltevik.PLC.CLI
             : base("moveL", "clamping")
         {
 
-            PlcCommand.ID = CommandID.clamping_move_L;
+            PlcCommand.ID = CommandID.clamping_movel;
             RequiredParamTypeList.Add(typeof(double));
         }
 
@@ -18,7 +18,7 @@ namespace Seltevik.PLC.CLI
             : base("moveL", "clamping")
         //Kommandokonstruktor mit Bewegungsposition
         {
-            PlcCommand.ID = CommandID.clamping_move_L;
+            PlcCommand.ID = CommandID.clamping_movel;
             RequiredParamTypeList.Add(typeof(double));
 
             SetCommandParam(new object[] { moveToLight });
