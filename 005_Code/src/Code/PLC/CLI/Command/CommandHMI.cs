@@ -60,5 +60,14 @@ namespace Seltevik.PLC.CLI
             RequiredParamTypeList.Add(typeof(int));
             SetCommandParam(new Object[] { action, message });
         }
+
+        public CommandHMIUserAction(int action)
+            : base("user_action", "HMI")
+        {
+            PlcCommand.ID = CommandID.hmi_user_action;
+            RequiredParamTypeList.Add(typeof(int));
+            RequiredParamTypeList.Add(typeof(int));
+            SetCommandParam(new Object[] { action, 0 });
+        }
     }
 }

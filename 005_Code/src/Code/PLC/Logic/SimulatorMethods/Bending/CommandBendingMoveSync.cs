@@ -16,5 +16,16 @@ namespace Seltevik.PLC.CLI
             RequiredParamTypeList.Add(typeof(int));
             RequiredParamTypeList.Add(typeof(double));
         }
+
+        public CommandBendingMoveSync(double lowerPosition, double lowerSpeed, double upperPosition, double upperSpeed)
+            : base("MoveSync", "Bending")
+        {
+            PlcCommand.ID = CommandID.bending_move_sync;
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+            SetCommandParam(new object[] { lowerPosition, lowerSpeed, upperPosition, upperSpeed });
+        }
     }
 }

@@ -14,5 +14,14 @@ namespace Seltevik.PLC.CLI
             RequiredParamTypeList.Add(typeof(double));
             RequiredParamTypeList.Add(typeof(double));
         }
+
+        public CommandClampingClose(double position, double speed)
+            : base("Close", "clamping")
+        {
+            PlcCommand.ID = CommandID.clamping_close;
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+            SetCommandParam(new object[] { position, speed });
+        }
     }
 }

@@ -23,5 +23,15 @@ namespace Seltevik.PLC.CLI
 
             SetCommandParam(new object[] { moveTo });
         }
+
+        public CommandClampingMove(double moveTo, double speed)
+            : base("move", "clamping")
+        {
+            PlcCommand.ID = CommandID.clamping_move;
+            RequiredParamTypeList.Add(typeof(double));
+            RequiredParamTypeList.Add(typeof(double));
+
+            SetCommandParam(new object[] { moveTo, speed });
+        }
     }
 }
