@@ -227,7 +227,7 @@ namespace Seltevik.App
             if(versionIsCompatible)
             {
                 _logger.Error("PLC version missmatch. PLC Version = {0} - requested version = {1}", lastPlcVersion, plcVersion);
-                PLC.PLC.Instance.Service.AlarmController.SetAlarm(PLC.Data.AlarmID.HmiPlcVersionMissmatch);
+                PLC.PLC.Instance.Service.AlarmController.SetAlarm(PLC.Data.AlarmID.alarm_hmi_plc_version_missmatch);
             }
 
             var identMsg = new Online.Models.MachineModel();

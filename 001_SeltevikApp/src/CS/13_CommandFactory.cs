@@ -276,9 +276,9 @@ namespace Seltevik.App.Core
             Commands.Add(new CommandGripperSetOffset(0));
 
             if (upperBeamUsed)
-                CheckToolRadius(BendCheekPosition.Up, BendPathType.Default, Material.MaterialBendInfo.ToolRadius);
+                CheckToolRadius(BendCheekPosition.Upper, BendPathType.Standard, Material.MaterialBendInfo.ToolRadius);
             if (lowerBeamUsed)
-                CheckToolRadius(BendCheekPosition.Down, BendPathType.Default, Material.MaterialBendInfo.ToolRadius);
+                CheckToolRadius(BendCheekPosition.Lower, BendPathType.Standard, Material.MaterialBendInfo.ToolRadius);
 
             // Move clamp back
             if (clampingPos < ClampFinished ||
@@ -624,7 +624,7 @@ namespace Seltevik.App.Core
         {
             for (int i = Commands.Count - 1; i >= 0; i--)
             {
-                if (Commands[i].PlcCommand.ID == (short)CommandID.CMD_USER_ACTION)
+                if (Commands[i].PlcCommand.ID == CommandID.hmi_user_action)
                 {
                     Commands[i].PlcCommand.iParam[1] = message;
                     break;
@@ -762,7 +762,7 @@ namespace Seltevik.App.Core
             Command cmd = null;
             int idx = LastCommandIdx();
 
-            if (Commands[idx].ID == CommandID.CMD_CLAMP_CLOSE)
+            if (Commands[idx].ID == CommandID.clamping_close)
             {
                 Commands[idx].IsBlocking = false;
                 cmd = new CommandBendingMoveSync(startBend, BendSpeedMoveSyncL, park, BendSpeedMoveSyncU);
@@ -814,7 +814,7 @@ namespace Seltevik.App.Core
             Command cmd = null;
             int idx = LastCommandIdx();
 
-            if (Commands[idx].ID == CommandID.CMD_CLAMP_CLOSE)
+            if (Commands[idx].ID == CommandID.clamping_close)
             {
                 Commands[idx].IsBlocking = false;
                 cmd = new CommandBendingMoveSync(park, BendSpeedMoveSyncL, 150, BendSpeedMoveSyncU);
@@ -840,8 +840,8 @@ namespace Seltevik.App.Core
         {
             Command cmd = null;
 
-            CheckToolRadius(BendCheekPosition.Up, BendPathType.Default, data.ToolRadius);
-            CheckToolRadius(BendCheekPosition.Down, BendPathType.PinchInside, -10);
+            CheckToolRadius(BendCheekPosition.Upper, BendPathType.Standard, data.ToolRadius);
+            CheckToolRadius(BendCheekPosition.Lower, BendPathType.Pinch, -10);
 
             // Components of normal dist and deviation
             double dx = 0;
@@ -957,9 +957,9 @@ namespace Seltevik.App.Core
 
             // move next upper beam
             if(data.IsLast || data.NextStepDirection == null)
-                CheckToolRadius(BendCheekPosition.Up, BendPathType.Default, Material.MaterialBendInfo.ToolRadius);
+                CheckToolRadius(BendCheekPosition.Upper, BendPathType.Standard, Material.MaterialBendInfo.ToolRadius);
             else
-                CheckToolRadius(BendCheekPosition.Up, BendPathType.Default, data.NextStepDirection.ToolRadius);
+                CheckToolRadius(BendCheekPosition.Upper, BendPathType.Standard, data.NextStepDirection.ToolRadius);
 
             Commands.Add(new CommandWaitAllReady());
 
@@ -992,9 +992,9 @@ namespace Seltevik.App.Core
             }
 
             if (isUp)
-                CheckToolRadius(BendCheekPosition.Down, BendPathType.Default, p1);
+                CheckToolRadius(BendCheekPosition.Lower, BendPathType.Standard, p1);
             else
-                CheckToolRadius(BendCheekPosition.Up, BendPathType.Default, p1);
+                CheckToolRadius(BendCheekPosition.Upper, BendPathType.Standard, p1);
 
             if (bendAngle > 305)
                 bendAngle = 305;
@@ -1042,7 +1042,7 @@ namespace Seltevik.App.Core
             double smartHemPreHemPosition = MachineConfigService.Instance.ConfigData.UpperBending.SmartHemPrePosition;
             double speed = MachineConfigService.Instance.ConfigData.SpeedSettings.PinchSpeed;
 
-            CheckToolRadius(BendCheekPosition.Down, BendPathType.HemInside, -1, true, 150);
+            CheckToolRadius(BendCheekPosition.Lower, BendPathType.SmartHem, -1, true, 150);
 
             cmd = new CommandGripperEnable(true);
             Commands.Add(cmd);
@@ -1422,7 +1422,7 @@ namespace Seltevik.App.Core
 
         private void CamIn(int pos, double toolRadius, double thickness, bool isBlocking = true)
         {
-            var cmd = new CommandHMITable(pos, toolRadius, thickness, 1.5, BendPathType.Default);
+            var cmd = new CommandHMITable(pos, toolRadius, thickness, 1.5, BendPathType.Standard);
             cmd.IsBlocking = true;
             Commands.Add(cmd);
 
@@ -1474,8 +1474,8 @@ namespace Seltevik.App.Core
 
         private void CheckBendingBeam(ProfileExecutingStep data)
         {
-            BendCheekPosition pos = data.IsUp ? BendCheekPosition.Down : BendCheekPosition.Up;
-            CheckToolRadius(pos, BendPathType.Default, data.ToolRadius);
+            BendCheekPosition pos = data.IsUp ? BendCheekPosition.Lower : BendCheekPosition.Upper;
+            CheckToolRadius(pos, BendPathType.Standard, data.ToolRadius);
         }
 
         public void DisableCommands(CommandID from, CommandID to)
@@ -1527,7 +1527,7 @@ namespace Seltevik.App.Core
         private int LastCommandIdx()
         {
             int t = Commands.Count - 1;
-            while (t >= 0 && Commands[t].ID == CommandID.CMD_NO_COMMAND) t--;
+            while (t >= 0 && Commands[t].ID == CommandID.nop) t--;
 
             if (t < 0) t = 0;
             return (t);
@@ -1542,7 +1542,7 @@ namespace Seltevik.App.Core
             for (int i = 0; i < Commands.Count; ++i)
             {
                 // read turning points
-                if (Commands[i].ID == CommandID.CMD_DRAW_CHEEK_PATH)
+                if (Commands[i].ID == CommandID.hmi_table)
                 {
                     if (Commands[i].PlcCommand.iParam[0] == 0)
                         lowerPoints = bendingBeam.CreateToolPath_Lower(false, true, Commands[i].PlcCommand.rParam[0]);
@@ -1550,7 +1550,7 @@ namespace Seltevik.App.Core
                         upperPoints = bendingBeam.CreateToolPath_Lower(false, true, Commands[i].PlcCommand.rParam[0]);
                 }
 
-                if (Commands[i].ID == CommandID.CMD_BEND_MOVE)
+                if (Commands[i].ID == CommandID.bending_move_bend)
                 {
                     int up = Commands[i].PlcCommand.iParam[0];
                     double p = Commands[i].PlcCommand.rParam[0];
@@ -1561,7 +1561,7 @@ namespace Seltevik.App.Core
                         Commands[i].PlcCommand.rParam[0] = GetScaledBendTarget(upperPoints, p);
                 }
                 else
-                if (Commands[i].ID == CommandID.CMD_BEND_MOVE_SYNC)
+                if (Commands[i].ID == CommandID.bending_move_sync)
                 {
                     double pa = Commands[i].PlcCommand.rParam[0];
                     double pb = Commands[i].PlcCommand.rParam[2];

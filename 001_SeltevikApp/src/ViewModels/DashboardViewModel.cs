@@ -830,53 +830,53 @@ public class DashboardViewModel : BaseViewModel
         EnableMoveTable = !PLC.PLC.Instance.Service.Table.TableInterlocked && e.StateData.Ready;
         switch (e.StateData.MachineState)
         {
-            case MainMachineState.Manual:
+            case MainMachineState.SETUP:
                 SwitchOnVisible = Visibility.Visible;
                 SwitchOffVisible = Visibility.Hidden;
                 StartVisible = Visibility.Hidden;
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_waitSwitchOn");
                 break;
-            case MainMachineState.SwitchingOn:
+            case MainMachineState.INIT:
                 SwitchOnVisible = Visibility.Hidden;
                 SwitchOffVisible = Visibility.Visible;
                 StartVisible = Visibility.Visible;
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_SwitchingOn");
                 break;
-            case MainMachineState.Idle:
+            case MainMachineState.IDLE:
                 SwitchOnVisible = Visibility.Hidden;
                 SwitchOffVisible = Visibility.Visible;
                 StartVisible = Visibility.Visible;
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_MachineIdle");
                 break;
-            case MainMachineState.IdleManual:
+            case MainMachineState.IDLE_MANUAL:
                 SwitchOnVisible = Visibility.Hidden;
                 SwitchOffVisible = Visibility.Visible;
                 StartVisible = Visibility.Visible;
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_MachineIdleManual");
                 break;
-            case MainMachineState.IdleAutoBufferTimeout:
+            case MainMachineState.IDLE_PROCESSING:
                 SwitchOnVisible = Visibility.Hidden;
                 SwitchOffVisible = Visibility.Visible;
                 StartVisible = Visibility.Visible;
                 Is2DScannerEnabled = false;
                 MachineState = App.GetLocString("txt_MachineIdleAuto");
                 break;
-            case MainMachineState.IdleEngineering:
+            case MainMachineState.IDLE_ENGINEERING:
                 SwitchOnVisible = Visibility.Hidden;
                 SwitchOffVisible = Visibility.Visible;
                 StartVisible = Visibility.Hidden;
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_MachineIdleEngineering");
                 break;
-            case MainMachineState.SafetyStop:
+            case MainMachineState.SAFETY_HALT:
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_MachineSafetyStop");
                 break;
-            case MainMachineState.GeneralError:
+            case MainMachineState.ERROR:
                 Is2DScannerEnabled = true;
                 MachineState = App.GetLocString("txt_MachineGeneralError");
                 break;
@@ -925,8 +925,8 @@ public class DashboardViewModel : BaseViewModel
         }
     }
 
-    private void Service_ProcessStateChanged(object sender, Seltevik.Core.ProcessStateChangedEventArgs<PlcState> e)
+    private void Service_ProcessStateChanged(object sender, Seltevik.Core.ProcessStateChangedEventArgs<PLC.PlcState> e)
     {
-        PlcState = ((e.State != PlcState.Stopping) ? PlcState.Running : PlcState.Stopped);
+        PlcState = ((e.State != PLC.PlcState.Stopped) ? PlcState.Online : PlcState.Offline);
     }
 }

@@ -21,7 +21,7 @@ namespace Seltevik.App.Core
     {
         public BendSetup()
         {
-            SetupType = SetupType.ZVH;
+            SetupType = SetupType.Bending;
             CommandSteps = [];
             ManualCommandSteps = [];
             UpsideDown = false;
@@ -54,7 +54,7 @@ namespace Seltevik.App.Core
             }
             else
             {
-                SetupType = SetupType.ZVH;
+                SetupType = SetupType.Bending;
                 UpsideDown = false;
                 IsUseGripper = true;
                 MaxBendAngle = 150;

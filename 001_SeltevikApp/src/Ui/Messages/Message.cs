@@ -11,7 +11,7 @@ namespace Seltevik.App.Messages
 
         public ProcessExecuteMessage(Profile p)
         {
-            State = MainMachineState.Unknown;
+            State = MainMachineState.UNKNOWN;
             Profile = p;
         }
 

@@ -238,7 +238,7 @@ public partial class ManualGripperViewModel : BaseViewModel
         PLC.PLC.Instance.Service.Gripper.GripperStateChanged += Gripper_GripperStateChanged;
         PLC.PLC.Instance.Service.Clamping.ClampingStateChanged += Clamping_ClampingStateChanged;
 
-        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.CMD_DATA_SET
+        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.IDLE_MANUAL
             && PLC.PLC.Instance.Service.Clamping.Position > 60;
 
         PLC.PLC.Instance.Service.Machine.MachineStateChanged += Machine_MachineStateChanged;
@@ -246,13 +246,13 @@ public partial class ManualGripperViewModel : BaseViewModel
 
     private void Clamping_ClampingStateChanged(object sender, ClampingStateChangedEventArgs e)
     {
-        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.CMD_DATA_SET
+        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.IDLE_MANUAL
             && PLC.PLC.Instance.Service.Clamping.Position > 60;
     }
 
     private void Machine_MachineStateChanged(object sender, MachineStateChangedEventArgs e)
     {
-        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.CMD_DATA_SET
+        StartButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState == MainMachineState.IDLE_MANUAL
             && PLC.PLC.Instance.Service.Clamping.Position > 60;
     }
 

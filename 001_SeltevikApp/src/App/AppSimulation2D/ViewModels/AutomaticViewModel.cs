@@ -380,7 +380,7 @@ namespace Seltevik.App.ViewModels
                 int commandIndex = GlobalMachineControlViewModel.Instance.StartStep;
                 while (plcIndex < data.pc - 1)
                 {
-                    while (ExecuteProfileService.Default.CommandList[commandIndex].ID == CommandID.StepMarker)
+                    while (ExecuteProfileService.Default.CommandList[commandIndex].ID == CommandID.comment)
                     {
                         commandIndex++;
                         stepCount++;

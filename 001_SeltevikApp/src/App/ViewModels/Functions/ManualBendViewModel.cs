@@ -400,7 +400,7 @@ namespace Seltevik.App.ViewModels.Functions
                 return;
             }
 
-            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.SquareCoin, -1,
+            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.Pinch, -1,
                 CurrentMaterial!.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
             PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Upper, true, 150);
@@ -408,27 +408,27 @@ namespace Seltevik.App.ViewModels.Functions
 
         private void DisablePinching()
         {
-            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.QuarterCircleEx, 
+            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.Standard, 
                 CurrentMaterial!.MaterialBendInfo.ToolRadius, CurrentMaterial.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
         }
 
         private void EnableSmartBending()
         {
-            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.QuarterCircle, -10,
+            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.SmartBend, -10,
                  CurrentMaterial!.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
-            cmd = new CommandBendingChangePath(BendCheekPosition.Lower, BendPathType.QuarterCircle, -10,
+            cmd = new CommandBendingChangePath(BendCheekPosition.Lower, BendPathType.SmartBend, -10,
                 CurrentMaterial.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
         }
 
         private void DisableSmartBending()
         {
-            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.QuarterCircleEx, 
+            var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.Standard, 
                 CurrentMaterial!.MaterialBendInfo.ToolRadius, CurrentMaterial!.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
-            cmd = new CommandBendingChangePath(BendCheekPosition.Lower, BendPathType.QuarterCircleEx,
+            cmd = new CommandBendingChangePath(BendCheekPosition.Lower, BendPathType.Standard,
                 CurrentMaterial.MaterialBendInfo.ToolRadius, CurrentMaterial.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
         }

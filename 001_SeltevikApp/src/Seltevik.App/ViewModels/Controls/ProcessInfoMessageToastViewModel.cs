@@ -95,7 +95,7 @@ namespace Seltevik.App.ViewModels.Controls
 
         private void CommandController_ProcessingStateChanged(object sender, ProcessingStateChangedEventArgs e)
         {
-            if (e.StateData.IsRunning && !e.StateData.IsAutomatic && (e.StateData.ModulPedal1 != MachineModule.None || e.StateData.ModulPedal2 != MachineModule.None || e.StateData.ModulPedal3 != MachineModule.None || e.StateData.IsSafetyMode))
+            if (e.StateData.IsRunning && !e.StateData.IsAutomatic && (e.StateData.ModulPedal1 != MachineModule.module_none || e.StateData.ModulPedal2 != MachineModule.module_none || e.StateData.ModulPedal3 != MachineModule.module_none || e.StateData.IsSafetyMode))
             {
                 SetInfoMessage(e.StateData);
             }
@@ -116,17 +116,17 @@ namespace Seltevik.App.ViewModels.Controls
             Pedal2Caption = "-";
             Pedal3Caption = "-";
 
-            if (data.ClampingCommand != CommandID.ClampingNone)
+            if (data.ClampingCommand != CommandID.nop)
             {
                 CommandID cmd = data.ClampingCommand;
                 switch (cmd)
                 {
-                    case CommandID.ClampingTap:
+                    case CommandID.clamping_pedal:
                         InfoMessage = App.GetLocString("txt_InfoCloseClamping");
                         Pedal2Caption = App.GetLocString("txt_InfoPedalTap");
                         break;
-                    case CommandID.ClampingClose:
-                    case CommandID.ClampingIdle:
+                    case CommandID.clamping_close:
+                    case CommandID.clamping_idle:
                         InfoMessage = App.GetLocString("txt_InfoCloseClamping");
                         Pedal1Caption = App.GetLocString("txt_InfoPedalClose");
                         Pedal2Caption = App.GetLocString("txt_InfoPedalAck");
@@ -139,25 +139,25 @@ namespace Seltevik.App.ViewModels.Controls
             }
             else
             {
-                if ((data.LowerBendingCommand != CommandID.BendNone && data.SafetyModeLowerBend != SafetyMode.Off) || (data.UpperBendingCommand != CommandID.BendNone && data.SafetyModeUpperBend != SafetyMode.Off) || (data.LowerBendingCommand == CommandID.BendStart && data.SafetyModeUpperBend != SafetyMode.Off && !data.RemainingAck))
+                if ((data.LowerBendingCommand != CommandID.nop && data.SafetyModeLowerBend != SafetyMode.safety_auto_start) || (data.UpperBendingCommand != CommandID.nop && data.SafetyModeUpperBend != SafetyMode.safety_auto_start) || (data.LowerBendingCommand == CommandID.bending_move_bend && data.SafetyModeUpperBend != SafetyMode.safety_auto_start && !data.RemainingAck))
                 {
                     InfoMessage = App.GetLocString("txt_InfoStartBendWithPedal");
                     Pedal2Caption = App.GetLocString("txt_InfoPedalStart");
                     IsVisible = Visibility.Visible;
                 }
-                else if(data.CutterCommand != CommandID.CuttingStart && data.SafetyModeCutting != SafetyMode.Off)
+                else if(data.CutterCommand != CommandID.cutter_cut && data.SafetyModeCutting != SafetyMode.safety_auto_start)
                 {
                     InfoMessage = App.GetLocString("txt_InfoStartCutWithPedal");
                     Pedal2Caption = App.GetLocString("txt_InfoPedalStart");
                     IsVisible = Visibility.Visible;
                 }
-                else if(data.ModulPedal2 == MachineModule.Strg)
+                else if(data.ModulPedal2 == MachineModule.module_process)
                 {
-                    if (data.PendingCommand == CommandID.ClampingTap)
+                    if (data.PendingCommand == CommandID.clamping_pedal)
                     {
                         InfoMessage = App.GetLocString("txt_InfoTakeSheetByHand");
                     }
-                    else if (data.PendingCommand == CommandID.TransferSheetToShelf)
+                    else if (data.PendingCommand == CommandID.table_move)
                     {
                         InfoMessage = App.GetLocString("txt_InfoRemoveSheetFromGripper");
                     }

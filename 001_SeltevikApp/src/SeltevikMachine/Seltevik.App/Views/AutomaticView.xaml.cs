@@ -46,7 +46,7 @@ namespace Seltevik.App.Views
         {
             if (m.Profile != null)
             {
-                if (m.State == MainMachineState.Running)
+                if (m.State == MainMachineState.IDLE_PROCESSING)
                 {
                     Model1.IsGripperEnabled = !m.Profile.BendSetup.IsGripperOff;
                 }

@@ -337,48 +337,48 @@ namespace Seltevik.App.ViewModels.Controls
 
             switch (sender == this ? PLC.PLC.Instance.Service.Machine.MachineState : e.StateData.MachineState)
             {
-                case MainMachineState.Not_Ready:
+                case MainMachineState.SETUP:
                     SwitchOnVisible = Visibility.Visible;
                     StartVisible = Visibility.Hidden;
                     SwitchOffVisible = Visibility.Hidden;
                     StepVisible = Visibility.Hidden;
                     StopVisible = Visibility.Hidden;
                     break;
-                case MainMachineState.Ready:
+                case MainMachineState.IDLE:
                     SwitchOnVisible = Visibility.Hidden;
                     StartVisible = Visibility.Visible;
                     SwitchOffVisible = Visibility.Hidden;
                     StopVisible = Visibility.Visible;
                     break;
-                case MainMachineState.Ready_Manual:
+                case MainMachineState.IDLE_MANUAL:
                     SwitchOnVisible = Visibility.Hidden;
                     StartVisible = Visibility.Hidden;
                     SwitchOffVisible = Visibility.Hidden;
                     StopVisible = Visibility.Visible;
                     CheckCurrentView();
                     break;
-                case MainMachineState.Automatic_Prepare:
+                case MainMachineState.STARTING_PROCESSING:
                     SwitchOnVisible = Visibility.Hidden;
                     StartVisible = Visibility.Hidden;
                     SwitchOffVisible = Visibility.Hidden;
                     StopVisible = Visibility.Visible;
                     break;
-                case MainMachineState.RobotProgramm:
+                case MainMachineState.IDLE_ENGINEERING:
                     SwitchOnVisible = Visibility.Hidden;
                     StartVisible = Visibility.Visible;
                     SwitchOffVisible = Visibility.Visible;
                     StepVisible = Visibility.Visible;
                     StopVisible = Visibility.Hidden;
                     break;
-                case MainMachineState.Automatic:
+                case MainMachineState.IDLE_PROCESSING:
                     SwitchOnVisible = Visibility.Hidden;
                     StartVisible = Visibility.Visible;
                     StopVisible = Visibility.Visible;
                     SwitchOffVisible = Visibility.Visible;
                     break;
-                case MainMachineState.Error:
+                case MainMachineState.ERROR:
                     break;
-                case MainMachineState.Reseting_Manual:
+                case MainMachineState.STOPPING_PROCESSING:
                     break;
             }
 

@@ -236,7 +236,7 @@ namespace Seltevik.App.ViewModels
 			}
 			else
 			{
-				PLC.PLC.Instance.Service.Machine.ManualFunction = ManualFunction.Disabled;
+				PLC.PLC.Instance.Service.Machine.ManualFunction = ManualFunction.Unknown;
 				ManualGripperViewModel.IsCutting = false;
 			}
 		}
@@ -352,9 +352,9 @@ namespace Seltevik.App.ViewModels
 
 		public void UpdateFunctionState()
 		{
-			IsFunctionEnabled = PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.Error &&
-				PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.Emergency &&
-				PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.Init &&
+			IsFunctionEnabled = PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.ERROR &&
+				PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.EMO &&
+				PLC.PLC.Instance.Service.Machine.MachineState != MainMachineState.INIT &&
 				_manualCutViewMode.CutterPos <= 5;
 		}
 
@@ -364,7 +364,7 @@ namespace Seltevik.App.ViewModels
 
 			// Exit from manual mode
 			PLC.PLC.Instance.Service.Machine.ManualMode = false;
-			PLC.PLC.Instance.Service.Machine.ManualFunction = ManualFunction.Disabled;
+			PLC.PLC.Instance.Service.Machine.ManualFunction = ManualFunction.Unknown;
 
 			// Switch off upper and lower bending cheek
 			PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Upper, false, 0, false);

@@ -305,7 +305,7 @@ namespace Seltevik.App.ViewModels.Functions
             CutterPos = PLC.PLC.Instance.Service.Cutting.State.Position;
             StartButtonEnabled = CutterPos <= 5 && (Length[0] > 1 || Length[1] > 0);
             StopButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState ==
-                                MainMachineState.W2_Process;
+                                MainMachineState.IDLE_PROCESSING;
             PLC.PLC.Instance.Service.Machine.MachineStateChanged += Machine_MachineStateChanged;
             IsReadOnly = false;
         }
@@ -313,12 +313,12 @@ namespace Seltevik.App.ViewModels.Functions
         private void Machine_MachineStateChanged(object sender, MachineStateChangedEventArgs e)
         {
             StopButtonEnabled = PLC.PLC.Instance.Service.Machine.MachineState ==
-                                MainMachineState.W2_Process;
+                                MainMachineState.IDLE_PROCESSING;
             IsReadOnly = PLC.PLC.Instance.Service.Machine.MachineState ==
-                         MainMachineState.W2_Process;
+                         MainMachineState.IDLE_PROCESSING;
             StartButtonEnabled = CutterPos <= 5 && (Length[0] > 1 || Length[1] > 0) &&
                                  PLC.PLC.Instance.Service.Machine.MachineState ==
-                                 MainMachineState.Initalized && !InvalidValues;
+                                 MainMachineState.IDLE_MANUAL && !InvalidValues;
         }
 
         private void Cutting_StateChanged(object sender, ModuleStateChangedEventArgs<CuttingStateData> e)
@@ -326,7 +326,7 @@ namespace Seltevik.App.ViewModels.Functions
             CutterPos = e.State.Position;
             StartButtonEnabled = CutterPos <= 5 && (Length[0] > 1 || Length[1] > 0) &&
                                  PLC.PLC.Instance.Service.Machine.MachineState ==
-                                 MainMachineState.Initalized && !InvalidValues;
+                                 MainMachineState.IDLE_MANUAL && !InvalidValues;
             manualModeViewModel.UpdateFunctionState();
         }
 
@@ -386,7 +386,7 @@ namespace Seltevik.App.ViewModels.Functions
 
             StartButtonEnabled = ((CutterPos <= 5) && (Length[0] > 1) &&
                                   PLC.PLC.Instance.Service.Machine.MachineState ==
-                                  MainMachineState.Initalized && !InvalidValues);
+                                  MainMachineState.IDLE_MANUAL && !InvalidValues);
         }
 
         protected override void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
