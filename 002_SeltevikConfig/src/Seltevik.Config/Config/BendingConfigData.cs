@@ -161,6 +161,7 @@ namespace Seltevik.Config.Config
 
         public void SetFromArray(double[] a)
         {
+            splineOverbend = null;
             Correction_60 = a[0];
             Correction_90 = a[1];
             Correction_120 = a[2];

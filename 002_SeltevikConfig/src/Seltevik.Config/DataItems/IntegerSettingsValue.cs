@@ -12,11 +12,13 @@ namespace Seltevik.Config.DataItems
         /// <summary>
         /// Zeigt den kleinsten zulässigen Wert der Einstellung.
         /// </summary>
+        [JsonProperty]
         public int MinValue { get; private set; }
 
         /// <summary>
         /// Zeigt den größten zulässigen Wert der Einstellung.
         /// </summary>
+        [JsonProperty]
         public int MaxValue { get; private set; }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Seltevik.Config.DataItems;
-using Seltevik.Config.Interfaces;
 
 namespace Seltevik.Config.Config
 {

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Seltevik.Config.DataItems;
-using Seltevik.Config.Interfaces;
 
 namespace Seltevik.Config.Config
 {

@@ -1,5 +1,4 @@
 using Seltevik.Config.DataItems;
-using Seltevik.Config.Interfaces;
 
 namespace Seltevik.Config.Config
 {
