@@ -108,6 +108,8 @@ public class CoreTests : IDisposable
         AssertPoints(new[] { (0.0, 0.0), (100, 0), (100, 40), (114.142, 54.142) }, profile.ToPointArray());
         var sequence = profile.ToSequence();
         Assert.Equal(2, sequence.Length);
+        // bend 1 is done before bend 2
+        AssertPoints(new[] { (-40.0, 100.0), (-40, 0), (0, 0), (20, 0) }, sequence[1].ToPointArray());
         Assert.Null(ProfileImporter.ImportBasicProfile(notAProfile, ProfileImportType.Variobend));
     }
 
