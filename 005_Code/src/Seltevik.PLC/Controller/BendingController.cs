@@ -1,0 +1,46 @@
+using Seltevik.PLC.Data;
+
+namespace Seltevik.PLC;
+
+/// <summary>
+/// Upper and lower bending beam: state, manual bend mode and material
+/// </summary>
+public class BendingController
+{
+    public event EventHandler<BendingBeamStateChangedEventArgs> BendingBeamStateChanged;
+
+    private readonly PlcObject<BendingBeamStateData> _upperState;
+    private readonly PlcObject<BendingBeamStateData> _lowerState;
+    private readonly PlcObject<ManualBendData> _upperManualBend;
+    private readonly PlcObject<ManualBendData> _lowerManualBend;
+    private readonly PlcObject<MaterialData> _material;
+
+    public BendingController()
+    {
+        _upperState = new PlcObject<BendingBeamStateData>("global.Bending.UpperStateData", true);
+        _upperState.ValueChanged += (s, e) => BendingBeamStateChanged?.Invoke(this, new BendingBeamStateChangedEventArgs(BendCheekPosition.Upper, e.Value));
+        _lowerState = new PlcObject<BendingBeamStateData>("global.Bending.LowerStateData", true);
+        _lowerState.ValueChanged += (s, e) => BendingBeamStateChanged?.Invoke(this, new BendingBeamStateChangedEventArgs(BendCheekPosition.Lower, e.Value));
+        _upperManualBend = new PlcObject<ManualBendData>("global.Bending.UpperManualBend");
+        _lowerManualBend = new PlcObject<ManualBendData>("global.Bending.LowerManualBend");
+        _material = new PlcObject<MaterialData>("global.Bending.Material");
+    }
+
+    public BendingBeamStateData UpperBendingState => _upperState.Data;
+    public BendingBeamStateData LowerBendingState => _lowerState.Data;
+
+    public double UpperPosition => _upperState.Data.MasterPosition;
+    public double LowerPosition => _lowerState.Data.MasterPosition;
+
+    /// <summary>
+    /// Enables or disables bending by pedal to the target angle with the given beam
+    /// </summary>
+    public void UpdateManualBendMode(BendCheekPosition cheek, bool enable, double targetAngle, bool semiAutomatic = false)
+    {
+        var manualBend = cheek == BendCheekPosition.Upper ? _upperManualBend : _lowerManualBend;
+        manualBend.Data.Enable = enable;
+        manualBend.Data.TargetAngle = targetAngle;
+        manualBend.Data.SemiAutomatic = semiAutomatic;
+        manualBend.Write();
+    }
+}

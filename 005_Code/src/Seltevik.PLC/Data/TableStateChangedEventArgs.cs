@@ -1,0 +1,11 @@
+namespace Seltevik.PLC.Data;
+
+public class TableStateChangedEventArgs : EventArgs
+{
+    public TableStateData TableState { get; }
+
+    public TableStateChangedEventArgs(TableStateData tableState)
+    {
+        TableState = tableState;
+    }
+}

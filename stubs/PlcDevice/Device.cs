@@ -1,0 +1,129 @@
+// Stand-in for the PLC device (the machine's controller): an in-memory symbol store that notifies the
+// watchers of a symbol on write, takes the command added to global.Command and reports it finished on
+// MAIN.st<Module>Command. It grants no licence: activation is refused and IsLicenced stays false.
+using Newtonsoft.Json.Linq;
+
+namespace PlcDevice;
+
+public class Device
+{
+    public static Device Default { get; } = new Device();
+
+    private readonly Dictionary<string, JToken> _symbols = new Dictionary<string, JToken>();
+    private readonly List<DeviceConnection> _connections = new List<DeviceConnection>();
+    private readonly object _lo = new object();
+    private int _commandCount;
+
+    /// <summary>
+    /// False: commands are taken but never reported finished.
+    /// </summary>
+    public bool Responding { get; set; } = true;
+
+    /// <summary>
+    /// Time the device takes to execute a command.
+    /// </summary>
+    public int ExecutionTime { get; set; } = 20;
+
+    public JToken Read(string symbol)
+    {
+        lock (_lo)
+            return _symbols.TryGetValue(symbol, out var value) ? value.DeepClone() : null;
+    }
+
+    public T Read<T>(string symbol)
+    {
+        var value = Read(symbol);
+        return value == null ? default : value.ToObject<T>();
+    }
+
+    public void Write(string symbol, object value)
+    {
+        Write(symbol, JToken.FromObject(value));
+    }
+
+    public void Write(string symbol, JToken value)
+    {
+        DeviceConnection[] connections;
+        lock (_lo)
+        {
+            _symbols[symbol] = value.DeepClone();
+            connections = _connections.ToArray();
+        }
+        foreach (var connection in connections)
+            connection.Notify(symbol, value);
+
+        if (symbol == "global.Command")
+            TakeCommand((JObject)value);
+        else if (symbol == "global.Machine.License")
+            RefuseLicence((JObject)value);
+    }
+
+    /// <summary>
+    /// Forgets all symbols and restores the defaults.
+    /// </summary>
+    public void Clear()
+    {
+        lock (_lo)
+        {
+            _symbols.Clear();
+            _commandCount = 0;
+        }
+        Responding = true;
+    }
+
+    internal void Attach(DeviceConnection connection)
+    {
+        lock (_lo)
+            _connections.Add(connection);
+    }
+
+    internal void Detach(DeviceConnection connection)
+    {
+        lock (_lo)
+            _connections.Remove(connection);
+    }
+
+    private void TakeCommand(JObject data)
+    {
+        if (!(bool)data["bAddCommand"] || (bool)data["bCommandAdded"])
+            return;
+
+        var command = (JObject)data["NewCommand"].DeepClone();
+        data["bCommandAdded"] = true;
+        data["iCommandCount"] = Interlocked.Increment(ref _commandCount);
+        Write("global.Command", data);
+
+        if (Responding)
+            Task.Delay(ExecutionTime).ContinueWith(t => FinishCommand(command));
+    }
+
+    private void FinishCommand(JObject command)
+    {
+        command["Busy"] = false;
+        command["Error"] = false;
+        Interlocked.Decrement(ref _commandCount);
+        Write("MAIN.st" + ModuleOf((int)command["ID"]) + "Command", command);
+    }
+
+    private static string ModuleOf(int id)
+    {
+        if (id >= 100 && id < 200) return "Clamping";
+        if (id >= 200 && id < 300) return "Gripper";
+        if (id >= 300 && id < 400) return "Bending";
+        if (id >= 500 && id < 550) return "Table";
+        if (id >= 550 && id < 600) return "Fence";
+        if (id >= 700 && id < 800) return "Cutter";
+        return "Process";
+    }
+
+    private void RefuseLicence(JObject licence)
+    {
+        if (!(bool)licence["IsLicenced"] && !(bool)licence["ActivateDemo"] && !(bool)licence["ActivateProductive"])
+            return;
+
+        licence["IsLicenced"] = false;
+        licence["ActivateDemo"] = false;
+        licence["ActivateProductive"] = false;
+        Write("global.Machine.License", licence);
+    }
+}
