@@ -1,0 +1,158 @@
+using PlcDevice;
+using Seltevik.Core;
+using Seltevik.PLC;
+using Seltevik.PLC.CLI;
+using Seltevik.PLC.Data;
+
+namespace Seltevik.Tests;
+
+// PLC.Instance is one for the process: tests that use it run one after the other, each on a new service
+[CollectionDefinition("PLC")]
+public class PlcCollection
+{
+}
+
+[Collection("PLC")]
+public class PlcServiceTests : IDisposable
+{
+    private static PlcService Service => PLC.PLC.Instance.Service;
+
+    public PlcServiceTests()
+    {
+        Device.Default.Clear();
+        PLC.PLC.Instance.Create("de");
+        PLC.PLC.Instance.Initialize();
+    }
+
+    public void Dispose()
+    {
+        PLC.PLC.Instance.Dispose();
+    }
+
+    private static bool WaitFor(Func<bool> condition)
+    {
+        return SpinWait.SpinUntil(condition, 3000);
+    }
+
+    [Fact]
+    public void StartAndStop()
+    {
+        Assert.True(Service.IsConnected);
+        Assert.True(Service.CommandController.IsRunning);
+
+        PLC.PLC.Instance.Dispose();
+
+        Assert.False(Service.IsConnected);
+        Assert.False(Service.CommandController.IsRunning);
+    }
+
+    [Fact]
+    public void SendCommandReachesGlobalCommand()
+    {
+        Service.CommandController.SendCommand(new CommandTableMove(400));
+
+        CommandData data = null;
+        Assert.True(WaitFor(() => (data = Device.Default.Read<CommandData>("global.Command"))?.NewCommand.ID == CommandID.table_move));
+        Assert.Equal(400, data.NewCommand.rParam[0]);
+    }
+
+    [Fact]
+    public void ExecuteCommandWaitsForTheDevice()
+    {
+        Assert.True(Service.CommandController.ExecuteCommand(new CommandClampingMove(125, 70), 5000));
+
+        Device.Default.Responding = false;
+        Assert.False(Service.CommandController.ExecuteCommand(new CommandClampingMove(125, 70), 500));
+    }
+
+    [Fact]
+    public void DownloadProgramWritesEnabledCommands()
+    {
+        var disabled = new CommandTableMove(200) { Enabled = false };
+        var commands = new List<Command> { new CommandComment("start"), new CommandTableMove(400), disabled, new CommandClampingMove(125, 70) };
+
+        Service.CommandController.DownloadProgram(commands);
+
+        var program = Device.Default.Read<ProcessProgram>("global.Process.CurrentProgram");
+        Assert.Equal(2, program.count);
+        Assert.Equal(CommandID.table_move, program.Commands[0].ID);
+        Assert.Equal(CommandID.clamping_move, program.Commands[1].ID);
+        Assert.Equal(2, Service.CommandController.GetProgramSteps(commands));
+    }
+
+    [Fact]
+    public void DeviceStatesReachTheirEvents()
+    {
+        MachineStateChangedEventArgs machineArgs = null;
+        int alarmEvents = 0;
+        Service.Machine.MachineStateChanged += (s, e) => machineArgs = e;
+        Service.AlarmController.AlarmStateChanged += (s, e) => alarmEvents++;
+
+        Device.Default.Write("global.Machine.StateData", new MachineStateData { MachineState = MainMachineState.IDLE, Ready = true });
+        Device.Default.Write("global.Alarm.Active", new List<AlarmID> { AlarmID.alarm_gripper_error });
+
+        Assert.Equal(MainMachineState.IDLE, machineArgs.StateData.MachineState);
+        Assert.True(Service.Machine.Ready);
+        Assert.Equal(1, alarmEvents);
+        Assert.Equal(AlarmID.alarm_gripper_error, Assert.Single(Service.AlarmController.AlarmSet).ID);
+        Assert.Equal(1, Service.AlarmController.AlarmCount);
+    }
+
+    [Fact]
+    public void LicenceStaysInForce()
+    {
+        Assert.False(Service.Machine.IsLicenced);
+
+        Service.Machine.ActivateDemoLicense(90);
+        Service.Machine.ActivateProductiveLicense();
+
+        Assert.False(Service.Machine.IsLicenced);
+    }
+
+    [Fact]
+    public void ServiceReportsItsStateAndKeepsSubscribersOverARestart()
+    {
+        var states = new List<PlcState>();
+        int connected = 0, dataConnected = 0;
+        Service.ProcessStateChanged += (s, e) => states.Add(e.State);
+        Service.Connected += (s, e) => connected++;
+        Service.DataConnected += (s, e) => dataConnected++;
+
+        PLC.PLC.Instance.Dispose();
+        PLC.PLC.Instance.Initialize();
+
+        Assert.Equal(new[] { PlcState.Stopped, PlcState.Connecting, PlcState.Connected, PlcState.Running }, states);
+        Assert.Equal(1, connected);
+        Assert.Equal(1, dataConnected);
+        Assert.True(Service.CommandController.ExecuteCommand(new CommandGripperOpen(), 5000));
+    }
+
+    [Fact]
+    public void HmiSettingsAndAlarmsReachThePlc()
+    {
+        Service.Machine.SwitchOn = true;
+        Service.Machine.GlobalOverride = 50;
+        Service.Bending.UpdateManualBendMode(BendCheekPosition.Upper, true, 90);
+        Service.AlarmController.SetAlarm(AlarmID.alarm_hmi_plc_version_missmatch);
+        Service.AlarmController.SetAlarm(AlarmID.alarm_hmi_plc_version_missmatch);
+
+        Assert.True(Device.Default.Read<bool>("global.Machine.SwitchOn"));
+        Assert.Equal(50, Device.Default.Read<double>("global.Machine.GlobalOverride"));
+        var manualBend = Device.Default.Read<ManualBendData>("global.Bending.UpperManualBend");
+        Assert.True(manualBend.Enable);
+        Assert.Equal(90, manualBend.TargetAngle);
+        Assert.Single(Service.AlarmController.AlarmSet);
+    }
+
+    [Fact]
+    public void SwitchToManualNeedsAReadyMachine()
+    {
+        Assert.False(Service.Machine.SwitchToManual());
+        Assert.False(Service.Machine.ManualMode);
+
+        Device.Default.Write("global.Machine.StateData", new MachineStateData { MachineState = MainMachineState.IDLE, Ready = true });
+
+        Assert.True(Service.Machine.SwitchToManual());
+        Assert.True(Device.Default.Read<bool>("global.Machine.ManualMode"));
+    }
+}
