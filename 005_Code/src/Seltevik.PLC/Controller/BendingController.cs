@@ -1,4 +1,6 @@
+using Seltevik.Core.Material;
 using Seltevik.PLC.Data;
+using Serilog;
 
 namespace Seltevik.PLC;
 
@@ -7,6 +9,8 @@ namespace Seltevik.PLC;
 /// </summary>
 public class BendingController
 {
+    private readonly ILogger logger = Log.ForContext<BendingController>();
+
     public event EventHandler<BendingBeamStateChangedEventArgs> BendingBeamStateChanged;
 
     private readonly PlcObject<BendingBeamStateData> _upperState;
@@ -42,5 +46,21 @@ public class BendingController
         manualBend.Data.TargetAngle = targetAngle;
         manualBend.Data.SemiAutomatic = semiAutomatic;
         manualBend.Write();
+    }
+
+    /// <summary>
+    /// Passes the material to bend to the PLC
+    /// </summary>
+    public void SetMaterial(Material material)
+    {
+        if (material == null)
+        {
+            logger.Warning("No material to set");
+            return;
+        }
+        _material.Data.Thickness = material.Thickness;
+        _material.Data.ToolRadius = material.MaterialBendInfo.ToolRadius;
+        _material.Data.ClampForce = material.MaterialBendInfo.ClampForce;
+        _material.Write();
     }
 }
