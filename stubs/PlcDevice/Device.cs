@@ -19,10 +19,8 @@ public class Device
     /// </summary>
     public bool Responding { get; set; } = true;
 
-    /// <summary>
-    /// Time the device takes to execute a command.
-    /// </summary>
-    public int ExecutionTime { get; set; } = 20;
+    // time the device takes to execute a command
+    private const int ExecutionTime = 20;
 
     public JToken Read(string symbol)
     {

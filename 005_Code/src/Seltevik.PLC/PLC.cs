@@ -25,7 +25,7 @@ public class PLC
         if (Service != null && Service.IsConnected)
             Service.Disconnect();
         logger.Information("Create PLC service ({0})", lang);
-        Service = new PlcService(lang);
+        Service = new PlcService();
     }
 
     public void Initialize()

@@ -25,9 +25,8 @@ public class PlcService : StateModelBase<PlcState>
 
     private readonly PlcObject<uint> _watchdog;
 
-    public PlcService(string language) : base("PlcService")
+    public PlcService() : base("PlcService")
     {
-        Language = language;
         Connection = new DeviceConnection();
 
         Machine = new MachineController();
@@ -44,8 +43,6 @@ public class PlcService : StateModelBase<PlcState>
         _watchdog = new PlcObject<uint>("global.HMI.Watchdog");
         State = PlcState.Init;
     }
-
-    public string Language { get; }
 
     public Settings Settings => Settings.Default;
 

@@ -13,9 +13,4 @@ public class AlarmItem
         ID = id;
         Severity = severity;
     }
-
-    public override string ToString()
-    {
-        return ID.ToString();
-    }
 }
