@@ -148,7 +148,7 @@ public class CoreTests : IDisposable
     public void CircleIntersections()
     {
         var pts = new Circle(new PointD(0, 0), 5).IntersectWith(new Circle(new PointD(8, 0), 5));
-        AssertPoints(new[] { (4.0, -3.0), (4.0, 3.0) }, pts);
+        AssertPoints(new[] { (4.0, 3.0), (4.0, -3.0) }, pts);
         Assert.Single(new Circle(new PointD(0, 0), 2).IntersectWith(new Circle(new PointD(4, 0), 2)));
         Assert.Empty(new Circle(new PointD(0, 0), 1).IntersectWith(new Circle(new PointD(5, 0), 1)));
         Assert.Empty(new Circle(new PointD(0, 0), 5).IntersectWith(new Circle(new PointD(1, 0), 1)));

@@ -11,7 +11,7 @@ namespace Seltevik.Core.Util
             Radius = r;
         }
 
-        // intersection points of two circles, none if they do not cross
+        // intersection points of two circles, the one left of the line between the centres first; none if they do not cross
         public PointD[] IntersectWith(Circle c)
         {
             double d = Center.DistanceTo(c.Center);
@@ -27,7 +27,7 @@ namespace Seltevik.Core.Util
 
             if (h == 0)
                 return new PointD[] { new PointD(mx, my) };
-            return new PointD[] { new PointD(mx + h * dy, my - h * dx), new PointD(mx - h * dy, my + h * dx) };
+            return new PointD[] { new PointD(mx - h * dy, my + h * dx), new PointD(mx + h * dy, my - h * dx) };
         }
     }
 }
