@@ -1,0 +1,240 @@
+// Stand-in for Eyeshot's Workspace/Design controls: WPF controls that keep the document (entities, layers, blocks, materials) and the viewports with their cameras; nothing is drawn.
+using System.Windows.Input;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using devDept.Graphics;
+using TouchArgs = devDept.Eyeshot.Control.MultiTouch.TouchEventArgs;
+
+namespace devDept.Eyeshot.Control
+{
+    public abstract class WorkspaceBase : System.Windows.Controls.Control
+    {
+        public static void DisableWpfTabletSupport() { }
+    }
+
+    public class Workspace : WorkspaceBase
+    {
+        public enum assemblySelectionType { Leaf, Entity }
+
+        public class SelectionChangedEventArgs : EventArgs
+        {
+            public SelectionChangedEventArgs(List<SelectedItem> added, List<SelectedItem> removed)
+            {
+                AddedItems = added;
+                RemovedItems = removed;
+            }
+
+            public List<SelectedItem> AddedItems { get; }
+            public List<SelectedItem> RemovedItems { get; }
+        }
+
+        public class ErrorOccurredEventArgs : EventArgs
+        {
+            public ErrorOccurredEventArgs(Exception exception)
+            {
+                Exception = exception;
+            }
+
+            public Exception Exception { get; }
+        }
+
+        public class SelectionSettings
+        {
+            public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Yellow;
+            public float LineWeightScaleFactor { get; set; } = 1;
+        }
+
+        public class ShadingSettings
+        {
+            public shadowType ShadowMode { get; set; }
+            public silhouettesDrawingType SilhouettesDrawingMode { get; set; }
+        }
+
+        public class ViewportBorderSettings
+        {
+            public System.Windows.Visibility Visibility { get; set; }
+            public System.Windows.Media.Brush Color { get; set; }
+        }
+
+        private int _animationFrame;
+        private System.Threading.Timer _animationTimer;
+
+        public Workspace()
+        {
+            Viewports = new List<Viewport> { new Viewport(this) };
+            Loaded += (s, e) => CreateControl();
+        }
+
+        public DesignDocument Document { get; } = new DesignDocument();
+        public EntityList Entities => Document.Entities;
+        public LayerKeyedCollection Layers => Document.Layers;
+        public BlockKeyedCollection Blocks => Document.Blocks;
+        public MaterialKeyedCollection Materials => Document.Materials;
+        public LineTypeKeyedCollection LineTypes => Document.LineTypes;
+        public TextStyleKeyedCollection TextStyles => Document.TextStyles;
+        public Block CurrentBlock { get; } = new Block("RootBlock");
+
+        public List<Viewport> Viewports { get; private set; }
+        public int ActiveViewportIndex { get; set; }
+        public Viewport ActiveViewport => Viewports[ActiveViewportIndex];
+
+        public bool AskForAntiAliasing { get; set; }
+        public bool AskForHardwareAcceleration { get; set; }
+        public bool AntiAliasing { get; set; }
+        public waitCursorType WaitCursorMode { get; set; }
+        public rendererType Renderer { get; set; }
+        public new BackgroundSettings Background { get; } = new BackgroundSettings();
+        public MultiTouch.MultiTouchSettings MultiTouch { get; } = new MultiTouch.MultiTouchSettings();
+        public ViewportBorderSettings ViewportBorder { get; } = new ViewportBorderSettings();
+        public SelectionSettings Selection { get; } = new SelectionSettings();
+        public Grid Grid => ActiveViewport.Grid;
+        public bool MultipleSelection { get; set; }
+        public ShadingSettings Rendered { get; } = new ShadingSettings();
+        public ShadingSettings Flat { get; } = new ShadingSettings();
+        public ProgressBar ProgressBar { get; } = new ProgressBar();
+        public CoordinateSystemIcon CoordinateSystemIcon { get; set; } = new CoordinateSystemIcon();
+        public assemblySelectionType AssemblySelectionMode { get; set; }
+        public selectionFilterType SelectionFilterMode { get; set; }
+        public actionType ActionMode { get; set; }
+        public System.Drawing.Color DefaultColor { get; set; } = System.Drawing.Color.Black;
+        public System.Drawing.Size Size { get; set; } = new System.Drawing.Size(800, 600);
+        public RenderContextBase RenderContext { get; } = new RenderContextBase();
+        public bool IsHandleCreated { get; private set; }
+        public bool IsAnimationRunning => _animationTimer != null;
+
+        public event EventHandler<TouchArgs> MultiTouchDown;
+        public event EventHandler<TouchArgs> MultiTouchMove;
+        public event EventHandler<TouchArgs> MultiTouchUp;
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+        public event EventHandler<ErrorOccurredEventArgs> ErrorOccurred;
+
+        public static void InitializeViewports() { }
+
+        public void CreateControl()
+        {
+            if (IsHandleCreated) return;
+            IsHandleCreated = true;
+            OnHandleCreated(EventArgs.Empty);
+        }
+
+        protected virtual void OnHandleCreated(EventArgs e) { }
+
+        protected virtual void OnHandleDestroyed(EventArgs e) { }
+
+        protected virtual void DrawOverlay(DrawSceneParams data) { }
+
+        protected virtual void DrawViewport(DrawSceneParams data) { }
+
+        public bool IsDesignMode() => System.ComponentModel.DesignerProperties.GetIsInDesignMode(this);
+
+        public void Invalidate() { }
+
+        public void Refresh() { }
+
+        public void PaintBackBuffer() { }
+
+        public void SwapBuffers() { }
+
+        public void UpdateBoundingBox() { }
+
+        public void AdjustNearAndFarPlanes() { }
+
+        public void SetView(viewType view) { }
+
+        public void SetView(viewType view, bool animate, bool adjustNearAndFarPlanes) { }
+
+        public void RotateUp(double degrees = 10) { }
+
+        public void RotateLeft(double degrees = 10) { }
+
+        public void PanLeft() => Pan(-1, 0);
+        public void PanRight() => Pan(1, 0);
+        public void PanUp() => Pan(0, 1);
+        public void PanDown() => Pan(0, -1);
+
+        private void Pan(int dx, int dy)
+        {
+            var c = ActiveViewport.Camera;
+            double step = Size.Width / 10.0 / c.ZoomFactor;
+            c.Target = new Point3D(c.Target.X + dx * step, c.Target.Y + dy * step, c.Target.Z);
+        }
+
+        public void ZoomFit() => ZoomFit(Entities, false);
+
+        public void ZoomFit(int margin) => ZoomFit(Entities, false, margin);
+
+        // centres the camera on the entities' box and scales it to fill the control
+        public void ZoomFit(IList<Entity> entities, bool selectedOnly, int margin = 0)
+        {
+            var list = new EntityList(entities.Where(e => e.Visible && (!selectedOnly || e.Selected)));
+            var min = list.BoxMin;
+            var max = list.BoxMax;
+            if (min == null) return;
+            var c = ActiveViewport.Camera;
+            c.Target = Point3D.MidPoint(min, max);
+            double w = Math.Max(max.X - min.X, 1e-6), h = Math.Max(max.Y - min.Y, 1e-6);
+            c.ZoomFactor = Math.Min(Math.Max(1, Size.Width - 2 * margin) / w, Math.Max(1, Size.Height - 2 * margin) / h);
+        }
+
+        // screen pixels (origin top left) to the plane through the top view of the camera
+        public bool ScreenToPlane(System.Drawing.Point mousePosition, Plane plane, out Point3D point)
+        {
+            var c = ActiveViewport.Camera;
+            double x = c.Target.X + (mousePosition.X - Size.Width / 2.0) / c.ZoomFactor;
+            double y = c.Target.Y - (mousePosition.Y - Size.Height / 2.0) / c.ZoomFactor;
+            var n = plane.AxisZ;
+            if (Math.Abs(n.Z) < 1e-12)
+            {
+                point = null;
+                return false;
+            }
+            double z = plane.Origin.Z - (n.X * (x - plane.Origin.X) + n.Y * (y - plane.Origin.Y)) / n.Z;
+            point = new Point3D(x, y, z);
+            return true;
+        }
+
+        public Point3D WorldToScreen(Point3D point)
+        {
+            var c = ActiveViewport.Camera;
+            return new Point3D(Size.Width / 2.0 + (point.X - c.Target.X) * c.ZoomFactor, Size.Height / 2.0 + (point.Y - c.Target.Y) * c.ZoomFactor, 0);
+        }
+
+        public Point3D WorldToScreen(double x, double y, double z) => WorldToScreen(new Point3D(x, y, z));
+
+        public System.Windows.Point GetMousePosition(MouseEventArgs e) => e.GetPosition(this);
+
+        // nothing is drawn, so nothing lies under the cursor
+        public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false) => -1;
+
+        public SelectedItem GetItemUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false) => null;
+
+        public SelectedItem[] GetAllItemsUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false) => new SelectedItem[0];
+
+        public System.Drawing.Bitmap RenderToBitmap(System.Drawing.Size size) => new System.Drawing.Bitmap(size.Width, size.Height);
+
+        public void DrawText(int x, int y, string text, System.Drawing.Font font, System.Drawing.Color color, System.Drawing.ContentAlignment alignment) { }
+
+        public void DrawText(int x, int y, string text, System.Drawing.Font font, System.Drawing.Color color, System.Drawing.Color backColor, System.Drawing.ContentAlignment alignment) { }
+
+        public void StartAnimation(int interval)
+        {
+            StopAnimation();
+            _animationTimer = new System.Threading.Timer(OnAnimationTimerTick, null, interval, interval);
+        }
+
+        public void StopAnimation()
+        {
+            _animationTimer?.Dispose();
+            _animationTimer = null;
+        }
+
+        protected virtual void OnAnimationTimerTick(object stateInfo)
+        {
+            _animationFrame++;
+        }
+    }
+
+    public class Design : Workspace
+    {
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for Eyeshot's devDept.Eyeshot.Entities.BlockReference: names a block and keeps its placement transformation.
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    public class BlockReference : Entity
+    {
+        public string BlockName { get; set; }
+        public Transformation Transformation { get; set; } = new Identity();
+
+        public BlockReference(string blockName)
+        {
+            BlockName = blockName;
+        }
+
+        public BlockReference(Transformation transformation, string blockName) : this(blockName)
+        {
+            Transformation = transformation;
+        }
+
+        public BlockReference(double x, double y, double z, string blockName, double scaleX, double scaleY, double scaleZ, double rotationInRadians) : this(blockName)
+        {
+            Transformation = new Translation(x, y, z) * new Rotation(rotationInRadians, Vector3D.AxisZ) * new Scaling(scaleX, scaleY, scaleZ);
+        }
+
+        public BlockReference(Point3D insertionPoint, string blockName, double rotationInRadians) : this(insertionPoint.X, insertionPoint.Y, insertionPoint.Z, blockName, 1, 1, 1, rotationInRadians) { }
+
+        public Point3D InsertionPoint => Transformation * Point3D.Origin;
+
+        public override void TransformBy(Transformation transformation)
+        {
+            Transformation = transformation * Transformation;
+        }
+
+        public override object Clone()
+        {
+            var b = (BlockReference)MemberwiseClone();
+            b.Transformation = Transformation * new Identity();
+            return b;
+        }
+
+        // called on each frame of a running animation
+        protected virtual void Animate(int frameNumber) { }
+    }
+}

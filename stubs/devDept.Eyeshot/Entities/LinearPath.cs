@@ -1,0 +1,71 @@
+// Stand-in for Eyeshot's devDept.Eyeshot.Entities.LinearPath: a polyline with real length, points and intersections.
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    public class LinearPath : Entity, ICurve
+    {
+        public LinearPath(IList<Point3D> points)
+        {
+            Vertices = points.ToArray();
+        }
+
+        public LinearPath(params Point3D[] points) : this((IList<Point3D>)points) { }
+
+        public LinearPath(Plane plane, IList<Point2D> points) : this(points.Select(p => plane.PointAt(p.X, p.Y)).ToList()) { }
+
+        public LinearPath(IList<Point2D> points) : this(Plane.XY, points) { }
+
+        public Point3D StartPoint => Vertices[0];
+        public Point3D EndPoint => Vertices[Vertices.Length - 1];
+        public Vector3D StartTangent => ConvertToLines().First().Direction;
+        public Vector3D EndTangent => ConvertToLines().Last().Direction;
+        // the parameter runs over the vertex indices
+        public Interval Domain => new Interval(0, Vertices.Length - 1);
+        public bool IsClosed => Vertices.Length > 2 && StartPoint.DistanceTo(EndPoint) < 1e-9;
+
+        public double Length() => ConvertToLines().Sum(l => l.Length());
+
+        public Line[] ConvertToLines() => Enumerable.Range(0, Math.Max(0, Vertices.Length - 1)).Select(i => new Line((Point3D)Vertices[i].Clone(), (Point3D)Vertices[i + 1].Clone())).ToArray();
+
+        public Point3D PointAt(double t)
+        {
+            int i = Math.Max(0, Math.Min(Vertices.Length - 2, (int)Math.Floor(t)));
+            return Vertices[i] + (Vertices[i + 1] - Vertices[i]) * (t - i);
+        }
+
+        public Vector3D TangentAt(double t)
+        {
+            int i = Math.Max(0, Math.Min(Vertices.Length - 2, (int)Math.Floor(t)));
+            return new Line(Vertices[i], Vertices[i + 1]).Direction;
+        }
+
+        public bool ClosestPointTo(Point3D point, out double t)
+        {
+            var lines = ConvertToLines();
+            t = 0;
+            double best = double.MaxValue;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                lines[i].ClosestPointTo(point, out double s);
+                double d = lines[i].PointAt(s).DistanceTo(point);
+                if (d < best)
+                {
+                    best = d;
+                    t = i + (lines[i].Length() > 0 ? s / lines[i].Length() : 0);
+                }
+            }
+            return lines.Length > 0;
+        }
+
+        public Point3D[] IntersectWith(ICurve curve) => CurveMath.Intersect(this, curve, 0);
+        public Point3D[] IntersectWith(ICurve curve, double tolerance) => CurveMath.Intersect(this, curve, tolerance);
+        public Point3D[] IntersectWith(ICurve curve, double tolerance, bool sort) => CurveMath.Intersect(this, curve, tolerance);
+
+        public void Reverse() => Vertices = Vertices.Reverse().ToArray();
+
+        public ICurve Offset(double amount, Vector3D planeNormal) => new LinearPath(ConvertToLines().Select(l => (Line)l.Offset(amount, planeNormal)).SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList());
+
+        public Brep ExtrudeAsBrep(double dx, double dy, double dz) => new Region(this).ExtrudeAsBrep(dx, dy, dz);
+    }
+}
