@@ -19,7 +19,6 @@ namespace devDept.Eyeshot.Control
         public bool Visible { get; set; } = true;
         public Point2D Min { get; set; } = new Point2D(-100, -100);
         public Point2D Max { get; set; } = new Point2D(100, 100);
-        public double Step { get; set; } = 10;
     }
 
     public class ToggleSettings

@@ -104,7 +104,6 @@ namespace devDept.Eyeshot.Control
 
         public event EventHandler<TouchArgs> MultiTouchDown;
         public event EventHandler<TouchArgs> MultiTouchMove;
-        public event EventHandler<TouchArgs> MultiTouchUp;
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
         public event EventHandler<ErrorOccurredEventArgs> ErrorOccurred;
 

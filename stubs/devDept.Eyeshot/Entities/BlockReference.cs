@@ -13,19 +13,10 @@ namespace devDept.Eyeshot.Entities
             BlockName = blockName;
         }
 
-        public BlockReference(Transformation transformation, string blockName) : this(blockName)
-        {
-            Transformation = transformation;
-        }
-
         public BlockReference(double x, double y, double z, string blockName, double scaleX, double scaleY, double scaleZ, double rotationInRadians) : this(blockName)
         {
             Transformation = new Translation(x, y, z) * new Rotation(rotationInRadians, Vector3D.AxisZ) * new Scaling(scaleX, scaleY, scaleZ);
         }
-
-        public BlockReference(Point3D insertionPoint, string blockName, double rotationInRadians) : this(insertionPoint.X, insertionPoint.Y, insertionPoint.Z, blockName, 1, 1, 1, rotationInRadians) { }
-
-        public Point3D InsertionPoint => Transformation * Point3D.Origin;
 
         public override void TransformBy(Transformation transformation)
         {

@@ -18,10 +18,6 @@ namespace devDept.Eyeshot.Entities
             Radius = radius;
         }
 
-        public Circle(Point3D center, double radius) : this(Plane.XY, center, radius) { }
-
-        public Circle(double x, double y, double z, double radius) : this(new Point3D(x, y, z), radius) { }
-
         protected Circle(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         protected Circle() { }
@@ -43,7 +39,7 @@ namespace devDept.Eyeshot.Entities
 
         public Point3D PointAt(double t) => Plane.Origin + Plane.AxisX * (Radius * Math.Cos(t)) + Plane.AxisY * (Radius * Math.Sin(t));
 
-        public Vector3D TangentAt(double t)
+        private Vector3D TangentAt(double t)
         {
             var v = Plane.AxisX * -Math.Sin(t) + Plane.AxisY * Math.Cos(t);
             v.Normalize();

@@ -65,12 +65,6 @@ namespace devDept.Eyeshot.Entities
             return c.PointAt(Local(c, t));
         }
 
-        public Vector3D TangentAt(double t)
-        {
-            var c = CurveAt(ref t);
-            return c.TangentAt(Local(c, t));
-        }
-
         public bool ClosestPointTo(Point3D point, out double t)
         {
             t = 0;

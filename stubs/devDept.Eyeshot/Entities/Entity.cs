@@ -74,8 +74,6 @@ namespace devDept.Eyeshot.Entities
 
         public virtual void Rotate(double angleInRadians, Vector3D axis, Point3D center) => TransformBy(new Rotation(angleInRadians, axis, center));
 
-        public virtual void Scale(double factor) => TransformBy(new Scaling(factor));
-
         public virtual void Regen(double chordalErr) { }
 
         public virtual void Regen(RegenParams data) { }

@@ -13,7 +13,6 @@ namespace devDept.Eyeshot.Entities
         bool IsClosed { get; }
         double Length();
         Point3D PointAt(double t);
-        Vector3D TangentAt(double t);
         bool ClosestPointTo(Point3D point, out double t);
         Point3D[] IntersectWith(ICurve curve);
         Point3D[] IntersectWith(ICurve curve, double tolerance);

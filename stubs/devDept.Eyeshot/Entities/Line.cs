@@ -66,8 +66,6 @@ namespace devDept.Eyeshot.Entities
 
         public Point3D PointAt(double t) => StartPoint + Direction * t;
 
-        public Vector3D TangentAt(double t) => Direction;
-
         public bool ClosestPointTo(Point3D point, out double t)
         {
             t = Math.Max(0, Math.Min(Length(), Vector3D.Dot(point - StartPoint, Direction)));

@@ -10,11 +10,7 @@ namespace devDept.Eyeshot.Entities
             Vertices = points.ToArray();
         }
 
-        public LinearPath(params Point3D[] points) : this((IList<Point3D>)points) { }
-
         public LinearPath(Plane plane, IList<Point2D> points) : this(points.Select(p => plane.PointAt(p.X, p.Y)).ToList()) { }
-
-        public LinearPath(IList<Point2D> points) : this(Plane.XY, points) { }
 
         public Point3D StartPoint => Vertices[0];
         public Point3D EndPoint => Vertices[Vertices.Length - 1];
@@ -32,12 +28,6 @@ namespace devDept.Eyeshot.Entities
         {
             int i = Math.Max(0, Math.Min(Vertices.Length - 2, (int)Math.Floor(t)));
             return Vertices[i] + (Vertices[i + 1] - Vertices[i]) * (t - i);
-        }
-
-        public Vector3D TangentAt(double t)
-        {
-            int i = Math.Max(0, Math.Min(Vertices.Length - 2, (int)Math.Floor(t)));
-            return new Line(Vertices[i], Vertices[i + 1]).Direction;
         }
 
         public bool ClosestPointTo(Point3D point, out double t)
@@ -66,6 +56,6 @@ namespace devDept.Eyeshot.Entities
 
         public ICurve Offset(double amount, Vector3D planeNormal) => new LinearPath(ConvertToLines().Select(l => (Line)l.Offset(amount, planeNormal)).SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList());
 
-        public Brep ExtrudeAsBrep(double dx, double dy, double dz) => new Region(this).ExtrudeAsBrep(dx, dy, dz);
+        public Brep ExtrudeAsBrep(double dx, double dy, double dz, double tolerance) => new Region(this).ExtrudeAsBrep(dx, dy, dz);
     }
 }

@@ -39,8 +39,6 @@ namespace devDept.Eyeshot.Entities
 
         public static Region CreateCircle(Plane plane, Point3D center, double radius) => new Region(new Circle(plane, center, radius));
 
-        public static Region CreateCircle(Plane plane, Point2D center, double radius) => CreateCircle(plane, plane.PointAt(center.X, center.Y), radius);
-
         public static Region CreateCircle(double x, double y, double radius) => CreateCircle(Plane.XY, new Point3D(x, y), radius);
 
         public static Region CreateRectangle(double x, double y, double width, double height) =>
@@ -52,9 +50,7 @@ namespace devDept.Eyeshot.Entities
             return CreatePolygon(Enumerable.Range(0, 6).Select(i => new Point3D(x + r * Math.Cos(rotation + i * Math.PI / 3), y + r * Math.Sin(rotation + i * Math.PI / 3))).ToArray());
         }
 
-        public static Region CreatePolygon(params Point2D[] points) => CreatePolygon(Plane.XY, points);
-
-        public static Region CreatePolygon(Plane plane, params Point2D[] points) => CreatePolygon(points.Select(p => plane.PointAt(p.X, p.Y)).ToArray());
+        public static Region CreatePolygon(params Point2D[] points) => CreatePolygon(points.Select(p => new Point3D(p.X, p.Y)).ToArray());
 
         public static Region CreatePolygon(params Point3D[] points)
         {
@@ -70,12 +66,6 @@ namespace devDept.Eyeshot.Entities
         public override object Clone() => new Region(this, false);
 
         public Brep ExtrudeAsBrep(double dx, double dy, double dz) => Extrusion.Extrude(Vertices, new Vector3D(dx, dy, dz));
-
-        public Brep ExtrudeAsBrep(double dx, double dy, double dz, double tolerance) => ExtrudeAsBrep(dx, dy, dz);
-
-        public Brep ExtrudeAsBrep(double amount) => ExtrudeAsBrep(Plane.AxisZ * amount);
-
-        public Brep ExtrudeAsBrep(Vector3D amount) => ExtrudeAsBrep(amount.X, amount.Y, amount.Z);
 
         public Brep RevolveAsBrep(double angleInRadians, Vector3D axis, Point3D center, double tolerance) => Extrusion.Revolve(Vertices, angleInRadians, axis, center);
 

@@ -10,7 +10,7 @@ namespace devDept.Eyeshot.Entities
         public enum alignmentType { BaselineLeft, MiddleCenter, BottomCenter }
 
         public Plane Plane { get; set; }
-        public string TextString { get; set; }
+        protected string TextString { get; set; }
         public double Height { get; set; }
         public alignmentType Alignment { get; set; } = alignmentType.BaselineLeft;
         public bool Billboard { get; set; }
@@ -25,8 +25,6 @@ namespace devDept.Eyeshot.Entities
             TextString = textString;
             Height = height;
         }
-
-        public Point3D InsertionPoint => Plane.Origin;
 
         // corners of the text's box around its insertion point
         protected Point3D[] TextBox(Point3D at)
@@ -62,14 +60,13 @@ namespace devDept.Eyeshot.Entities
 
         public double ArrowheadSize { get; set; }
         public string TextOverride { get; set; }
-        public string TextPrefix { get; set; }
         public string TextSuffix { get; set; }
         public int Precision { get; set; } = 2;
 
         protected abstract double Value { get; }
         protected abstract Point3D TextPosition { get; }
 
-        public string MeasureText => TextOverride ?? TextPrefix + Value.ToString("F" + Precision) + TextSuffix;
+        private string MeasureText => TextOverride ?? Value.ToString("F" + Precision) + TextSuffix;
 
         // definition points, then the box of the text
         public override Point3D[] Vertices

@@ -29,7 +29,7 @@ namespace devDept.Geometry
         public static Plane XY => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisY);
         public static Plane XZ => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisZ);
         public static Plane YZ => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisZ);
-        public static Plane ZY => new Plane(Point3D.Origin, Vector3D.AxisMinusZ, Vector3D.AxisY);
+        public static Plane ZY => new Plane(Point3D.Origin, new Vector3D(0, 0, -1), Vector3D.AxisY);
 
         public PlaneEquation Equation
         {
@@ -41,23 +41,11 @@ namespace devDept.Geometry
         }
 
         // point at plane coordinates (u, v)
-        public Point3D PointAt(double u, double v) => Origin + AxisX * u + AxisY * v;
-
-        // plane coordinates of a point
-        public Point2D Project(Point3D p)
-        {
-            var d = p - Origin;
-            return new Point2D(Vector3D.Dot(d, AxisX), Vector3D.Dot(d, AxisY));
-        }
+        internal Point3D PointAt(double u, double v) => Origin + AxisX * u + AxisY * v;
 
         public void Flip()
         {
             AxisY = -AxisY;
-        }
-
-        public void Translate(double dx, double dy, double dz = 0)
-        {
-            Origin = new Point3D(Origin.X + dx, Origin.Y + dy, Origin.Z + dz);
         }
 
         public void Rotate(double angleInRadians, Vector3D axis) => Rotate(angleInRadians, axis, Point3D.Origin);

@@ -108,12 +108,7 @@ namespace devDept.Geometry
             return new Vector3D(x, y, z);
         }
 
-        public void Invert()
-        {
-            matrix = Inverse().matrix;
-        }
-
-        public Transformation Inverse()
+        internal Transformation Inverse()
         {
             // rigid/affine inverse: inverse of the 3x3 part, then the translation
             var m = matrix;

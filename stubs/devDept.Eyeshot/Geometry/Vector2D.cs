@@ -21,8 +21,6 @@ namespace devDept.Geometry
             Y /= l;
         }
 
-        public static double Dot(Vector2D a, Vector2D b) => a.X * b.X + a.Y * b.Y;
-
         public override object Clone() => new Vector2D(X, Y);
 
         public static Vector2D operator +(Vector2D a, Vector2D b) => new Vector2D(a.X + b.X, a.Y + b.Y);

@@ -14,15 +14,11 @@ namespace devDept.Geometry
         public static Vector3D AxisX => new Vector3D(1, 0, 0);
         public static Vector3D AxisY => new Vector3D(0, 1, 0);
         public static Vector3D AxisZ => new Vector3D(0, 0, 1);
-        public static Vector3D AxisMinusX => new Vector3D(-1, 0, 0);
         public static Vector3D AxisMinusY => new Vector3D(0, -1, 0);
-        public static Vector3D AxisMinusZ => new Vector3D(0, 0, -1);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
         public double AngleInXY => Math.Atan2(Y, X);
-
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
 
         public void Normalize()
         {
@@ -59,7 +55,7 @@ namespace devDept.Geometry
             return Math.Acos(Math.Max(-1, Math.Min(1, Dot(a, b) / l)));
         }
 
-        public static bool AreParallel(Vector3D a, Vector3D b) => Cross(a, b).Length <= 1e-9 * Math.Max(1, a.Length * b.Length);
+        internal static bool AreParallel(Vector3D a, Vector3D b) => Cross(a, b).Length <= 1e-9 * Math.Max(1, a.Length * b.Length);
 
         public override object Clone() => new Vector3D(X, Y, Z);
 
