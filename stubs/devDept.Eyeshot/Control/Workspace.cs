@@ -107,13 +107,16 @@ namespace devDept.Eyeshot.Control
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
         public event EventHandler<ErrorOccurredEventArgs> ErrorOccurred;
 
-        public static void InitializeViewports() { }
+        public void InitializeViewports() { }
+
+        public event EventHandler HandleCreated;
 
         public void CreateControl()
         {
             if (IsHandleCreated) return;
             IsHandleCreated = true;
             OnHandleCreated(EventArgs.Empty);
+            HandleCreated?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnHandleCreated(EventArgs e) { }
@@ -146,17 +149,21 @@ namespace devDept.Eyeshot.Control
 
         public void RotateLeft(double degrees = 10) { }
 
-        public void PanLeft() => Pan(-1, 0);
-        public void PanRight() => Pan(1, 0);
-        public void PanUp() => Pan(0, 1);
-        public void PanDown() => Pan(0, -1);
+        // the view moves by the given number of pixels
+        public void PanLeft(int amount) => Pan(amount, 0);
+        public void PanRight(int amount) => Pan(-amount, 0);
+        public void PanUp(int amount) => Pan(0, -amount);
+        public void PanDown(int amount) => Pan(0, amount);
 
         private void Pan(int dx, int dy)
         {
             var c = ActiveViewport.Camera;
-            double step = Size.Width / 10.0 / c.ZoomFactor;
-            c.Target = new Point3D(c.Target.X + dx * step, c.Target.Y + dy * step, c.Target.Z);
+            c.Target = new Point3D(c.Target.X + dx / c.ZoomFactor, c.Target.Y + dy / c.ZoomFactor, c.Target.Z);
         }
+
+        public void ZoomIn(int percent) => ActiveViewport.Camera.ZoomFactor *= 1 + percent / 100.0;
+
+        public void ZoomOut(int percent) => ActiveViewport.Camera.ZoomFactor /= 1 + percent / 100.0;
 
         public void ZoomFit() => ZoomFit(Entities, false);
 
@@ -215,7 +222,7 @@ namespace devDept.Eyeshot.Control
 
         public void DrawText(int x, int y, string text, System.Drawing.Font font, System.Drawing.Color color, System.Drawing.Color backColor, System.Drawing.ContentAlignment alignment) { }
 
-        public void StartAnimation(int interval)
+        public void StartAnimation(int interval = 1)
         {
             StopAnimation();
             _animationTimer = new System.Threading.Timer(OnAnimationTimerTick, null, interval, interval);
@@ -227,9 +234,12 @@ namespace devDept.Eyeshot.Control
             _animationTimer = null;
         }
 
+        // advances the animation: each block reference moves on by one frame
         protected virtual void OnAnimationTimerTick(object stateInfo)
         {
             _animationFrame++;
+            foreach (var b in Entities.OfType<BlockReference>().ToArray())
+                b.Animate(_animationFrame);
         }
     }
 

@@ -31,6 +31,6 @@ namespace devDept.Eyeshot.Entities
         }
 
         // called on each frame of a running animation
-        protected virtual void Animate(int frameNumber) { }
+        protected internal virtual void Animate(int frameNumber) { }
     }
 }

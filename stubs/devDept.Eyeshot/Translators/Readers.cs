@@ -1,18 +1,16 @@
 // Stand-in for Eyeshot's DXF/DWG and OBJ readers: they take the file or stream and read no geometry, leaving empty results.
 using System.IO;
 using devDept.Eyeshot.Entities;
-using devDept.Graphics;
 
 namespace devDept.Eyeshot.Translators
 {
     public abstract class ReadFileAsync
     {
         public Entity[] Entities { get; protected set; } = new Entity[0];
-        public Block[] Blocks { get; protected set; } = new Block[0];
+        public BlockKeyedCollection Blocks { get; } = new BlockKeyedCollection();
         public Layer[] Layers { get; protected set; } = new Layer[0];
         public LineType[] LineTypes { get; protected set; } = new LineType[0];
         public TextStyle[] TextStyles { get; protected set; } = new TextStyle[0];
-        public Material[] Materials { get; protected set; } = new Material[0];
 
         public void DoWork() { }
 
