@@ -30,12 +30,6 @@ namespace devDept.Eyeshot.Control
 
         public class ErrorOccurredEventArgs : EventArgs
         {
-            public ErrorOccurredEventArgs(Exception exception)
-            {
-                Exception = exception;
-            }
-
-            public Exception Exception { get; }
         }
 
         public class SelectionSettings
@@ -145,9 +139,9 @@ namespace devDept.Eyeshot.Control
 
         public void SetView(viewType view, bool animate, bool adjustNearAndFarPlanes) { }
 
-        public void RotateUp(double degrees = 10) { }
+        public void RotateUp(double degrees) { }
 
-        public void RotateLeft(double degrees = 10) { }
+        public void RotateLeft(double degrees) { }
 
         // the view moves by the given number of pixels
         public void PanLeft(int amount) => Pan(amount, 0);
@@ -205,8 +199,6 @@ namespace devDept.Eyeshot.Control
             return new Point3D(Size.Width / 2.0 + (point.X - c.Target.X) * c.ZoomFactor, Size.Height / 2.0 + (point.Y - c.Target.Y) * c.ZoomFactor, 0);
         }
 
-        public Point3D WorldToScreen(double x, double y, double z) => WorldToScreen(new Point3D(x, y, z));
-
         public System.Windows.Point GetMousePosition(MouseEventArgs e) => e.GetPosition(this);
 
         // nothing is drawn, so nothing lies under the cursor
@@ -219,8 +211,6 @@ namespace devDept.Eyeshot.Control
         public System.Drawing.Bitmap RenderToBitmap(System.Drawing.Size size) => new System.Drawing.Bitmap(size.Width, size.Height);
 
         public void DrawText(int x, int y, string text, System.Drawing.Font font, System.Drawing.Color color, System.Drawing.ContentAlignment alignment) { }
-
-        public void DrawText(int x, int y, string text, System.Drawing.Font font, System.Drawing.Color color, System.Drawing.Color backColor, System.Drawing.ContentAlignment alignment) { }
 
         public void StartAnimation(int interval = 1)
         {

@@ -76,8 +76,6 @@ namespace devDept.Eyeshot.Entities
 
         public virtual void Regen(double chordalErr) { }
 
-        public virtual void Regen(RegenParams data) { }
-
         public virtual void Dispose() { }
 
         public virtual object Clone()

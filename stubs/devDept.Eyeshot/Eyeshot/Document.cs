@@ -57,11 +57,6 @@ namespace devDept.Eyeshot
             Name = name;
         }
 
-        public Layer(string name, Color color) : this(name)
-        {
-            Color = color;
-        }
-
         public string Name { get; set; }
         public Color Color { get; set; } = Color.Black;
         public bool Visible { get; set; } = true;
@@ -84,12 +79,6 @@ namespace devDept.Eyeshot
         {
             var layer = new Layer(name);
             TryAdd(layer);
-            return this[name];
-        }
-
-        public Layer Add(string name, Color color)
-        {
-            TryAdd(new Layer(name, color));
             return this[name];
         }
 

@@ -16,13 +16,6 @@ namespace devDept.Eyeshot
             Add(entity);
         }
 
-        public void Add(Entity entity, System.Drawing.Color color)
-        {
-            entity.Color = color;
-            entity.ColorMethod = colorMethodType.byEntity;
-            Add(entity);
-        }
-
         public void AddRange(IEnumerable<Entity> entities, string layerName)
         {
             foreach (var e in entities) Add(e, layerName);
@@ -49,13 +42,6 @@ namespace devDept.Eyeshot
         public void Rotate(double angleInRadians, Vector3D axis, Point3D center)
         {
             ForEach(e => e.Rotate(angleInRadians, axis, center));
-        }
-
-        public void Rotate(double angleInRadians, Vector3D axis) => Rotate(angleInRadians, axis, Point3D.Origin);
-
-        public void TransformBy(Transformation transformation)
-        {
-            ForEach(e => e.TransformBy(transformation));
         }
 
         public void Regen() { }

@@ -27,12 +27,6 @@ namespace devDept.Eyeshot
 
     public class RegenParams
     {
-        public RegenParams(double chordalError)
-        {
-            ChordalError = chordalError;
-        }
-
-        public double ChordalError { get; }
     }
 
     public class SelectedItem
