@@ -18,7 +18,7 @@ namespace devDept.Geometry
 
         public double DistanceTo(Point2D other) => Distance(this, other);
 
-        public static double Distance(Point2D a, Point2D b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+        internal static double Distance(Point2D a, Point2D b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
 
         public virtual object Clone() => new Point2D(X, Y);
 

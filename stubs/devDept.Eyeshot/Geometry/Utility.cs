@@ -1,4 +1,4 @@
-// Stand-in for Eyeshot's devDept.Geometry.Utility: the real unit conversion, angle, orientation, convex hull and curve-joining functions the project calls.
+// Stand-in for Eyeshot's devDept.Geometry.Utility: the real unit conversion, orientation, convex hull and curve-joining functions the project calls.
 using devDept.Eyeshot.Entities;
 
 namespace devDept.Geometry
@@ -18,10 +18,6 @@ namespace devDept.Geometry
 
         // factor that turns a length in 'from' units into 'to' units
         public static double GetLinearUnitsConversionFactor(linearUnitsType from, linearUnitsType to) => Millimeters(from) / Millimeters(to);
-
-        public static double DegToRad(double degrees) => degrees * Math.PI / 180;
-
-        public static double RadToDeg(double radians) => radians * 180 / Math.PI;
 
         public static bool IsOrientedClockwise(IList<Point3D> points) => CurveMath.IsClockwise(points);
 

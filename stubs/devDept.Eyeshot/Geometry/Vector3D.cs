@@ -46,9 +46,9 @@ namespace devDept.Geometry
 
         public static Vector3D Cross(Vector3D a, Vector3D b) => new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
-        public static double Dot(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+        internal static double Dot(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
-        public static double AngleBetween(Vector3D a, Vector3D b)
+        internal static double AngleBetween(Vector3D a, Vector3D b)
         {
             double l = a.Length * b.Length;
             if (l == 0) return 0;
