@@ -1,7 +1,5 @@
 using Seltevik.Config;
 using Seltevik.Simulation.Components;
-using Seltevik.Simulation.Models;
-using Seltevik.Simulation.Serialization;
 using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;

@@ -1,4 +1,3 @@
-using Seltevik.Core.Tools;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;

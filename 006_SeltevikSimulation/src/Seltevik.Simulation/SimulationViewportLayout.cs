@@ -1,9 +1,5 @@
-using Seltevik.Core.Progress;
-using Seltevik.Core.Tools;
 using Seltevik.Simulation.Components;
 using Seltevik.Simulation.Controller;
-using Seltevik.Simulation.Models;
-using Seltevik.Simulation.Visitor;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;

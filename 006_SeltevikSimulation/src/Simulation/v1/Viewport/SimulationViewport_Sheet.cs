@@ -1,6 +1,5 @@
 using Seltevik.Core.Data.profex;
 using Seltevik.Core.Material;
-using Seltevik.Simulation.Media;
 using Seltevik.Simulation.Sheet.v2;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
