@@ -1,7 +1,18 @@
+using Newtonsoft.Json;
+using Seltevik.Config;
+using Seltevik.Core.Material;
 using Seltevik.Simulation.Controller;
+using Seltevik.Simulation.Util;
 
 namespace Seltevik.Tests;
 
+// the machine config and the value bus are singletons: not beside other tests that load the config
+[CollectionDefinition("Simulation", DisableParallelization = true)]
+public class SimulationCollection
+{
+}
+
+[Collection("Simulation")]
 public class SimulationTests
 {
     private class Consumer : IComponentConsumer
@@ -61,5 +72,77 @@ public class SimulationTests
 
         SimulationController.Instance.UnregisterCosnumer(failing);
         SimulationController.Instance.UnregisterCosnumer(other);
+    }
+
+    [Fact]
+    public void ClampingTableIsSavedAndLoadedAndConversionsAreInverse()
+    {
+        string file = Path.Combine(PathSettings.MachineConfigPath, "clamping_motor.config");
+        try
+        {
+            ClampingMotor.SaveToFile();
+            var table = JsonConvert.DeserializeObject<double[][]>(File.ReadAllText(file));
+            Assert.Equal(new[] { 89.0, 15.0 }, new[] { table[0][0], table[1][0] });
+            ClampingMotor.LoadFromFile();
+
+            foreach (double distance in new[] { 20.0, 60.0, 150.0 })
+            {
+                double angle = ClampingMotor.DistanceToAngle(distance, true);
+                Assert.InRange(angle, 89, 180);
+                Assert.Equal(distance, ClampingMotor.AngleToDistance(angle, true), 6);
+                Assert.Equal(distance, ClampingMotor.AngleToDistance(ClampingMotor.DistanceToAngle(distance, false)), 6);
+            }
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void ClampingGeometryRules()
+    {
+        string file = Path.Combine(PathSettings.MachineConfigPath, "clamping_motor.config");
+        double before = ClampingMotor.DistanceToAngle(60, true);
+        try
+        {
+            // a broken file is logged and the table stays
+            File.WriteAllText(file, "no table");
+            ClampingMotor.LoadFromFile();
+            Assert.Equal(before, ClampingMotor.DistanceToAngle(60, true));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+        Assert.Equal(0, ClampingMotor.DistanceToAngle(-1, true));
+        Assert.Equal(0, ClampingMotor.DistanceToOpeningAngle(-1));
+    }
+
+    [Fact]
+    public void ToolPathsRunFromTheStartToTheTargetAngle()
+    {
+        // BendingBeam writes each path to C:\Temp\*.csv; off Windows that is a file name in the current folder
+        string folder = Directory.CreateTempSubdirectory("seltevik-sim").FullName;
+        string current = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = folder;
+        try
+        {
+            MachineConfigService.Instance.LoadConfigurationFiles(Path.Combine(folder, "machine.config"));
+            var beam = new BendingBeam(new Material("steel 1mm") { Thickness = 1.0 });
+
+            foreach (var path in new[] { beam.CreateToolPath_Lower(false, true, 8), beam.CreateToolPath_Upper(false, true, 8) })
+            {
+                Assert.Equal(-39, path[0].TargetPosition);
+                Assert.Equal(316, path[^1].TargetPosition);
+                for (int i = 1; i < path.Length; i++)
+                    Assert.True(path[i].TargetPosition > path[i - 1].TargetPosition);
+            }
+        }
+        finally
+        {
+            Environment.CurrentDirectory = current;
+            Directory.Delete(folder, true);
+        }
     }
 }
