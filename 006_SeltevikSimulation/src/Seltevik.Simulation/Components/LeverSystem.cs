@@ -4,6 +4,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
+using Circle = devDept.Eyeshot.Entities.Circle;
 
 namespace Seltevik.Simulation.Components
 {
