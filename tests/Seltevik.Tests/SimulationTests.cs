@@ -1,7 +1,10 @@
+using devDept.Eyeshot.Entities;
 using Newtonsoft.Json;
 using Seltevik.Config;
+using Seltevik.Core.Data.profex;
 using Seltevik.Core.Material;
 using Seltevik.Simulation.Controller;
+using Seltevik.Simulation.Sheet.v2;
 using Seltevik.Simulation.Util;
 
 namespace Seltevik.Tests;
@@ -144,5 +147,47 @@ public class SimulationTests
             Environment.CurrentDirectory = current;
             Directory.Delete(folder, true);
         }
+    }
+
+    private static Sheet AngleSheet()
+    {
+        var profile = new Profex { Thickness = 1.0 };
+        profile.Edges.Add(new ProfexEdge(0, 100));
+        profile.Edges.Add(new ProfexEdge(90, 50));
+        return new Sheet(profile, new BendingConfig());
+    }
+
+    private static double Direction(Line l) => Math.Atan2(l.EndPoint.Y - l.StartPoint.Y, l.EndPoint.X - l.StartPoint.X);
+
+    [Fact]
+    public void BendingASheetTurnsTheSectionsAfterTheBend()
+    {
+        var sheet = AngleSheet();
+        sheet.MoveTo(49); // the bend zone of the edge now lies across the bend line x = 0
+
+        sheet.Bend(90);
+
+        var bend = Assert.IsType<SheetBending>(sheet.Sections[1]);
+        Assert.True(bend.IsBent);
+        Assert.Equal(1.5 + 0.5, bend.Radius, 6); // edge radius plus half the thickness
+        var leg = (Line)sheet.Sections[0].Entities[0];
+        Assert.Equal(Math.PI / 2, Direction(leg), 6);
+        Assert.Equal(0, leg.EndPoint.DistanceTo(((ICurve)bend.Entities[0]).EndPoint), 6);
+        var rest = (Line)sheet.Sections[2].Entities[0];
+        Assert.Equal(0, Direction(rest));
+        Assert.Equal(49, rest.EndPoint.X, 6);
+    }
+
+    [Fact]
+    public void SheetBendsOnlyAtTheBendLineAndBendsAgain()
+    {
+        var sheet = AngleSheet();
+        sheet.Bend(90); // no bend zone across the bend line: nothing happens
+        Assert.Equal(0, ((SheetBending)sheet.Sections[1]).CurrentAngleInDegree);
+
+        sheet.MoveTo(49);
+        foreach (double angle in new[] { 9.0, 18.0, 45.0 })
+            sheet.Bend(angle); // the view bends in steps
+        Assert.Equal(Math.PI / 4, Direction((Line)sheet.Sections[0].Entities[0]), 6);
     }
 }

@@ -52,7 +52,7 @@ namespace Seltevik.Simulation.Sheet.v2
 
         public void Bend(double angleInDegree)
         {
-            double r = ProfileHelper.ArcRadius(Length, angleInDegree);
+            double r = ProfileHelper.ArcRadius(Length, angleInDegree, true);
             ICurve ent1 = Entities[0] as ICurve;
             ICurve ent2 = Entities[1] as ICurve;
             var cp1 = ent1.EndPoint as Point3D;
