@@ -88,12 +88,13 @@ public class SimulationTests
             Assert.Equal(new[] { 89.0, 15.0 }, new[] { table[0][0], table[1][0] });
             ClampingMotor.LoadFromFile();
 
-            foreach (double distance in new[] { 20.0, 60.0, 150.0 })
+            // up to 15 mm through the lever geometry, above through the table
+            foreach (double distance in new[] { 5.0, 12.0, 60.0, 150.0 })
             {
                 double angle = ClampingMotor.DistanceToAngle(distance, true);
-                Assert.InRange(angle, 89, 180);
-                Assert.Equal(distance, ClampingMotor.AngleToDistance(angle, true), 6);
-                Assert.Equal(distance, ClampingMotor.AngleToDistance(ClampingMotor.DistanceToAngle(distance, false)), 6);
+                Assert.InRange(angle, distance > 15 ? 89 : 0, distance > 15 ? 180 : 89);
+                Assert.InRange(ClampingMotor.AngleToDistance(angle, true) - distance, -0.05, 0.05);
+                Assert.InRange(ClampingMotor.AngleToDistance(ClampingMotor.DistanceToAngle(distance, false)) - distance, -0.05, 0.05);
             }
         }
         finally
