@@ -1,8 +1,8 @@
-using System.Reflection;
-using System.Reflection.Emit;
 using Seltevik.Core.Data;
 using Seltevik.Online;
 using Seltevik.Online.Models;
+using Seltevik.PLC.Data;
+using Seltevik.PLC.DataService;
 using SeltevikCloud;
 
 namespace Seltevik.Tests;
@@ -11,11 +11,6 @@ namespace Seltevik.Tests;
 // stand-in cloud on a free port, points the settings at it, gives Default a fresh service and shuts it down.
 public class OnlineTests : IAsyncLifetime
 {
-    // The service uploads only backups whose type is named "Seltevik.PLC.DataService.PlcBackupData" or
-    // "Seltevik.App.Core.HmiBackupData". Neither real class is built yet and one declared here would collide
-    // with it later, so the test makes a ModelBase subclass of that name at run time, in an assembly of its own.
-    private static readonly Type BackupType = MakeBackupType();
-
     private CloudServer server = new CloudServer("machine", "secret", "seltevik");
 
     public Task InitializeAsync()
@@ -50,12 +45,12 @@ public class OnlineTests : IAsyncLifetime
     {
         StartService("secret");
         OnlineService.Default.Identify(Machine("Alpha"));
-        OnlineService.Default.SendRequiredMessage(Backup("config A"));
-        OnlineService.Default.SendRequiredMessage(Backup("config A"));
-        OnlineService.Default.SendRequiredMessage(Backup("config B"));
+        OnlineService.Default.SendRequiredMessage(Backup(1));
+        OnlineService.Default.SendRequiredMessage(Backup(1));
+        OnlineService.Default.SendRequiredMessage(Backup(2));
         WaitFor(() => server.Documents.Length == 2);
 
-        Assert.Equal(new[] { "config A", "config B" }, server.Documents.Select(d => (string)d["Data"]));
+        Assert.Equal(new[] { 1, 2 }, server.Documents.Select(d => (int)d["Statistic"]["ProcessStart"]));
         Assert.All(server.Documents, d => Assert.Equal("PlcBackupData", (string)d["Table"]));
     }
 
@@ -64,7 +59,7 @@ public class OnlineTests : IAsyncLifetime
     {
         StartService("secret");
         OnlineService.Default.Identify(Machine("Alpha"));
-        OnlineService.Default.SendRequiredMessage(Backup("config A"));
+        OnlineService.Default.SendRequiredMessage(Backup(1));
         OnlineService.Default.SendTimeSeriesObjectIfChanged("statistic", new { Bends = 10 });
         OnlineService.Default.SendTimeSeriesObjectIfChanged("statistic", new { Bends = 10 });
         OnlineService.Default.SendTimeSeriesObjectIfChanged("statistic", new { Bends = 11 });
@@ -81,7 +76,7 @@ public class OnlineTests : IAsyncLifetime
     {
         StartService("wrong");
         OnlineService.Default.Identify(Machine("Alpha"));
-        OnlineService.Default.SendRequiredMessage(Backup("config A"));
+        OnlineService.Default.SendRequiredMessage(Backup(1));
         OnlineService.Default.SendTimeSeriesObjectIfChanged("statistic", new { Bends = 10 });
         WaitFor(() => server.Requests.Length == 1);
         Thread.Sleep(2500); // two ticks of the service loop
@@ -109,20 +104,9 @@ public class OnlineTests : IAsyncLifetime
         return new MachineModel { Serial = "SN-4711", Customer = customer, Variant = "V2", PlcVersion = "3.1", SafetyCRC = "0x1234", LastLogon = DateTime.Now };
     }
 
-    private static ModelBase Backup(string data)
+    private static ModelBase Backup(int processStart)
     {
-        var backup = (ModelBase)Activator.CreateInstance(BackupType);
-        backup.Serial = "SN-4711";
-        BackupType.GetField("Data").SetValue(backup, data);
-        return backup;
-    }
-
-    private static Type MakeBackupType()
-    {
-        var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("OnlineTestBackup"), AssemblyBuilderAccess.Run).DefineDynamicModule("OnlineTestBackup");
-        var type = module.DefineType("Seltevik.PLC.DataService.PlcBackupData", TypeAttributes.Public, typeof(ModelBase));
-        type.DefineField("Data", typeof(string), FieldAttributes.Public);
-        return type.CreateType();
+        return new PlcBackupData { Serial = "SN-4711", Statistic = new StatisticData { ProcessStart = processStart } };
     }
 
     private static void WaitFor(Func<bool> condition)
