@@ -1,5 +1,4 @@
 using Seltevik.App.Core;
-using Seltevik.App.Localization.Localizations;
 using Seltevik.App.Views.Dialogs;
 using Seltevik.Config;
 using Seltevik.PLC;

@@ -93,13 +93,13 @@ public class StartupSettingsViewModel : BaseViewModel
     }
     public bool IsOD_Settings
     {
-        get => MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning == DimReference.OD;
+        get => MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning == DimReference.Outer;
         set
         {
             if (IsOD_Settings == value) return;
             var oldValue = this.IsOD_Settings;
-            if (value) MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.OD;
-            else MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.ID;
+            if (value) MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.Outer;
+            else MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.Inner;
             var newValue = this.IsOD_Settings;
             RaisePropertyChanged(nameof(IsOD_Settings), oldValue, newValue);
         }
@@ -107,13 +107,13 @@ public class StartupSettingsViewModel : BaseViewModel
 
     public bool IsID_Settings
     {
-        get => MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning == DimReference.ID;
+        get => MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning == DimReference.Inner;
         set
         {
             if (IsID_Settings == value) return;
             var oldValue = this.IsID_Settings;
-            if (value) MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.ID;
-            else MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.OD;
+            if (value) MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.Inner;
+            else MachineConfigService.Instance.ConfigData.AppConfig.DefaultDimensioning = DimReference.Outer;
             var newValue = this.IsID_Settings;
             RaisePropertyChanged(nameof(IsID_Settings), oldValue, newValue);
         }

@@ -5,7 +5,6 @@ using Seltevik.Config;
 using Seltevik.Config.DataItems;
 using Seltevik.Config.Tools;
 using Seltevik.App.Core;
-using Seltevik.App.Notifications.Wpf;
 using Seltevik.App.Services;
 using Seltevik.App.Views.Dialogs;
 using System.Collections.ObjectModel;

@@ -6,7 +6,6 @@ using Seltevik.App.Core;
 using Seltevik.App.Services;
 using Seltevik.App.ViewModels.Dialogs;
 using Seltevik.App.Views.Dialogs;
-using Seltevik.App.Views.Settings;
 using Seltevik.PLC;
 using Seltevik.PLC.Data.Diagnostic;
 using GalaSoft.MvvmLight.Command;

@@ -1,6 +1,5 @@
 using System.Windows;
 using Seltevik.App.Core;
-using Seltevik.App.Models;
 using Seltevik.Config;
 using Seltevik.PLC;
 using GalaSoft.MvvmLight.Command;

@@ -1,5 +1,4 @@
 using Seltevik.App.Core;
-using Seltevik.App.Localization.Localizations;
 using Seltevik.Config;
 using Seltevik.PLC;
 using Seltevik.PLC.Data;
