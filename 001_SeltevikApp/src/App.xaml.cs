@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -134,7 +135,7 @@ namespace Seltevik.App
             FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
 
             Startup += App_OnStartup;
-            Properties.Settings.Default.PropertyChanged += ApplicationSettingChanged;
+            Seltevik.App.Properties.Settings.Default.PropertyChanged += ApplicationSettingChanged;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             inchFactor = Utility.GetLinearUnitsConversionFactor(linearUnitsType.Millimeters, linearUnitsType.Inches);
@@ -219,6 +220,16 @@ namespace Seltevik.App
             return processes.Length > 1;
         }
 
+        [DllImport("shcore.dll")]
+        private static extern int SetProcessDpiAwareness(int value);
+
+        // PROCESS_DPI_UNAWARE: Windows scales the whole window instead of WPF
+        public static void SetDpiUnaware()
+        {
+            SetProcessDpiAwareness(0);
+            IsDpiUnaware = true;
+        }
+
         private static double GetDpi()
         {
             var dpiXProperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
@@ -263,8 +274,8 @@ namespace Seltevik.App
 
             var propertyType = binding.DataItem.GetType().GetProperty(binding.ParentBinding.Path.Path)?.PropertyType;
             var keyboardType = propertyType == typeof(double)
-                ? VirtualKeyboard.VirtualKeyboardType.Numeric
-                : VirtualKeyboard.VirtualKeyboardType.Standard;
+                ? VirtualKeyboard.VirtualKeyboardType.NumPad
+                : VirtualKeyboard.VirtualKeyboardType.AlphaNumeric;
 
             try
             {
@@ -427,8 +438,8 @@ namespace Seltevik.App
             draftingView.ViewModel.SimulationModel = draftingView.Model1;
             draftingView.ViewModel.DraftingModel = draftingView.ViewportLayout;
             draftingView.ViewModel.DraftingModel.ViewModel = draftingView.ViewModel;
-            DraftingFunction.Model = draftingView.ViewportLayout;
-            DraftingFunction.ViewModel = draftingView.ViewModel;
+            Drafting.DraftingFunction.Model = draftingView.ViewportLayout;
+            Drafting.DraftingFunction.ViewModel = draftingView.ViewModel;
             draftingView.Update();
             viewModel.OnEnterView();
 
@@ -491,7 +502,7 @@ namespace Seltevik.App
 
         private static void ApplicationSettingChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            Properties.Settings.Default.Save();
+            Seltevik.App.Properties.Settings.Default.Save();
         }
 
         private void Splash_LoadingFinished(object sender, EventArgs e)

@@ -1,5 +1,4 @@
 using Seltevik.App.Messages;
-using Seltevik.Core.Control;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -10,8 +9,6 @@ using Seltevik.App.ViewModels.Controls;
 using System.Windows.Controls;
 using Seltevik.Core.Util;
 using Serilog;
-using Seltevik.Core.Model;
-using Seltevik.Online.Api;
 
 
 
@@ -129,6 +126,22 @@ namespace Seltevik.App.Core
         {
             this.RaisePropertyChanged(propertyName);
             Broadcast(oldValue, newValue, propertyName);
+        }
+
+        protected void RaisePropertyChanged(string propertyName, Action action)
+        {
+            action();
+            RaisePropertyChanged(propertyName);
+        }
+
+        protected void RaisePropertyChanged<T>(string propertyName, ref T field, T newValue)
+        {
+            Set(ref field, newValue, propertyName);
+        }
+
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> propertyExpression, ref T field, T newValue)
+        {
+            Set(ref field, newValue, ((MemberExpression)propertyExpression.Body).Member.Name);
         }
         
         

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Net;
 
 using Microsoft.AspNetCore.Authentication.Certificate;
