@@ -4,17 +4,14 @@ using System.Linq;
 using System.Windows;
 using Seltevik.App;
 using Seltevik.Config;
-using Seltevik.Core.BendProfile;
-using Seltevik.Core.DXF;
 using Seltevik.Core.Material;
-using Seltevik.Core.UI;
 using Seltevik.Core.Util;
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
 using Seltevik.Simulation.Util;
 using MathNet.Numerics.Interpolation;
 using Serilog;
-using static Seltevik.Config.Config;
+using Seltevik.Config.Config;
 
 namespace Seltevik.App.Core
 {
@@ -1422,7 +1419,7 @@ namespace Seltevik.App.Core
 
         private void CamIn(int pos, double toolRadius, double thickness, bool isBlocking = true)
         {
-            var cmd = new CommandHMITable(pos, toolRadius, thickness, 1.5, BendPathType.Standard);
+            Command cmd = new CommandHMITable(pos, toolRadius, thickness, 1.5, BendPathType.Standard);
             cmd.IsBlocking = true;
             Commands.Add(cmd);
 
@@ -1624,7 +1621,7 @@ namespace Seltevik.App.Core
             Commands.Add(new CommandGripperDecOffset(width));
             Commands.Add(new CommandDecCounter(1));
 
-            Commands.Add(new CommandJumpNeq(1, 0, step+1));
+            Commands.Add(new CommandJumpNeq(1, 0, (short)(step+1)));
         }
 
         #endregion
