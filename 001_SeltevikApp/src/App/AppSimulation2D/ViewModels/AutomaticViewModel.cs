@@ -29,7 +29,7 @@ namespace Seltevik.App.ViewModels
     /// <summary>
     /// UI Interaction code behind AutomaticView
     /// </summary>
-    public class AutomaticViewModel : BaseViewModel
+    public partial class AutomaticViewModel : BaseViewModel
     {
         /* ReSharper disable InconsistentNaming */
         private Serilog.ILogger logger = Log.ForContext<AutomaticViewModel>();
@@ -449,7 +449,7 @@ namespace Seltevik.App.ViewModels
             if (DetailsVisible == DataGridRowDetailsVisibilityMode.VisibleWhenSelected)
                 DetailsVisible = DataGridRowDetailsVisibilityMode.Collapsed;
             else
-                DetailsVisible = SelectedCommandStep != null && (SelectedCommandStep.IsBendStep || SelectedCommandStep.StepType == StepType.Sheet)
+                DetailsVisible = SelectedCommandStep != null && (SelectedCommandStep.IsBendStep || SelectedCommandStep.StepType == CommandStepType.Move)
                     ? DataGridRowDetailsVisibilityMode.VisibleWhenSelected
                     : DataGridRowDetailsVisibilityMode.Collapsed;
         }
@@ -541,14 +541,14 @@ namespace Seltevik.App.ViewModels
                     return null;
             }
 
-            if (SelectedCommandStep.StepType == StepType.Sheet || SelectedCommandStep.IsFlipOrRotate)
+            if (SelectedCommandStep.StepType == CommandStepType.Move || SelectedCommandStep.IsFlipOrRotate)
                 return SelectedCommandStep;
 
             int iterator = 0;
             CommandStep result = null;
             while (iterator < Profile.BendSetup.CommandSteps.Count && Profile.BendSetup.CommandSteps[iterator] != SelectedCommandStep)
             {
-                if (Profile.BendSetup.CommandSteps[iterator].StepType == StepType.Sheet || Profile.BendSetup.CommandSteps[iterator].IsFlipOrRotate)
+                if (Profile.BendSetup.CommandSteps[iterator].StepType == CommandStepType.Move || Profile.BendSetup.CommandSteps[iterator].IsFlipOrRotate)
                     result = Profile.BendSetup.CommandSteps[iterator];
                 iterator++;
             }

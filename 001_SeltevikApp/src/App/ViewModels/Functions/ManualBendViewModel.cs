@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Threading;
 using Seltevik.App.Core;
-using Seltevik.App.DataStorageManagement;
 using Seltevik.App.Messages;
 using Seltevik.Config;
 using Seltevik.Core.Material;

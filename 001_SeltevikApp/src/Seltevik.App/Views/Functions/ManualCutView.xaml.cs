@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Seltevik.App.Views.Functions
+{
+    public partial class ManualCutView : UserControl
+    {
+        public ManualCutView()
+        {
+            InitializeComponent();
+        }
+    }
+}
