@@ -190,10 +190,14 @@ public class ExecuteProfileService
                 case CommandStepType.RadiusBend:
                     if (!isTaken)
                         factory.TakeSheet2(step.Value, true, step.Value);
-                    else if (setup.IsUseGripper)
-                        factory.MoveGripper(step.Value, BendDirection.Unknown, step.H2);
                     else
-                        factory.MoveGripperBackgauge(step.Value, step.H2);
+                    {
+                        factory.ParkBendingBeams(false);
+                        if (setup.IsUseGripper)
+                            factory.MoveGripper(step.Value, BendDirection.Unknown, step.H2);
+                        else
+                            factory.MoveGripperBackgauge(step.Value, step.H2);
+                    }
                     isTaken = true;
                     if (step.StepType == CommandStepType.RadiusBend)
                         factory.Commands.Add(new CommandGripperEmboss(step.I1, step.Length, step.H3, step.Correction, 0, step.I2, factory.GripperSpeedForward, step.H4));

@@ -12,7 +12,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Serilog;
 using System;
 using System.Threading.Tasks;
-using Seltevik.App.ViewModels.Tools;
 
 namespace Seltevik.App.ViewModels.Dialogs;
 

@@ -1,5 +1,4 @@
 using System;
-using Seltevik.App.Controls;
 using Seltevik.App.Core;
 using Seltevik.App.ViewModels.Controls;
 using Seltevik.Online;

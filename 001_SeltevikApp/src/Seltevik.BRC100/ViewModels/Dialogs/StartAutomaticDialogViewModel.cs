@@ -1,5 +1,4 @@
 using Seltevik.App.Core;
-using Seltevik.App.Properties.Langs;
 using Seltevik.App.Services;
 using Seltevik.Config;
 using Seltevik.PLC;

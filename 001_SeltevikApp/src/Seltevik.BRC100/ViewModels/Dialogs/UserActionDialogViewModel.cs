@@ -1,5 +1,4 @@
 using Seltevik.App.Core;
-using Seltevik.App.Properties.Langs;
 using Seltevik.PLC;
 using Seltevik.PLC.Data;
 using GalaSoft.MvvmLight;

@@ -1,8 +1,6 @@
 using System.Windows.Controls;
-using Microsoft.Extensions.DependencyInjection;
 using Seltevik.App.Core;
 using Seltevik.App.ViewModels;
-using Seltevik.App.StateMachine;
 using Seltevik.Localization.Properties;
 using Seltevik.PLC;
 using Seltevik.Core;
@@ -12,7 +10,6 @@ using devDept.Eyeshot.Entities;
 using GalaSoft.MvvmLight.Messaging;
 using Seltevik.App.Messages;
 using Seltevik.App;
-using Seltevik.App.Extensions;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 
