@@ -38,7 +38,7 @@ using Seltevik.Resources.Icon;
 
 namespace Seltevik.App.Drafting
 {
-    public class DraftingShape : DraftingState
+    public partial class DraftingShape : DraftingState
     {
 
         protected Point3D currentPointerPosition = null;

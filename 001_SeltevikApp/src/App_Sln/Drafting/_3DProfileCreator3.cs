@@ -86,7 +86,7 @@ namespace Seltevik.App.Drafting
                     var arcRad = MathUtil.Deg2Rad(ExecProfile.Sequence[i + 1].Angle);
                     curveOffset = (retractArc - DataThickness / 2) * Math.Abs(arcRad);
 
-                    if (ExecProfile.DimReference == DimReference.INNER)
+                    if (ExecProfile.DimReference == DimReference.Inner)
                         calcWidth = ProfileHelper.GetLineOffset(MathUtil.Deg2Rad(ExecProfile.Sequence[i + 1].Angle), retractArc - DataThickness, false);
                     else
                         calcWidth = ProfileHelper.GetLineOffset(MathUtil.Deg2Rad(ExecProfile.Sequence[i + 1].Angle), retractArc, false);

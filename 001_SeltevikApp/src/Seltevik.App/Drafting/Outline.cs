@@ -170,6 +170,7 @@ namespace Seltevik.App.Drafting
             BendLine barline1 = new BendLine(0, 0, dis, 0);
             barline1.Rotate(lastAngle, devDept.Geometry.Vector3D.AxisZ, new devDept.Geometry.Point3D(0, 0));
             barline1.Translate(lastLine[0].EndPoint.X, lastLine[0].EndPoint.Y, 0);
+            barline1.ID = id;
 
             BendLine barline2 = getParalellLine(barline1);
 
@@ -462,7 +463,7 @@ namespace Seltevik.App.Drafting
         {
             double[] radius = ReadBendRadius(angleInDegree, arcType);
 
-            if (Profile.DimReference == Seltevik.Core.Data.DimReference.OT)
+            if (Profile.DimReference == Seltevik.Core.Data.DimReference.Inner)
                 return ProfileHelper.GetLineOffset(MathUtil.Deg2Rad(angleInDegree), Math.Min(radius[0], radius[1]), false);
 
             else

@@ -92,7 +92,7 @@ public class PdfService
             tabelData[4, 0] = "Zuschnittgröße";
             tabelData[4, 1] = p.DisplayFlatSheetSize.ToString("0.00") + "m²";
             tabelData[5, 0] = "Gewicht";
-            tabelData[5, 1] = p.GetMass().ToString("0.00") + "kg";
+            tabelData[5, 1] = p.Mass.ToString("0.00") + "kg";
             tabelData[6, 0] = "";
             tabelData[6, 1] = "";
             tabelData[7, 0] = "Zusammenstecken";

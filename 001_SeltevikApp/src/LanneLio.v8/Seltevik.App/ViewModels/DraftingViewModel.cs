@@ -1090,7 +1090,7 @@ namespace Seltevik.App.ViewModels
 
         public bool IsOD
         {
-            get => Profile.DimReference == DimReference.OD;
+            get => Profile.DimReference == DimReference.Outer;
             set
             {
                 if (IsOD == value)
@@ -1099,7 +1099,7 @@ namespace Seltevik.App.ViewModels
                 var oldValue = IsOD;
                 if (value)
                 {
-                    Profile.DimReference = DimReference.OD;
+                    Profile.DimReference = DimReference.Outer;
                     DraftingModel?.OnLeaveDrawing();
                 }
                 RaisePropertyChanged(nameof(IsOD), oldValue, IsOD);
@@ -1108,7 +1108,7 @@ namespace Seltevik.App.ViewModels
 
         public bool IsID
         {
-            get => Profile.DimReference == DimReference.ID;
+            get => Profile.DimReference == DimReference.Inner;
             set
             {
                 if (IsID == value)
@@ -1117,7 +1117,7 @@ namespace Seltevik.App.ViewModels
                 var oldValue = IsID;
                 if (value)
                 {
-                    Profile.DimReference = DimReference.ID;
+                    Profile.DimReference = DimReference.Inner;
                     DraftingModel?.OnLeaveDrawing();
                 }
                 RaisePropertyChanged(nameof(IsID), oldValue, IsID);
