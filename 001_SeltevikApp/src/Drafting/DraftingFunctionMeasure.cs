@@ -4,6 +4,7 @@ using devDept.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Point = System.Drawing.Point;
 
 namespace Seltevik.App.Drafting
 {

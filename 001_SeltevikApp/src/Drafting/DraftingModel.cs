@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using Seltevik.App.Core;
 using Seltevik.App.Core.Properties;
-using Seltevik.App.Dashboard;
 using Seltevik.App.ProfileServices;
 using Seltevik.App.ViewModels;
 using Seltevik.Config;

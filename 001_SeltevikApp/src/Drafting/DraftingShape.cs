@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Seltevik.Application.Mvvm;
 using Seltevik.Config;
-using Seltevik.Config.Slots;
 using GalaSoft.MvvmLight;
 using Microsoft.Win32;
 using Serilog;
-using Seltevik.Core.PLC;
-using Seltevik.Renderer;
 using Seltevik.Core.Util;
 using Seltevik.Simulation;
-using Seltevik.Resources;
-using Seltevik.Core.Config;
 using Seltevik.Core;
 using System.Security.Cryptography;
 
@@ -25,16 +19,10 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
 using devDept.Graphics;
 
-using Seltevik.UI.Controller;
 using Seltevik.PLC;
 using Seltevik.Localization;
 using System.Windows.Controls;
-using Seltevik.PLC.AbstractModel;
-using Seltevik.PLC.AbstractModel.Tag;
-using Seltevik.PLC.Events;
-using Seltevik.App.ViewModels.View;
-using Seltevik.Simulation.Model;
-using Seltevik.Resources.Icon;
+using Point = System.Drawing.Point;
 
 namespace Seltevik.App.Drafting
 {

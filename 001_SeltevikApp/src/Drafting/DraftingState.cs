@@ -2,6 +2,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using System.Drawing;
+using Point = System.Drawing.Point;
 
 namespace Seltevik.App.Drafting
 {

@@ -8,6 +8,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Material = Seltevik.Core.Material.Material;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace Seltevik.App.Drafting
 {

@@ -11,6 +11,7 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using Point = System.Windows.Point;
+using Region = devDept.Eyeshot.Entities.Region;
 
 namespace Seltevik.App.Drafting
 {

@@ -1,8 +1,6 @@
 using Seltevik.App.Messages;
-using Seltevik.App.Orders;
 using Seltevik.Config;
 using Seltevik.Localization;
-using Seltevik.Resources;
 using Seltevik.Simulation;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;

@@ -6,11 +6,9 @@ using Seltevik.Core.Util;
 using Seltevik.Core.Data;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using Microsoft.AspNetCore.Mvc.Controllers;
 using System.Media;
 using System.Windows.Media;
 using Microsoft.VisualBasic;
-using MathNet.Numerics.Statistics.Mcmc;
 using Seltevik.Localization;
 using System.Data.Common;
 

@@ -2,9 +2,7 @@ using System;
 using Seltevik.App.Core;
 using Seltevik.App.ViewModels;
 using Seltevik.Simulation.Sheet;
-using Seltevik.Simulation.Object3D;
 using devDept.Geometry;
-using Seltevik.App.Core.Tools;
 
 namespace Seltevik.App.Drafting
 {

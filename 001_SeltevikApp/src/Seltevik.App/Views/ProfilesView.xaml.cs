@@ -11,7 +11,6 @@ using Seltevik.App.ProfileServices;
 using Seltevik.App.ViewModels;
 using Seltevik.App.Core;
 using Seltevik.App.Views.Dialogs;
-using Seltevik.App.Resources;
 using QRCoder;
 using System.Windows.Threading;
 

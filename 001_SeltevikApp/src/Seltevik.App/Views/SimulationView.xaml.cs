@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Geometry = devDept.Geometry;
 using Seltevik.App.Core;
-using Seltevik.App.Resources;
 using Seltevik.App.Views.Dialogs;
 
 namespace Seltevik.App.Views

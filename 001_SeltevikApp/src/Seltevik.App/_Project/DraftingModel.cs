@@ -1,13 +1,5 @@
-using Seltevik.App.BendSetupView;
 using Seltevik.App.Core;
-using Seltevik.App.Demos;
-using Seltevik.App.Drafting.Control.Wpf;
-using Seltevik.App.Layout.UserControls;
-using Seltevik.App.Localization;
-using Seltevik.App.Navigation;
-using Seltevik.App.Printing;
 using Seltevik.App.ViewModels;
-using Seltevik.App.Windows;
 using Seltevik.Core.Util;
 using Seltevik.Localization;
 using devDept.Eyeshot;

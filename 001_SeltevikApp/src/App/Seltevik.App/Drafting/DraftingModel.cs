@@ -1,5 +1,4 @@
 using Seltevik.App.Core;
-using Seltevik.App.Converter;
 using Seltevik.App.ViewModels;
 using Seltevik.Online;
 using Seltevik.PLC;

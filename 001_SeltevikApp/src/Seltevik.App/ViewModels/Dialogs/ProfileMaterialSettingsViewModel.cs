@@ -1,15 +1,11 @@
 using System;
 using System.Windows;
-using Seltevik.App.Controls;
 using Seltevik.App.Core;
-using Seltevik.App.Language.Resources;
 using Seltevik.App.Messages;
-using Seltevik.App.Utility;
 using Seltevik.App.ViewModels.Controls;
 using Seltevik.Config;
 using Seltevik.Core.Material;
 using Seltevik.Localization;
-using Seltevik.Localization.Converter;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Controls;
 using Seltevik.App.VirtualKeyboard;

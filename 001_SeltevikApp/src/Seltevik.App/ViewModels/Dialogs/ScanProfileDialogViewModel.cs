@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using Seltevik.App.Core;
-using Seltevik.App.Language.Resources;
 using Seltevik.App.ProfileServices;
-using Seltevik.App.Utility;
 using Seltevik.App.ViewModels.Controls;
 using Seltevik.Localization;
 using GalaSoft.MvvmLight.Command;

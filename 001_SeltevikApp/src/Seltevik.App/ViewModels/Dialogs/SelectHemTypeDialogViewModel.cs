@@ -2,12 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Seltevik.App.Core;
-using Seltevik.App.Language.Resources;
 using Seltevik.App.Messages;
 using Seltevik.App.VirtualKeyboard;
 using Seltevik.App.ViewModels.Controls;
 using Seltevik.Localization;
-using Seltevik.Localization.Converter;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 
