@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Seltevik.Core;
-using Seltevik.Core.Configs;
 using Seltevik.Core.Data;
 using Seltevik.Core.Material;
 using Seltevik.Core.Util;
 using Seltevik.App.Services;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Ioc;
-using Seltevik.App.PageItem.Utility;
-using Seltevik.App.Services.Converters;
-using Seltevik.App.ViewModel;
 using Seltevik.Config;
 using Seltevik.Core.Data.profex;
 using Seltevik.Localization;
@@ -27,9 +23,7 @@ using Seltevik.PLC;
 using Seltevik.Simulation;
 using Path = System.IO.Path;
 using System.Globalization;
-using Seltevik.Core.Models;
 using Newtonsoft.Json.Linq;
-using Seltevik.Core.Services;
 using Seltevik.App.Core.Variants;
 
 namespace Seltevik.App.Core
@@ -139,7 +133,7 @@ namespace Seltevik.App.Core
         private bool _changeInsideOut = false;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private DimReference _dimReference = DimReference.Inside;
+        private DimReference _dimReference = DimReference.Inner;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string _currentVariant = string.Empty;

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using Seltevik.App.ProfileServices;
 using Seltevik.Config;
-using Seltevik.Config.AppConfigurations;
 using Seltevik.Core.Material;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -6,7 +6,7 @@ using System.Xml;
 
 namespace Seltevik.Core.Data.profex
 {
-    public class Profex
+    public partial class Profex
     {
         public string Name { get; set; } = string.Empty;
         public List<ProfexEdge> Edges { get; set; }
