@@ -52,6 +52,12 @@ namespace Seltevik.App.Core
         private void CheckToolRadius(BendCheekPosition pos, BendPathType pathType, double toolRadius, bool force = false, double startPosition = 0)
         {
             int beam = (int)pos;
+            if (selectedPath[beam] == null && (pos == BendCheekPosition.Lower ? lowerBeamUsed : upperBeamUsed))
+            {
+                // the beam bends on the standard path of the tool it was cammed in with
+                selectedPath[beam] = BendPathType.Standard;
+                selectedToolRadius[beam] = pos == BendCheekPosition.Lower ? lowerToolRadius : upperToolRadius;
+            }
             if (!force && selectedPath[beam] == pathType && selectedToolRadius[beam] == toolRadius)
                 return;
 
