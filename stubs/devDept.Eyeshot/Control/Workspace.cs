@@ -107,7 +107,7 @@ namespace devDept.Eyeshot.Control
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
         public event EventHandler<ErrorOccurredEventArgs> ErrorOccurred;
 
-        public static void InitializeViewports() { }
+        public void InitializeViewports() { }
 
         public void CreateControl()
         {

@@ -8,7 +8,7 @@ namespace devDept.Eyeshot.Translators
     public abstract class ReadFileAsync
     {
         public Entity[] Entities { get; protected set; } = new Entity[0];
-        public Block[] Blocks { get; protected set; } = new Block[0];
+        public BlockKeyedCollection Blocks { get; protected set; } = new BlockKeyedCollection();
         public Layer[] Layers { get; protected set; } = new Layer[0];
         public LineType[] LineTypes { get; protected set; } = new LineType[0];
         public TextStyle[] TextStyles { get; protected set; } = new TextStyle[0];
