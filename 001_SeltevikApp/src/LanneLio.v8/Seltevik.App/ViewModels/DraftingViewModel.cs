@@ -11,19 +11,16 @@ using System.Windows.Media;
 using Seltevik.App.Core;
 using Seltevik.App.Drafting;
 using Seltevik.App.Messages;
-using Seltevik.App.Models;
 using Seltevik.App.ProfileServices;
 using Seltevik.App.Services;
 using Seltevik.App.ViewModels.Dialogs;
 using Seltevik.App.Views;
 using Seltevik.App.Views.Dialogs;
 using Seltevik.Config;
-using Seltevik.Config.ConfigData;
 using Seltevik.Core.Data;
 using Seltevik.Core.Material;
 using Seltevik.Localization;
 using Seltevik.Simulation;
-using Seltevik.Simulation.Script;
 using devDept.Eyeshot;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -1090,7 +1087,7 @@ namespace Seltevik.App.ViewModels
 
         public bool IsOD
         {
-            get => Profile.DimReference == DimReference.OD;
+            get => Profile.DimReference == DimReference.Outer;
             set
             {
                 if (IsOD == value)
@@ -1099,7 +1096,7 @@ namespace Seltevik.App.ViewModels
                 var oldValue = IsOD;
                 if (value)
                 {
-                    Profile.DimReference = DimReference.OD;
+                    Profile.DimReference = DimReference.Outer;
                     DraftingModel?.OnLeaveDrawing();
                 }
                 RaisePropertyChanged(nameof(IsOD), oldValue, IsOD);
@@ -1108,7 +1105,7 @@ namespace Seltevik.App.ViewModels
 
         public bool IsID
         {
-            get => Profile.DimReference == DimReference.ID;
+            get => Profile.DimReference == DimReference.Inner;
             set
             {
                 if (IsID == value)
@@ -1117,7 +1114,7 @@ namespace Seltevik.App.ViewModels
                 var oldValue = IsID;
                 if (value)
                 {
-                    Profile.DimReference = DimReference.ID;
+                    Profile.DimReference = DimReference.Inner;
                     DraftingModel?.OnLeaveDrawing();
                 }
                 RaisePropertyChanged(nameof(IsID), oldValue, IsID);
