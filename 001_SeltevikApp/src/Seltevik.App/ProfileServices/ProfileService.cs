@@ -8,12 +8,10 @@ using Seltevik.App.Core;
 using Newtonsoft.Json;
 using Seltevik.App.Services;
 using System.Runtime.Serialization.Formatters.Binary;
-using Seltevik.Resources.Properties;
 using Seltevik.App.ViewModels;
 using System.Runtime.InteropServices;
 using System.Globalization;
 using System.Reflection;
-using Seltevik.App.Tooling;
 
 namespace Seltevik.App.ProfileServices
 {
