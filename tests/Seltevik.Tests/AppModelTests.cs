@@ -3,6 +3,11 @@ using Seltevik.App.Core.DataCollection;
 using Seltevik.App.Services;
 using Seltevik.Config;
 using Seltevik.Core.Material;
+#if PROFILE_MODEL_BUILT
+using System.Globalization;
+using Seltevik.App.Core;
+using Seltevik.Core.Data.profex;
+#endif
 
 namespace Seltevik.Tests;
 
@@ -16,6 +21,116 @@ public class AppModelTests
     }
 
     private static Material Steel => MaterialService.Default.MaterialsCollection.First(m => m.RawMaterial == "Stahl");
+#if PROFILE_MODEL_BUILT // the profile model waits for App.xaml.cs (App.ToInch/ToMM/GetLocString): define it, or drop this line and its #endif, once both are in the build
+
+    private static Profile NewProfile()
+    {
+        var profile = new Profile("Box") { Material = Steel.ID.ToString() };
+        profile.AddSequenceLine(50, 0, 0);
+        profile.AddSequenceLine(100, 90, 90);
+        profile.AddSequenceLine(50, -90, 0);
+        return profile;
+    }
+
+    [Fact]
+    public void ExportedProfexTextHoldsTheEdgesWithTheMaterialRadius()
+    {
+        var profile = NewProfile();
+        var file = Path.GetTempFileName();
+
+        File.WriteAllText(file, profile.Export().ToString());
+
+        var lines = File.ReadAllLines(file);
+        File.Delete(file);
+        Assert.DoesNotContain(typeof(Profex).FullName, lines[0]);
+        Assert.Equal(string.Format(CultureInfo.InvariantCulture, "M={0};T=0.6;L=6000", Steel.ID), lines[0]);
+        var edges = lines.Skip(1).Select(ProfexEdge.FromString).ToList();
+        Assert.Equal(new[] { 0.0, 90.0, -90.0 }, edges.Select(e => e.Angle));
+        Assert.Equal(new[] { 50.0, 100.0, 50.0 }, edges.Select(e => e.Length));
+        Assert.Equal(new[] { "a", "b", "c" }, profile.Export().Edges.Select(e => e.Name));
+        Assert.Equal(2.6, edges[1].Radius);
+    }
+
+    [Fact]
+    public void ProfileTakesBendRadiusAndOverbendFromItsMaterial()
+    {
+        var steel = MaterialService.Default.GetMaterialById(Steel.ID);
+        var profile = new Profile("Box") { Material = steel.ID.ToString() };
+
+        Assert.Same(steel, profile.MaterialData);
+        Assert.Equal(2.6, profile.MaterialData.GetBendRadius(-90));
+        Assert.Equal(5.0, profile.MaterialData.GetOverbend(82), 6);
+        Assert.Equal(0.6, profile.MaterialData.Thickness);
+    }
+
+    [Fact]
+    public void EdgeIdsNameTheBendsBetweenThem()
+    {
+        var profile = NewProfile();
+        profile.CheckSequenceNumber();
+        profile.BendSetup.BendPos = new[] { new Bow("(b,c)", 150, -90, 1, 0, 2.6, 0, 0) };
+
+        Assert.Equal(new[] { "a", "b", "c" }, profile.Sequence.Select(s => s.ID));
+        Assert.Equal("(b,c)", profile.Sequence[2].AngleID);
+        Assert.Same(profile.Sequence[2], profile.GetStepByAngleId("(b,c)"));
+        Assert.Equal(new[] { "b", "c" }, Profile.ExtractEdgeId("(b,c)"));
+        Assert.Same(profile.BendSetup.BendPos[0], profile.BendSetup.GetBow("(c,b)"));
+        Assert.Null(profile.BendSetup.GetBow("(a,b)"));
+    }
+
+    [Fact]
+    public void HemOverOneHundredFiftyDegreesGetsAnOpeningAndItsRealAngle()
+    {
+        var profile = NewProfile();
+
+        var hem = profile.AddSequenceLine(20, 180, 0);
+        var open = profile.AddSequenceLine(30, 90, 0);
+
+        Assert.Equal(ArcType.HemOpen, hem.GetArcType());
+        Assert.Equal(profile.CalcHemOpening(20, 180), hem.Opening);
+        Assert.Equal(180 - Math.Round(profile.CalcHemAngle(20, hem.Opening, false), 1), hem.Angle, 6);
+        Assert.Equal(180 - 165.0, profile.CalcHemAngle(40, profile.CalcHemOpening(40, -165)), 6);
+        Assert.Equal(ArcType.Normal, open.GetArcType());
+        hem.IsClose = true;
+        hem.Opening = 0;
+        Assert.Equal((ArcType.HemClosed, 0.0), (hem.GetArcType(), hem.GetHemDistance()));
+    }
+
+    [Fact]
+    public void ChecksumFollowsTheEdges()
+    {
+        var profile = NewProfile();
+        profile.UpdateChecksum();
+        var checksum = profile.Checksum;
+
+        profile.Sequence[1].Length = 101;
+        Assert.NotEqual(checksum, profile.CalculateChecksum());
+
+        profile.Sequence[1].Length = 100;
+        Assert.Equal(checksum, profile.CalculateChecksum());
+    }
+
+    [Fact]
+    public void ConicalProfileSplitsIntoPiecesAndBack()
+    {
+        var profile = NewProfile();
+        profile.ProfileLength = 2000;
+        profile.Sequence[1].Conicity = 20;
+        profile.NumberOfPieces = 2;
+
+        profile.CreateMultiPartFromConical();
+        profile.ActivateVariant(2);
+
+        Assert.True(profile.IsConical());
+        Assert.Equal(new[] { "Original", "1", "2" }, profile.Variants.Select(v => v.Name));
+        Assert.Equal((110.0, 10.0, 1000.0), (profile.Sequence[1].Length, profile.Sequence[1].Conicity, profile.ProfileLength));
+        Assert.True(profile.IsVariant);
+
+        profile.RemoveAllVariants();
+        Assert.Equal((100.0, 20.0, 2000.0), (profile.Sequence[1].Length, profile.Sequence[1].Conicity, profile.ProfileLength));
+        Assert.Empty(profile.Variants);
+    }
+#endif
 
     [Fact]
     public void MaterialLibraryLoadsTheMaterialFilesAndFindsThemById()
