@@ -69,14 +69,13 @@ public partial class ExecuteProfileService
 
         logger.Information("Run profile {0} from step {1}", profile.ProfileName, startStep + 1);
         Subscribe();
+        CommandList = CreateCommands(profile, startStep);
         IsStartup = true;
         Profile = profile;
         Profile.LastRun = DateTime.Now;
 
         WriteSheetThickness(profile.MaterialData.Thickness);
         UpdateMaterialData(profile.MaterialData, profile.ProfileLength);
-
-        CommandList = CreateCommands(profile, startStep);
         _service.CommandController.DownloadProgram(CommandList);
         Messenger.Default.Send(new ProcessExecuteMessage(MainMachineState.STARTING_PROCESSING, profile));
 
