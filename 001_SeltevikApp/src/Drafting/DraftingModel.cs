@@ -38,9 +38,9 @@ public partial class DraftingModel : Design
 
         if (OutlineList[0].Count > 0 && OutlineList[1].Count > 0)
         {
-            var line1 = new BendLine(OutlineList[0][0].StartPoint, OutlineList[1][0].StartPoint);
-            var line2 = new BendLine(OutlineList[0][OutlineList[0].Count - 1].EndPoint,
-                OutlineList[1][OutlineList[1].Count - 1].EndPoint);
+            var line1 = new BendLine(((ICurve)OutlineList[0][0]).StartPoint, ((ICurve)OutlineList[1][0]).StartPoint);
+            var line2 = new BendLine(((ICurve)OutlineList[0][OutlineList[0].Count - 1]).EndPoint,
+                ((ICurve)OutlineList[1][OutlineList[1].Count - 1]).EndPoint);
 
             Entities.AddRange(OutlineList[0], "Outline1");
             Entities.AddRange(OutlineList[1], "Outline2");
@@ -60,9 +60,9 @@ public partial class DraftingModel : Design
                 Entities.AddRange(OutlineList2[0], "Outline3");
                 Entities.AddRange(OutlineList2[1], "Outline3");
 
-                var riverLine1 = new BendLine(OutlineList2[0][0].StartPoint, OutlineList2[1][0].StartPoint);
-                var riverLine2 = new BendLine(OutlineList2[0][OutlineList2[0].Count - 1].EndPoint,
-                    OutlineList2[1][OutlineList2[1].Count - 1].EndPoint);
+                var riverLine1 = new BendLine(((ICurve)OutlineList2[0][0]).StartPoint, ((ICurve)OutlineList2[1][0]).StartPoint);
+                var riverLine2 = new BendLine(((ICurve)OutlineList2[0][OutlineList2[0].Count - 1]).EndPoint,
+                    ((ICurve)OutlineList2[1][OutlineList2[1].Count - 1]).EndPoint);
 
                 Entities.Add(riverLine1, "Outline3");
                 Entities.Add(riverLine2, "Outline3");

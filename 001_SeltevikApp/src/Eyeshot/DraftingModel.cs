@@ -148,7 +148,7 @@ public partial class DraftingModel : devDept.Eyeshot.Control.Design
             _3d.Flat.SilhouettesDrawingMode = silhouettesDrawingType.Always;
             _3d.AskForAntiAliasing = true;
             _3d.AntiAliasing = true;
-            var mat = devDept.Eyeshot.Material.Aluminium;
+            var mat = devDept.Graphics.Material.Aluminium;
             mat.Diffuse = Color.SlateGray;
             mat.Environment = 0.01f;
             mat.Name = "Aluminium";

@@ -164,5 +164,16 @@ namespace devDept.Eyeshot.Entities
         public double AngleInRadians => domainMax - domainMin;
         public double AngleInDegrees => AngleInRadians * 180 / Math.PI;
         public Point3D MidPoint => PointAt((domainMin + domainMax) / 2);
+
+        // unit vector from the start point to the end point
+        public Vector3D Direction
+        {
+            get
+            {
+                var v = new Vector3D(StartPoint, EndPoint);
+                v.Normalize();
+                return v;
+            }
+        }
     }
 }

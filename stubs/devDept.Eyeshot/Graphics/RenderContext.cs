@@ -26,6 +26,6 @@ namespace devDept.Graphics
 
     public static class RenderContextUtility
     {
-        public static System.Drawing.Point ConvertPoint(this System.Windows.Point point) => new System.Drawing.Point((int)point.X, (int)point.Y);
+        public static System.Drawing.Point ConvertPoint(System.Windows.Point point) => new System.Drawing.Point((int)point.X, (int)point.Y);
     }
 }

@@ -86,7 +86,7 @@ namespace Seltevik.App.Drafting
 					}
 					else
 					{
-						ViewModel.SelectedDraftingFunction = DraftingFunction.Nothing;
+						ViewModel.SelectedDraftingFunction = Seltevik.App.ViewModels.DraftingFunction.Nothing;
 					}
 				}
 				else if (_draftingShape != null && !_draftingShape.IsFinished)
@@ -129,7 +129,7 @@ namespace Seltevik.App.Drafting
 
 				else
 				{
-					ViewModel.SelectedDraftingFunction = DraftingFunction.Nothing;
+					ViewModel.SelectedDraftingFunction = Seltevik.App.ViewModels.DraftingFunction.Nothing;
 				}
 
 				if (ViewModel.DoChangeProfileWidth)
@@ -485,7 +485,7 @@ namespace Seltevik.App.Drafting
 				if (IsDrawing
                     && isEntityClicked == false
 					&& !ViewModel.DoChangeProfileWidth
-					&& ViewModel.SelectedDraftingFunction == DraftingFunction.Nothing)
+					&& ViewModel.SelectedDraftingFunction == Seltevik.App.ViewModels.DraftingFunction.Nothing)
 				{
 					IsPointerMoved = true;
 

@@ -141,7 +141,6 @@ namespace Seltevik.App.ViewModels
                     {
                         Description = Path.GetFileNameWithoutExtension(file.Name),
                         ShortName = Path.GetFileNameWithoutExtension(file.Name),
-                        Extension = file.Extension,
                         FullName = file.FullName,
                         Path = new SerializableDirectoryInfo(directory),
                         Type = FileType.File,

@@ -272,11 +272,11 @@ namespace Seltevik.App.Drafting
                     if (this.DraftingList[i] is BendLine)
                     {
                         var current = this.DraftingList[i] as BendLine;
-                        LineSegment ls = this.DraftingShape.CreateLineSegment(current);
+                        LineSegment ls = DraftingShape.CreateLineSegment(current);
                         if (i == 0)
                         {
                             SequenceStep step = new SequenceStep();
-                            step.Length = Math.Round(this.DraftingShape.GetLength(i), 2);
+                            step.Length = Math.Round(DraftingShape.GetLength(i), 2);
                             step.Angle = Math.Round(MathUtil.Rad2Deg(ls.Vector.Angle), 2);
                             step.Conicity = current.Conicity;
                             line.Add(step);
@@ -288,7 +288,7 @@ namespace Seltevik.App.Drafting
                         if (i == 0)
                         {
                             SequenceStep step = new SequenceStep();
-                            step.Length = Math.Round(this.DraftingShape.GetLength(i), 2);
+                            step.Length = Math.Round(DraftingShape.GetLength(i), 2);
                             step.Angle = Math.Round(MathUtil.Rad2Deg(current.GetBaseLine().Direction.AngleInXY), 2);
                             step.Conicity = current.Conicity;
                             line.Add(step);
@@ -298,11 +298,11 @@ namespace Seltevik.App.Drafting
                     else if (this.DraftingList[i] is BendArc)
                     {
                         var current = this.DraftingList[i] as BendArc;
-                        BendLine next = this.DraftingShape.GetLineAt(i + 1, true);
+                        BendLine next = DraftingShape.GetLineAt(i + 1, true);
                         int posNeg = current.IsPositiv ? 1 : -1;
                         double angle = Math.Round(current.AngleInDegrees, 2) * posNeg;
                         SequenceStep step = new SequenceStep();
-                        step.Length = Math.Round(this.DraftingShape.GetLength(i + 1), 2);
+                        step.Length = Math.Round(DraftingShape.GetLength(i + 1), 2);
                         step.Angle = Math.Round(angle, 2);
                         step.Conicity = next.Conicity;
                         line.Add(step);
@@ -326,15 +326,15 @@ namespace Seltevik.App.Drafting
                     BendLine line, line2;
                     if (_reversInsert)
                     {
-                        line2 = this.DraftingShape.GetEndingLine(false).Clone() as BendLine;
-                        line = this.DraftingShape.GetEndingLine(true).Clone() as BendLine;
+                        line2 = DraftingShape.GetEndingLine(false).Clone() as BendLine;
+                        line = DraftingShape.GetEndingLine(true).Clone() as BendLine;
                         line2.Reverse();
                         line.Reverse();
                     }
                     else
                     {
-                        line = this.DraftingShape.GetEndingLine(false);
-                        line2 = this.DraftingShape.GetEndingLine(true);
+                        line = DraftingShape.GetEndingLine(false);
+                        line2 = DraftingShape.GetEndingLine(true);
                     }
                     if (line != null && line2 != null)
                     {

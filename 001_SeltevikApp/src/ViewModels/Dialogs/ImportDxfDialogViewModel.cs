@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Circle = devDept.Eyeshot.Entities.Circle;
 
 namespace Seltevik.App.ViewModels.Dialogs
 {
@@ -266,8 +267,8 @@ namespace Seltevik.App.ViewModels.Dialogs
                             line2.MidPoint.DistanceTo(arc.MidPoint),
                             ((Circle)arc).Length(),
                             num,
-                            MathUtil.Rad2Deg(line2.Tangent.Angle),
-                            arc.Angle.t0 < 0.0,
+                            MathUtil.Rad2Deg(line2.Tangent.AngleInXY),
+                            arc.Domain.t0 < 0.0,
                             false);
 
                         lineSegment = new LineSegment(

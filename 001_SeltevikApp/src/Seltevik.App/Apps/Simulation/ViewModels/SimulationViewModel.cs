@@ -80,7 +80,7 @@ namespace Seltevik.App.ViewModels
             do
             {
                 i++;
-                if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Backgauge ||
+                if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Move ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.FlipRotate ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Flip ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Rotate)
@@ -134,7 +134,7 @@ namespace Seltevik.App.ViewModels
 
             for (int i = 0; i < Profile.BendSetup.CommandSteps.Count; i++)
             {
-                if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Backgauge ||
+                if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Move ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.FlipRotate ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Flip ||
                     Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Rotate)
