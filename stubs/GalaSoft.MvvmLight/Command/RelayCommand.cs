@@ -12,6 +12,11 @@ namespace GalaSoft.MvvmLight.Command
             _execute = execute;
         }
 
+        // MvvmLight keeps the action's target weakly unless asked; here the action is always held
+        public RelayCommand(Action execute, bool keepTargetAlive) : this(execute)
+        {
+        }
+
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => true;

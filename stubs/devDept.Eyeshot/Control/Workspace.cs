@@ -193,6 +193,11 @@ namespace devDept.Eyeshot.Control
             return true;
         }
 
+        public Point3D WorldToScreen(double x, double y, double z)
+        {
+            return WorldToScreen(new Point3D(x, y, z));
+        }
+
         public Point3D WorldToScreen(Point3D point)
         {
             var c = ActiveViewport.Camera;

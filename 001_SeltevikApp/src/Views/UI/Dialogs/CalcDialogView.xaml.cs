@@ -1,5 +1,4 @@
 using Seltevik.App.VirtualKeyboard;
-using Seltevik.Resources;
 using System.Windows;
 using System.Windows.Controls;
 
