@@ -1,11 +1,9 @@
 using PlcDevice;
 using Seltevik.App.Services;
-using Seltevik.Config;
-#if SETTINGS_VIEWMODELS_BUILT
 using Seltevik.App.ViewModels.Dialogs;
 using Seltevik.App.ViewModels.Settings;
+using Seltevik.Config;
 using Seltevik.PLC.Data;
-#endif
 
 namespace Seltevik.Tests;
 
@@ -49,7 +47,6 @@ public class AppSettingsTests : IDisposable
         Assert.Equal(UserRole.Operator, AccessService.Default.Role);
     }
 
-#if SETTINGS_VIEWMODELS_BUILT // the settings view models wait for BaseViewModel and DialogService (App start): define it, or drop this line and its #endif, once they are in the build
     [Fact]
     public void SettingsEditedOnThePagesAreInMachineConfigAfterSaving()
     {
@@ -190,5 +187,4 @@ public class AppSettingsTests : IDisposable
         Assert.False(PLC.PLC.Instance.Service.Machine.IsLicenced);
         Assert.Equal("Lizenz - Testlizenz aktiv", setup.LicenseText);
     }
-#endif
 }
