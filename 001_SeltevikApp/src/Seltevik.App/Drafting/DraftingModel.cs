@@ -6,7 +6,6 @@ using Seltevik.App.ViewModels.Dialogs;
 using Seltevik.App.Views.Dialogs;
 using Seltevik.Config;
 using Seltevik.Core.Data;
-using Seltevik.Core.Services;
 using Seltevik.Core.Util;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Control;
@@ -17,7 +16,6 @@ using devDept.Graphics;
 using devDept.Serialization;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using NCalc;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -88,7 +86,7 @@ namespace Seltevik.App.Drafting
 					}
 					else
 					{
-						ViewModel.SelectedDraftingFunction = DraftingFunction.Nothing;
+						ViewModel.SelectedDraftingFunction = Seltevik.App.ViewModels.DraftingFunction.Nothing;
 					}
 				}
 				else if (_draftingShape != null && !_draftingShape.IsFinished)
@@ -131,7 +129,7 @@ namespace Seltevik.App.Drafting
 
 				else
 				{
-					ViewModel.SelectedDraftingFunction = DraftingFunction.Nothing;
+					ViewModel.SelectedDraftingFunction = Seltevik.App.ViewModels.DraftingFunction.Nothing;
 				}
 
 				if (ViewModel.DoChangeProfileWidth)
@@ -487,7 +485,7 @@ namespace Seltevik.App.Drafting
 				if (IsDrawing
                     && isEntityClicked == false
 					&& !ViewModel.DoChangeProfileWidth
-					&& ViewModel.SelectedDraftingFunction == DraftingFunction.Nothing)
+					&& ViewModel.SelectedDraftingFunction == Seltevik.App.ViewModels.DraftingFunction.Nothing)
 				{
 					IsPointerMoved = true;
 

@@ -6,11 +6,9 @@ using Seltevik.Core.Util;
 using Seltevik.Core.Data;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using Microsoft.AspNetCore.Mvc.Controllers;
 using System.Media;
 using System.Windows.Media;
 using Microsoft.VisualBasic;
-using MathNet.Numerics.Statistics.Mcmc;
 using Seltevik.Localization;
 using System.Data.Common;
 
@@ -170,6 +168,7 @@ namespace Seltevik.App.Drafting
             BendLine barline1 = new BendLine(0, 0, dis, 0);
             barline1.Rotate(lastAngle, devDept.Geometry.Vector3D.AxisZ, new devDept.Geometry.Point3D(0, 0));
             barline1.Translate(lastLine[0].EndPoint.X, lastLine[0].EndPoint.Y, 0);
+            barline1.ID = id;
 
             BendLine barline2 = getParalellLine(barline1);
 
@@ -462,7 +461,7 @@ namespace Seltevik.App.Drafting
         {
             double[] radius = ReadBendRadius(angleInDegree, arcType);
 
-            if (Profile.DimReference == Seltevik.Core.Data.DimReference.OT)
+            if (Profile.DimReference == Seltevik.Core.Data.DimReference.Inner)
                 return ProfileHelper.GetLineOffset(MathUtil.Deg2Rad(angleInDegree), Math.Min(radius[0], radius[1]), false);
 
             else
