@@ -3,11 +3,9 @@ using Seltevik.App.Core.DataCollection;
 using Seltevik.App.Services;
 using Seltevik.Config;
 using Seltevik.Core.Material;
-#if PROFILE_MODEL_BUILT
 using System.Globalization;
 using Seltevik.App.Core;
 using Seltevik.Core.Data.profex;
-#endif
 
 namespace Seltevik.Tests;
 
@@ -21,7 +19,6 @@ public class AppModelTests
     }
 
     private static Material Steel => MaterialService.Default.MaterialsCollection.First(m => m.RawMaterial == "Stahl");
-#if PROFILE_MODEL_BUILT // the profile model waits for App.xaml.cs (App.ToInch/ToMM/GetLocString): define it, or drop this line and its #endif, once both are in the build
 
     private static Profile NewProfile()
     {
@@ -130,7 +127,6 @@ public class AppModelTests
         Assert.Equal((100.0, 20.0, 2000.0), (profile.Sequence[1].Length, profile.Sequence[1].Conicity, profile.ProfileLength));
         Assert.Empty(profile.Variants);
     }
-#endif
 
     [Fact]
     public void MaterialLibraryLoadsTheMaterialFilesAndFindsThemById()

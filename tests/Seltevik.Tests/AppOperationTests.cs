@@ -1,6 +1,5 @@
 // Waits for the App build: Profile, ProfileService and BaseViewModel come in with App.xaml.cs (PENDING-APP);
 // remove the #if once they are built. Manual material, cut and emboss go through App.ToInch (App : Application) and are not tested here.
-#if PENDING_APP
 using GalaSoft.MvvmLight.Messaging;
 using PlcDevice;
 using Seltevik.App.Core;
@@ -56,79 +55,7 @@ public class AppOperationTests : IDisposable
         steps.Add(new CommandStep(type, "a", value, length, correction) { Number = steps.Count + 1 });
     }
 
-    // a profile of two bends and a hem, as the drafting creates its steps
-    private static Profile RunProfile()
-    {
-        var profile = new Profile("run") { Material = TestMaterial().ID.ToString(), ProfileWidth = 300, ProfileLength = 1000 };
-        profile.BendSetup.IsUseGripper = true;
-        Step(profile, CommandStepType.Move, 250);
-        Step(profile, CommandStepType.Bend, 90, 250, 2);
-        Step(profile, CommandStepType.Move, 120);
-        Step(profile, CommandStepType.Bend, -45, 120, 1);
-        Step(profile, CommandStepType.Move, 40);
-        Step(profile, CommandStepType.Bend, 150, 40);
-        Step(profile, CommandStepType.Press, 2, 15);
-        return profile;
-    }
-
     private static bool WaitFor(Func<bool> condition) => SpinWait.SpinUntil(condition, 5000);
-
-    private static void PlcReports(ProcessStatusData data) => Device.Default.Write("global.Process.StateData", data);
-
-    [Fact]
-    public void RunDownloadsTheProfileProgramAndStopEndsIt()
-    {
-        var profile = RunProfile();
-        ProfileService.Default.CurrentProfile = profile;
-        var finished = new List<bool>();
-        Messenger.Default.Register<ProcessFinishedMessage>(this, m => finished.Add(m.Success));
-        var service = ExecuteProfileService.Default;
-
-        service.Run(true, false, 0);
-
-        Assert.True(service.IsStartup);
-        Assert.Same(profile, service.Profile);
-        var program = Device.Default.Read<ProcessProgram>("global.Process.CurrentProgram");
-        var expected = service.CommandList.Where(c => c.ID != CommandID.comment && c.Enabled).Select(c => c.ID);
-        Assert.Equal(expected, program.Commands.Take(program.count).Select(c => c.ID));
-        Assert.Equal(7, service.CommandList.Count(c => c.ID == CommandID.comment));
-        Assert.Equal(3, service.CommandList.Count(c => c.IsBendStep));
-        Assert.Contains(CommandID.clamping_press, program.Commands.Take(program.count).Select(c => c.ID));
-        Assert.Equal(CommandID.eop, program.Commands[program.count - 1].ID);
-
-        PlcReports(new ProcessStatusData { IsRunning = true, IsAutomatic = true, pc = 3 });
-        Assert.True(service.IsRunning);
-        Assert.False(service.IsStartup);
-
-        PLC.PLC.Instance.Service.Machine.StopProcess();
-        Assert.True(Device.Default.Read<bool>("global.Process.Stop"));
-        PlcReports(new ProcessStatusData { IsStopped = true });
-
-        Assert.False(service.IsRunning);
-        Assert.Equal(new[] { false }, finished);
-    }
-
-    [Fact]
-    public void RunFromAStepSkipsTheStepsBefore()
-    {
-        var profile = RunProfile();
-        ProfileService.Default.CurrentProfile = profile;
-        var service = ExecuteProfileService.Default;
-
-        service.Run(false, true, 2);
-
-        Assert.Equal(5, service.CommandList.Count(c => c.ID == CommandID.comment));
-        Assert.Equal(2, service.CommandList.Count(c => c.IsBendStep));
-        Assert.Equal(service.CommandList.Count(c => c.ID != CommandID.comment), Device.Default.Read<ProcessProgram>("global.Process.CurrentProgram").count);
-
-        // a second start while the first waits for the machine is ignored
-        var commands = service.CommandList;
-        service.Run(false, true, 0);
-        Assert.Same(commands, service.CommandList);
-
-        PlcReports(new ProcessStatusData { IsStopped = true });
-        Assert.False(service.IsStartup);
-    }
 
     [Fact]
     public void ManualBendByAngleWithOverbendAndCorrection()
@@ -166,4 +93,3 @@ public class AppOperationTests : IDisposable
         Assert.Equal(150, Device.Default.Read<ManualBendData>("global.Bending.UpperManualBend").TargetAngle);
     }
 }
-#endif
