@@ -1,4 +1,3 @@
-#if APP_START_BUILT
 using Microsoft.AspNetCore.Mvc;
 using PlcDevice;
 using Seltevik.App.ViewModels;
@@ -7,11 +6,9 @@ using Seltevik.Config;
 using Seltevik.Online;
 using Seltevik.Online.Models;
 using Seltevik.PLC.Data;
-#endif
 
 namespace Seltevik.Tests;
 
-#if APP_START_BUILT // the start's view models and the web API wait for App.xaml.cs and the profile model (one build cycle with the drafting, operation and settings files): define it, or drop this line and its #endif, once they are in the build
 // The start, the dashboard and the web API on the PLC stand-in. The dashboard and control-bar view models hold
 // WPF values (Visibility, DispatcherTimer) and App derives from Application, so neither loads here: the start is
 // run through StartupViewModel's action list with the actions App queues that need no window.
@@ -71,4 +68,3 @@ public class AppStartTests : IDisposable
         Assert.Equal(12, statistic.ProcessStart);
     }
 }
-#endif
