@@ -3,7 +3,6 @@ using PlcDevice;
 using Seltevik.App.ViewModels;
 using Seltevik.App.WebAPI;
 using Seltevik.Config;
-using Seltevik.Online;
 using Seltevik.Online.Models;
 using Seltevik.PLC.Data;
 
@@ -11,7 +10,8 @@ namespace Seltevik.Tests;
 
 // The start, the dashboard and the web API on the PLC stand-in. The dashboard and control-bar view models hold
 // WPF values (Visibility, DispatcherTimer) and App derives from Application, so neither loads here: the start is
-// run through StartupViewModel's action list with the actions App queues that need no window.
+// run through StartupViewModel's action list with the PLC actions App and MainViewModel queue (OnlineService.Default
+// is shared with OnlineTests, so its system id is left to them).
 [Collection("PLC")]
 public class AppStartTests : IDisposable
 {
@@ -31,18 +31,16 @@ public class AppStartTests : IDisposable
     }
 
     [Fact]
-    public void StartupActionsCreateAndConnectThePlcAndNameTheSystem()
+    public void StartupActionsCreateAndConnectThePlc()
     {
         var startup = new StartupViewModel();
         startup.StartupActions.Add(_ => PLC.PLC.Instance.Create(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode));
-        startup.StartupActions.Add(_ => OnlineService.Default.SystemID = SystemID.GetID());
         startup.StartupActions.Add(_ => PLC.PLC.Instance.Initialize());
 
         foreach (var action in startup.StartupActions)
             action(null);
 
         Assert.True(PLC.PLC.Instance.Service.IsConnected);
-        Assert.Equal(SystemID.GetID(), OnlineService.Default.SystemID);
     }
 
     [Fact]
