@@ -1,20 +1,17 @@
-#if APP_START_BUILT
 using Microsoft.AspNetCore.Mvc;
 using PlcDevice;
 using Seltevik.App.ViewModels;
 using Seltevik.App.WebAPI;
 using Seltevik.Config;
-using Seltevik.Online;
 using Seltevik.Online.Models;
 using Seltevik.PLC.Data;
-#endif
 
 namespace Seltevik.Tests;
 
-#if APP_START_BUILT // the start's view models and the web API wait for App.xaml.cs and the profile model (one build cycle with the drafting, operation and settings files): define it, or drop this line and its #endif, once they are in the build
 // The start, the dashboard and the web API on the PLC stand-in. The dashboard and control-bar view models hold
 // WPF values (Visibility, DispatcherTimer) and App derives from Application, so neither loads here: the start is
-// run through StartupViewModel's action list with the actions App queues that need no window.
+// run through StartupViewModel's action list with the PLC actions App and MainViewModel queue (OnlineService.Default
+// is shared with OnlineTests, so its system id is left to them).
 [Collection("PLC")]
 public class AppStartTests : IDisposable
 {
@@ -34,18 +31,16 @@ public class AppStartTests : IDisposable
     }
 
     [Fact]
-    public void StartupActionsCreateAndConnectThePlcAndNameTheSystem()
+    public void StartupActionsCreateAndConnectThePlc()
     {
         var startup = new StartupViewModel();
         startup.StartupActions.Add(_ => PLC.PLC.Instance.Create(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode));
-        startup.StartupActions.Add(_ => OnlineService.Default.SystemID = SystemID.GetID());
         startup.StartupActions.Add(_ => PLC.PLC.Instance.Initialize());
 
         foreach (var action in startup.StartupActions)
             action(null);
 
         Assert.True(PLC.PLC.Instance.Service.IsConnected);
-        Assert.Equal(SystemID.GetID(), OnlineService.Default.SystemID);
     }
 
     [Fact]
@@ -71,4 +66,3 @@ public class AppStartTests : IDisposable
         Assert.Equal(12, statistic.ProcessStart);
     }
 }
-#endif
