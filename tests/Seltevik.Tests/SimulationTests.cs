@@ -174,6 +174,7 @@ public class SimulationTests
         var leg = (Line)sheet.Sections[0].Entities[0];
         Assert.Equal(Math.PI / 2, Direction(leg), 6);
         Assert.Equal(0, leg.EndPoint.DistanceTo(((ICurve)bend.Entities[0]).EndPoint), 6);
+        Assert.Equal(90, ((Arc)bend.Entities[1]).AngleInDegrees, 6); // the outer arc runs back over the same quarter
         var rest = (Line)sheet.Sections[2].Entities[0];
         Assert.Equal(0, Direction(rest));
         Assert.Equal(49, rest.EndPoint.X, 6);

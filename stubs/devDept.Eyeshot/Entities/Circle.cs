@@ -121,9 +121,10 @@ namespace devDept.Eyeshot.Entities
 
         public Arc(Plane plane, Point3D center, double radius, double startAngleInRadians, double endAngleInRadians) : base(plane, center, radius)
         {
-            while (endAngleInRadians < startAngleInRadians) endAngleInRadians += 2 * Math.PI;
-            domainMin = startAngleInRadians;
-            domainMax = endAngleInRadians;
+            // an end angle below the start one runs clockwise: the counter-clockwise arc from the end, reversed
+            domainMin = Math.Min(startAngleInRadians, endAngleInRadians);
+            domainMax = Math.Max(startAngleInRadians, endAngleInRadians);
+            if (endAngleInRadians < startAngleInRadians) Reverse();
         }
 
         // centre, start and end point in the XY plane, counter-clockwise
