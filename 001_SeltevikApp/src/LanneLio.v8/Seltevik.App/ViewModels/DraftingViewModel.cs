@@ -1852,6 +1852,7 @@ namespace Seltevik.App.ViewModels
                 var result = dlg.ShowDialog();
                 if (result.HasValue && result.Value)
                 {
+                    ProfileService.Default.SwitchToImportedProfile(vm.Profile, System.IO.Path.GetDirectoryName(openFileDialog.FileName));
                     SetProfile(vm.Profile);
                     DraftingModel?.ClearUndoRedoStack();
                     DraftingModel?.GetProfileFromSequence();
