@@ -57,6 +57,7 @@ namespace devDept.Eyeshot.Control
         {
             Viewports = new List<Viewport> { new Viewport(this) };
             Loaded += (s, e) => CreateControl();
+            SizeChanged += (s, e) => Size = new System.Drawing.Size((int)e.NewSize.Width, (int)e.NewSize.Height);
         }
 
         public DesignDocument Document { get; } = new DesignDocument();
@@ -123,7 +124,8 @@ namespace devDept.Eyeshot.Control
 
         public bool IsDesignMode() => System.ComponentModel.DesignerProperties.GetIsInDesignMode(this);
 
-        public void Invalidate() { }
+        // nothing is drawn, but the viewport hooks run as on a repaint
+        public void Invalidate() => DrawViewport(new DrawSceneParams { Viewport = ActiveViewport });
 
         public void Refresh() { }
 
@@ -206,8 +208,47 @@ namespace devDept.Eyeshot.Control
 
         public System.Windows.Point GetMousePosition(MouseEventArgs e) => e.GetPosition(this);
 
-        // nothing is drawn, so nothing lies under the cursor
-        public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false) => -1;
+        // the shown entity within a few pixels of the cursor, the one lying highest first
+        public int GetEntityUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false)
+        {
+            if (!ScreenToPlane(mousePosition, Plane.XY, out Point3D p)) return -1;
+            double tol = 5 / ActiveViewport.Camera.ZoomFactor;
+            int found = -1;
+            for (int i = 0; i < Entities.Count; i++)
+            {
+                var e = Entities[i];
+                var min = e.BoxMin;
+                var max = e.BoxMax;
+                if (!IsShown(e) || min == null || p.X < min.X - tol || p.X > max.X + tol || p.Y < min.Y - tol || p.Y > max.Y + tol) continue;
+                var v = e.Vertices;
+                if (!(e is Region) && v.Length > 1 && !Enumerable.Range(1, v.Length - 1).Any(k => p.DistanceTo(new Segment2D(v[k - 1], v[k])) <= tol)) continue;
+                if (found < 0 || max.Z >= Entities[found].BoxMax.Z) found = i;
+            }
+            return found;
+        }
+
+        private bool IsShown(Entity e) => e.Visible && (!Layers.Contains(e.LayerName) || Layers[e.LayerName].Visible);
+
+        private System.Drawing.Point? _boxStart;
+
+        // selection by window: the shown, selectable entities lying wholly inside the dragged box
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            _boxStart = ActionMode == actionType.SelectByBoxWindow ? RenderContextUtility.ConvertPoint(GetMousePosition(e)) : null;
+        }
+
+        protected override void OnMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseUp(e);
+            if (ActionMode != actionType.SelectByBoxWindow || _boxStart == null) return;
+            ScreenToPlane(_boxStart.Value, Plane.XY, out Point3D a);
+            ScreenToPlane(RenderContextUtility.ConvertPoint(GetMousePosition(e)), Plane.XY, out Point3D b);
+            _boxStart = null;
+            foreach (var en in Entities.Where(en => IsShown(en) && en.Selectable && en.BoxMin != null))
+                if (en.BoxMin.X >= Math.Min(a.X, b.X) && en.BoxMax.X <= Math.Max(a.X, b.X) && en.BoxMin.Y >= Math.Min(a.Y, b.Y) && en.BoxMax.Y <= Math.Max(a.Y, b.Y))
+                    en.Selected = true;
+        }
 
         public SelectedItem GetItemUnderMouseCursor(System.Drawing.Point mousePosition, bool firstOnly = false) => null;
 
