@@ -409,6 +409,7 @@ namespace Seltevik.App.Drafting
                 DraftingFunction.Model.Layers["Drafting"].Visible = false;
 
             DraftingFunction.Model.ActionMode = actionType.SelectByBoxWindow;
+            DraftingFunction.ViewModel.SelectedDraftingFunction = Seltevik.App.ViewModels.DraftingFunction.Copy;
             DraftingFunction.Model.Invalidate();
 
             SetDrawingMessage(App.GetLocString("txt_SelectEdges"));
