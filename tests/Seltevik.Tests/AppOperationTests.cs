@@ -1,5 +1,5 @@
-// Waits for the App build: Profile, ProfileService and BaseViewModel come in with App.xaml.cs (PENDING-APP);
-// remove the #if once they are built. Manual material, cut and emboss go through App.ToInch (App : Application) and are not tested here.
+// Machine operation through the PLC stand-in. ExecuteProfileService.Run reads ProfileService.Default, and the automatic
+// screen, manual mode, gripper, material, cut and emboss go through App (App : Application) or a view: they are built and read.
 using GalaSoft.MvvmLight.Messaging;
 using PlcDevice;
 using Seltevik.App.Core;
@@ -49,12 +49,6 @@ public class AppOperationTests : IDisposable
         return MaterialService.Default.MaterialsCollection.First(m => m.Thickness > 0);
     }
 
-    private static void Step(Profile profile, CommandStepType type, double value, double length = 0, double correction = 0)
-    {
-        var steps = profile.BendSetup.CommandSteps;
-        steps.Add(new CommandStep(type, "a", value, length, correction) { Number = steps.Count + 1 });
-    }
-
     private static bool WaitFor(Func<bool> condition) => SpinWait.SpinUntil(condition, 5000);
 
     [Fact]
@@ -91,5 +85,33 @@ public class AppOperationTests : IDisposable
         lock (_sent)
             Assert.Equal(new[] { CommandID.bending_change_path, CommandID.bending_change_path, CommandID.bending_change_path, CommandID.bending_move_sync }, _sent.Take(4));
         Assert.Equal(150, Device.Default.Read<ManualBendData>("global.Bending.UpperManualBend").TargetAngle);
+    }
+
+    [Fact]
+    public void BendProgramDownloadedInOrder()
+    {
+        var material = TestMaterial();
+        double radius = material.MaterialBendInfo.ToolRadius;
+        var factory = new CommandFactory(material, 200, false, true, false);
+        factory.CamInBottom(radius);
+        factory.Commands.Add(new CommandComment("1 Move"));
+        factory.TakeSheet2(100, true, 100);
+        factory.Commands.Add(new CommandComment("2 Bend"));
+        factory.Bend(90, 2, new ProfileExecutingStep { ToolRadius = radius, IsUp = true, IsLast = true });
+        factory.FinalizeCommands(false, false);
+
+        PLC.PLC.Instance.Service.CommandController.DownloadProgram(factory.Commands);
+
+        var program = Device.Default.Read<ProcessProgram>("global.Process.CurrentProgram");
+        var sent = program.Commands.Take(program.count).ToList();
+        Assert.Equal(new[]
+        {
+            CommandID.hmi_table, CommandID.bending_select_table, CommandID.bending_camin,
+            CommandID.gripper_open, CommandID.gripper_take, CommandID.clamping_close, CommandID.gripper_finger, CommandID.clamping_close,
+            CommandID.bending_move_sync, CommandID.wait_all_ready, CommandID.bending_move_bend,
+            CommandID.gripper_set_offset, CommandID.clamping_proc_end, CommandID.bending_move_bend, CommandID.hmi_user_action, CommandID.eop
+        }, sent.Select(c => c.ID));
+        Assert.Equal(150 + 90 + 2, sent[10].rParam[0]);
+        Assert.Equal(3, sent[14].iParam[0]);
     }
 }
