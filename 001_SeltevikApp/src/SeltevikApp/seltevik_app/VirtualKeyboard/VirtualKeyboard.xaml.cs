@@ -16,6 +16,9 @@ namespace Seltevik.App.VirtualKeyboard
 
         public Window Window { get; set; }
 
+        // the text box typed into when none has the focus
+        public TextBox InputElement { get; set; }
+
         public VirtualKeyboard()
         {
             InitializeComponent();
@@ -69,7 +72,7 @@ namespace Seltevik.App.VirtualKeyboard
         private void Key_Click(object sender, RoutedEventArgs e)
         {
             var key = (Button)sender;
-            var textBox = Keyboard.FocusedElement as TextBox;
+            var textBox = Keyboard.FocusedElement as TextBox ?? InputElement;
 
             switch ((VirtualKeyType)key.Tag)
             {
@@ -91,6 +94,7 @@ namespace Seltevik.App.VirtualKeyboard
                     }
                     break;
                 case VirtualKeyType.Enter:
+                    textBox?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
                     Messenger.Default.Send(new ShowKeyboardMessage(false, true));
                     break;
                 case VirtualKeyType.Close:

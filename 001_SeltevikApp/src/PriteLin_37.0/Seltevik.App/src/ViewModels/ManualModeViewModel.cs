@@ -215,9 +215,9 @@ namespace Seltevik.App.ViewModels
 				PLC.PLC.Instance.Service.Machine.ManualFunction = ManualFunction.Bend;
 
 				if (_manualBendViewModel.AngleDown > 0)
-					PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Lower, true, _manualBendViewModel.AngleDown, _manualBendViewModel.EnableSemiAutomatic);
+					PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Upper, true, _manualBendViewModel.AngleDown, _manualBendViewModel.EnableSemiAutomatic);
 				else if (_manualBendViewModel.AngleUp > 0)
-					PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Upper, true, _manualBendViewModel.AngleUp, _manualBendViewModel.EnableSemiAutomatic);
+					PLC.PLC.Instance.Service.Bending.UpdateManualBendMode(BendCheekPosition.Lower, true, _manualBendViewModel.AngleUp, _manualBendViewModel.EnableSemiAutomatic);
 
 				ManualGripperViewModel.IsCutting = false;
 				UpdateToolRadius();
