@@ -175,6 +175,7 @@ public partial class ExecuteProfileService
             switch (step.StepType)
             {
                 case CommandStepType.Cut:
+                    factory.Conicity = step.H1;
                     if (!isTaken)
                         factory.TakeSheet2(step.Value, true, step.Value);
                     isTaken = true;
@@ -184,6 +185,7 @@ public partial class ExecuteProfileService
 
                 case CommandStepType.Move:
                 case CommandStepType.RadiusBend:
+                    factory.Conicity = step.H1;
                     if (!isTaken)
                         factory.TakeSheet2(step.Value, true, step.Value);
                     else
@@ -202,6 +204,7 @@ public partial class ExecuteProfileService
                 case CommandStepType.Flip:
                 case CommandStepType.Rotate:
                 case CommandStepType.FlipRotate:
+                    factory.Conicity = step.H2;
                     factory.ParkBendingBeams(false);
                     factory.UserAction(step.StepType != CommandStepType.Rotate, step.StepType != CommandStepType.Flip);
                     factory.TakeSheet2(step.Value, true, step.Value);
