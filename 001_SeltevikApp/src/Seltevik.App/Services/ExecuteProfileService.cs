@@ -277,7 +277,8 @@ public partial class ExecuteProfileService
             IsStartup = false;
             Profile.IsRunning = true;
             logger.Information("Profile {0} started", Profile.ProfileName);
-            Messenger.Default.Send(new ProcessExecuteMessage(MainMachineState.IDLE_PROCESSING, Profile));
+            // the screens move the machine view on it: on the UI thread, not the PLC's
+            System.Windows.Application.Current.Dispatcher.InvokeAsync(() => Messenger.Default.Send(new ProcessExecuteMessage(MainMachineState.IDLE_PROCESSING, Profile)));
             if (_startDialogOpen)
                 CloseDialogs();
         }
