@@ -175,6 +175,7 @@ public partial class ExecuteProfileService
             switch (step.StepType)
             {
                 case CommandStepType.Cut:
+                    factory.Conicity = step.H1;
                     if (!isTaken)
                         factory.TakeSheet2(step.Value, true, step.Value);
                     isTaken = true;
@@ -184,6 +185,7 @@ public partial class ExecuteProfileService
 
                 case CommandStepType.Move:
                 case CommandStepType.RadiusBend:
+                    factory.Conicity = step.H1;
                     if (!isTaken)
                         factory.TakeSheet2(step.Value, true, step.Value);
                     else
@@ -202,6 +204,7 @@ public partial class ExecuteProfileService
                 case CommandStepType.Flip:
                 case CommandStepType.Rotate:
                 case CommandStepType.FlipRotate:
+                    factory.Conicity = step.H2;
                     factory.ParkBendingBeams(false);
                     factory.UserAction(step.StepType != CommandStepType.Rotate, step.StepType != CommandStepType.Flip);
                     factory.TakeSheet2(step.Value, true, step.Value);
@@ -274,7 +277,8 @@ public partial class ExecuteProfileService
             IsStartup = false;
             Profile.IsRunning = true;
             logger.Information("Profile {0} started", Profile.ProfileName);
-            Messenger.Default.Send(new ProcessExecuteMessage(MainMachineState.IDLE_PROCESSING, Profile));
+            // the screens move the machine view on it: on the UI thread, not the PLC's
+            System.Windows.Application.Current.Dispatcher.InvokeAsync(() => Messenger.Default.Send(new ProcessExecuteMessage(MainMachineState.IDLE_PROCESSING, Profile)));
             if (_startDialogOpen)
                 CloseDialogs();
         }
