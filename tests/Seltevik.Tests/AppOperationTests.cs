@@ -108,10 +108,10 @@ public class AppOperationTests : IDisposable
         {
             CommandID.hmi_table, CommandID.bending_select_table, CommandID.bending_camin,
             CommandID.gripper_open, CommandID.gripper_take, CommandID.clamping_close, CommandID.gripper_finger, CommandID.clamping_close,
-            CommandID.bending_move_sync, CommandID.wait_all_ready, CommandID.bending_move_bend,
+            CommandID.bending_move_sync,
             CommandID.gripper_set_offset, CommandID.clamping_proc_end, CommandID.bending_move_bend, CommandID.hmi_user_action, CommandID.eop
         }, sent.Select(c => c.ID));
-        Assert.Equal(150 + 90 + 2, sent[10].rParam[0]);
-        Assert.Equal(3, sent[14].iParam[0]);
+        Assert.Equal(150 + 90 + 2, sent[8].rParam[0]);
+        Assert.Equal(3, sent[12].iParam[0]);
     }
 }

@@ -1524,7 +1524,7 @@ namespace Seltevik.App.Core
         private int LastCommandIdx()
         {
             int t = Commands.Count - 1;
-            while (t >= 0 && (Commands[t].ID == CommandID.nop || Commands[t].ID == CommandID.comment)) t--;
+            while (t >= 0 && Commands[t].ID == CommandID.nop) t--;
 
             if (t < 0) t = 0;
             return (t);
