@@ -33,7 +33,7 @@ namespace Seltevik.App.Drafting
             if (DraftingList.Count == 0 || nextDir.Length < 1e-9)
                 return null;
 
-            BendLine last = _reverseInsert ? GetLineAt(0, true) : GetLineAt(DraftingList.Count - 1, false);
+            BendLine last = GetLastLine();
             Vector3D dir = _reverseInsert ? new Vector3D(last.EndPoint, last.StartPoint) : new Vector3D(last.StartPoint, last.EndPoint);
             dir.Normalize();
             double lastAngle = dir.AngleInXY;
