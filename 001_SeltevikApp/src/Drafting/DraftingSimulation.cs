@@ -74,8 +74,8 @@ public partial class DraftingModel : Design
             fromEnd.Insert(0, r);
         }
 
-        SetFlapSizes(fromStart, width, false);
-        SetFlapSizes(fromEnd, width, true);
+        SetFlapSizes(fromStart, width);
+        SetFlapSizes(fromEnd, width);
 
         return new[] { fromStart.ToArray(), fromEnd.ToArray() };
     }
@@ -91,7 +91,7 @@ public partial class DraftingModel : Design
         return 0;
     }
 
-    private void SetFlapSizes(List<Bow> bows, double width, bool reversed)
+    private void SetFlapSizes(List<Bow> bows, double width)
     {
         for (var i = 0; i < bows.Count; i++)
         {
@@ -104,8 +104,6 @@ public partial class DraftingModel : Design
             bow.Height = Math.Round(next - bow.Pos, 3);
             bow.InsideWidth = bow.Height;
             bow.OutsideHeight = bow.Height + ViewModel.Profile.MaterialData.Thickness;
-            if (reversed && bow.IsCurve)
-                bow.DirFac = -1;
         }
     }
 
