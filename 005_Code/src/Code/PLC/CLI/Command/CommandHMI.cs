@@ -62,12 +62,8 @@ namespace Seltevik.PLC.CLI
         }
 
         public CommandHMIUserAction(int action)
-            : base("user_action", "HMI")
+            : this(action, 0)
         {
-            PlcCommand.ID = CommandID.hmi_user_action;
-            RequiredParamTypeList.Add(typeof(int));
-            RequiredParamTypeList.Add(typeof(int));
-            SetCommandParam(new Object[] { action, 0 });
         }
     }
 }
