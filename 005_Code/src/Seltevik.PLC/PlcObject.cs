@@ -38,7 +38,8 @@ public class PlcObject<T> where T : new()
 
     private void OnNotification(JToken value)
     {
-        Data = value.ToObject<T>();
-        ValueChanged?.Invoke(this, new PlcObjectChangedEventArgs<T>(value.ToObject<T>()));
+        var data = value.ToObject<T>();
+        Data = data;
+        ValueChanged?.Invoke(this, new PlcObjectChangedEventArgs<T>(data));
     }
 }
