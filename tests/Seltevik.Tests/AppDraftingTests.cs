@@ -1,6 +1,6 @@
 using Seltevik.App.Core;
 using Seltevik.App.Drafting;
-using Seltevik.Config;
+using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
 
@@ -8,8 +8,7 @@ public class AppDraftingTests
 {
     static AppDraftingTests()
     {
-        if (MachineConfigService.Instance.ConfigData == null)
-            MachineConfigService.Instance.LoadConfigurationFiles(Path.Combine(Directory.CreateTempSubdirectory("seltevik-appdrafting-config").FullName, "machine.config"));
+        LoadConfigOnce();
     }
 
     [Fact]

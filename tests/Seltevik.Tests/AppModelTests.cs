@@ -6,6 +6,7 @@ using Seltevik.Core.Material;
 using System.Globalization;
 using Seltevik.App.Core;
 using Seltevik.Core.Data.profex;
+using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
 
@@ -13,8 +14,7 @@ public class AppModelTests
 {
     static AppModelTests()
     {
-        if (MachineConfigService.Instance.ConfigData == null)
-            MachineConfigService.Instance.LoadConfigurationFiles(Path.Combine(Directory.CreateTempSubdirectory("seltevik-appmodel-config").FullName, "machine.config"));
+        LoadConfigOnce();
         MaterialService.Default.LoadMaterial();
     }
 

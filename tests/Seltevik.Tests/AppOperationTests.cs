@@ -11,6 +11,7 @@ using Seltevik.Config;
 using Seltevik.Core.Material;
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
+using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
 
@@ -22,11 +23,8 @@ public class AppOperationTests : IDisposable
 
     public AppOperationTests()
     {
-        if (MachineConfigService.Instance.ConfigData == null)
-            MachineConfigService.Instance.LoadConfigurationFiles(Path.Combine(Directory.CreateTempSubdirectory("seltevik-operation").FullName, "machine.config"));
-        Device.Default.Clear();
-        PLC.PLC.Instance.Create("de");
-        PLC.PLC.Instance.Initialize();
+        LoadConfigOnce();
+        StartPlc();
         _watch.Connect("");
         _watch.AddWatch("global.Command", value =>
         {
@@ -48,8 +46,6 @@ public class AppOperationTests : IDisposable
         MaterialService.Default.LoadMaterial();
         return MaterialService.Default.MaterialsCollection.First(m => m.Thickness > 0);
     }
-
-    private static bool WaitFor(Func<bool> condition) => SpinWait.SpinUntil(condition, 5000);
 
     [Fact]
     public void ManualBendByAngleWithOverbendAndCorrection()
@@ -81,7 +77,7 @@ public class AppOperationTests : IDisposable
         bend.EnableSmartBend = true;
         bend.HomeBendingBeam();
 
-        Assert.True(WaitFor(() => { lock (_sent) return _sent.Count >= 4; }));
+        Assert.True(WaitFor(() => { lock (_sent) return _sent.Count >= 4; }, 5000));
         lock (_sent)
             Assert.Equal(new[] { CommandID.bending_change_path, CommandID.bending_change_path, CommandID.bending_change_path, CommandID.bending_move_sync }, _sent.Take(4));
         Assert.Equal(150, Device.Default.Read<ManualBendData>("global.Bending.UpperManualBend").TargetAngle);

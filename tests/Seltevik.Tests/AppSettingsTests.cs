@@ -4,6 +4,7 @@ using Seltevik.App.ViewModels.Dialogs;
 using Seltevik.App.ViewModels.Settings;
 using Seltevik.Config;
 using Seltevik.PLC.Data;
+using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
 
@@ -20,9 +21,7 @@ public class AppSettingsTests : IDisposable
 
     public AppSettingsTests()
     {
-        Device.Default.Clear();
-        PLC.PLC.Instance.Create("de");
-        PLC.PLC.Instance.Initialize();
+        StartPlc();
         Config.LoadConfigurationFiles(ConfigFile);
     }
 
@@ -30,11 +29,6 @@ public class AppSettingsTests : IDisposable
     {
         PLC.PLC.Instance.Dispose();
         Directory.Delete(_folder, true);
-    }
-
-    private static bool WaitFor(Func<bool> condition)
-    {
-        return SpinWait.SpinUntil(condition, 3000);
     }
 
     [Fact]

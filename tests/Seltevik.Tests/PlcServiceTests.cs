@@ -3,6 +3,7 @@ using Seltevik.Core;
 using Seltevik.PLC;
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
+using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
 
@@ -19,19 +20,12 @@ public class PlcServiceTests : IDisposable
 
     public PlcServiceTests()
     {
-        Device.Default.Clear();
-        PLC.PLC.Instance.Create("de");
-        PLC.PLC.Instance.Initialize();
+        StartPlc();
     }
 
     public void Dispose()
     {
         PLC.PLC.Instance.Dispose();
-    }
-
-    private static bool WaitFor(Func<bool> condition)
-    {
-        return SpinWait.SpinUntil(condition, 3000);
     }
 
     [Fact]
