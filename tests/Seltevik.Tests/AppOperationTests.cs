@@ -1,10 +1,7 @@
 // Machine operation through the PLC stand-in. ExecuteProfileService.Run reads ProfileService.Default, and the automatic
 // screen, manual mode, gripper, material, cut and emboss go through App (App : Application) or a view: they are built and read.
-using GalaSoft.MvvmLight.Messaging;
 using PlcDevice;
 using Seltevik.App.Core;
-using Seltevik.App.Messages;
-using Seltevik.App.ProfileServices;
 using Seltevik.App.Services;
 using Seltevik.App.ViewModels.Functions;
 using Seltevik.Config;
@@ -37,7 +34,6 @@ public class AppOperationTests : IDisposable
     public void Dispose()
     {
         _watch.Disconnect();
-        Messenger.Default.Unregister(this);
         PLC.PLC.Instance.Dispose();
     }
 
