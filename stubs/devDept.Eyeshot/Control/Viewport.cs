@@ -76,7 +76,6 @@ namespace devDept.Eyeshot.Control
         public List<OriginSymbol> OriginSymbols { get; } = new List<OriginSymbol>();
         public CoordinateSystemIcon CoordinateSystemIcon { get; set; } = new CoordinateSystemIcon();
         public ViewCubeIcon ViewCubeIcon { get; set; } = new ViewCubeIcon();
-        public BackgroundSettings Background { get; } = new BackgroundSettings();
         public System.Drawing.Size Size => _owner.Size;
 
         public bool Contains(System.Drawing.Point point) => point.X >= 0 && point.Y >= 0 && point.X < Size.Width && point.Y < Size.Height;

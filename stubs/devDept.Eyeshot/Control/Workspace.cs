@@ -18,12 +18,6 @@ namespace devDept.Eyeshot.Control
 
         public class SelectionChangedEventArgs : EventArgs
         {
-            public SelectionChangedEventArgs(List<SelectedItem> added, List<SelectedItem> removed)
-            {
-                AddedItems = added;
-                RemovedItems = removed;
-            }
-
             public List<SelectedItem> AddedItems { get; }
             public List<SelectedItem> RemovedItems { get; }
         }
@@ -104,14 +98,11 @@ namespace devDept.Eyeshot.Control
 
         public void InitializeViewports() { }
 
-        public event EventHandler HandleCreated;
-
         public void CreateControl()
         {
             if (IsHandleCreated) return;
             IsHandleCreated = true;
             OnHandleCreated(EventArgs.Empty);
-            HandleCreated?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnHandleCreated(EventArgs e) { }
@@ -138,8 +129,6 @@ namespace devDept.Eyeshot.Control
         public void AdjustNearAndFarPlanes() { }
 
         public void SetView(viewType view) { }
-
-        public void SetView(viewType view, bool animate, bool adjustNearAndFarPlanes) { }
 
         public void RotateUp(double degrees) { }
 

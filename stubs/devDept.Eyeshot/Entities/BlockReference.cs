@@ -6,7 +6,7 @@ namespace devDept.Eyeshot.Entities
     public class BlockReference : Entity
     {
         public string BlockName { get; set; }
-        public Transformation Transformation { get; set; } = new Identity();
+        public Transformation Transformation { get; set; } = new Transformation();
 
         public BlockReference(string blockName)
         {
@@ -26,7 +26,7 @@ namespace devDept.Eyeshot.Entities
         public override object Clone()
         {
             var b = (BlockReference)MemberwiseClone();
-            b.Transformation = Transformation * new Identity();
+            b.Transformation = Transformation * new Transformation();
             return b;
         }
 

@@ -1,5 +1,4 @@
 // Stand-in for Eyeshot's devDept.Eyeshot.Entities.Circle and Arc: centre, radius, plane and angle range with real curve queries.
-using System.Runtime.Serialization;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
@@ -17,8 +16,6 @@ namespace devDept.Eyeshot.Entities
             Plane = new Plane((Point3D)center.Clone(), plane.AxisX, plane.AxisY);
             Radius = radius;
         }
-
-        protected Circle(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         protected Circle() { }
 
@@ -74,15 +71,6 @@ namespace devDept.Eyeshot.Entities
             return a <= domainMax + at || a >= domainMin + 2 * Math.PI - at;
         }
 
-        public bool ClosestPointTo(Point3D point, out double t)
-        {
-            double a = AngleOf(point);
-            if (a > domainMax)
-                a = (a - domainMax) < (domainMin + 2 * Math.PI - a) ? domainMax : domainMin;
-            t = a;
-            return true;
-        }
-
         public Point3D[] IntersectWith(ICurve curve) => CurveMath.Intersect(this, curve, 0);
         public Point3D[] IntersectWith(ICurve curve, double tolerance) => CurveMath.Intersect(this, curve, tolerance);
         public Point3D[] IntersectWith(ICurve curve, double tolerance, bool sort) => CurveMath.Intersect(this, curve, tolerance);
@@ -92,13 +80,6 @@ namespace devDept.Eyeshot.Entities
         {
             Plane = new Plane(Plane.Origin, Plane.AxisX, -Plane.AxisY);
             (domainMin, domainMax) = (-domainMax, -domainMin);
-        }
-
-        public ICurve Offset(double amount, Vector3D planeNormal)
-        {
-            var c = (Circle)Clone();
-            c.Radius = Radius + amount;
-            return c;
         }
 
         public override void TransformBy(Transformation transformation)
@@ -157,8 +138,6 @@ namespace devDept.Eyeshot.Entities
             domainMin = 0;
             domainMax = AngleOf(third);
         }
-
-        protected Arc(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
         public override bool IsClosed => false;
 

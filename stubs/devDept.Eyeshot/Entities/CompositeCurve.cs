@@ -11,8 +11,6 @@ namespace devDept.Eyeshot.Entities
 
         public CompositeCurve(ICurve[] curves, double tolerance) : this((IEnumerable<ICurve>)curves) { }
 
-        public CompositeCurve(ICurve[] curves, double tolerance, bool sort) : this((IEnumerable<ICurve>)curves) { }
-
         public CompositeCurve(IEnumerable<ICurve> curves)
         {
             CurveList = curves.ToList();
@@ -38,8 +36,6 @@ namespace devDept.Eyeshot.Entities
 
         public Point3D StartPoint => CurveList[0].StartPoint;
         public Point3D EndPoint => CurveList[CurveList.Count - 1].EndPoint;
-        public Vector3D StartTangent => CurveList[0].StartTangent;
-        public Vector3D EndTangent => CurveList[CurveList.Count - 1].EndTangent;
         // the parameter runs over the curve lengths one after the other
         public Interval Domain => new Interval(0, Length());
         public bool IsClosed => CurveList.Count > 0 && StartPoint.DistanceTo(EndPoint) < 1e-9;
@@ -65,24 +61,6 @@ namespace devDept.Eyeshot.Entities
             return c.PointAt(Local(c, t));
         }
 
-        public bool ClosestPointTo(Point3D point, out double t)
-        {
-            t = 0;
-            double best = double.MaxValue, offset = 0;
-            foreach (var c in CurveList)
-            {
-                c.ClosestPointTo(point, out double s);
-                double d = c.PointAt(s).DistanceTo(point);
-                if (d < best)
-                {
-                    best = d;
-                    t = offset + (s - c.Domain.t0) / (c.Domain.Length == 0 ? 1 : c.Domain.Length) * c.Length();
-                }
-                offset += c.Length();
-            }
-            return CurveList.Count > 0;
-        }
-
         public Point3D[] IntersectWith(ICurve curve) => CurveMath.Intersect(this, curve, 0);
         public Point3D[] IntersectWith(ICurve curve, double tolerance) => CurveMath.Intersect(this, curve, tolerance);
         public Point3D[] IntersectWith(ICurve curve, double tolerance, bool sort) => CurveMath.Intersect(this, curve, tolerance);
@@ -92,8 +70,6 @@ namespace devDept.Eyeshot.Entities
             CurveList.Reverse();
             CurveList.ForEach(c => c.Reverse());
         }
-
-        public ICurve Offset(double amount, Vector3D planeNormal) => new CompositeCurve(CurveList.Select(c => c.Offset(amount, planeNormal)));
 
         public override void TransformBy(Transformation transformation)
         {

@@ -57,10 +57,7 @@ namespace devDept.Eyeshot.Entities
 
         public Vector3D Tangent => Direction;
         public Point3D MidPoint => Point3D.MidPoint(StartPoint, EndPoint);
-        public Vector3D StartTangent => Direction;
-        public Vector3D EndTangent => Direction;
         public Interval Domain => new Interval(0, Length());
-        public bool IsClosed => false;
 
         public double Length() => StartPoint.DistanceTo(EndPoint);
 

@@ -14,11 +14,8 @@ namespace devDept.Eyeshot.Entities
 
         public Point3D StartPoint => Vertices[0];
         public Point3D EndPoint => Vertices[Vertices.Length - 1];
-        public Vector3D StartTangent => ConvertToLines().First().Direction;
-        public Vector3D EndTangent => ConvertToLines().Last().Direction;
         // the parameter runs over the vertex indices
         public Interval Domain => new Interval(0, Vertices.Length - 1);
-        public bool IsClosed => Vertices.Length > 2 && StartPoint.DistanceTo(EndPoint) < 1e-9;
 
         public double Length() => ConvertToLines().Sum(l => l.Length());
 
@@ -30,31 +27,11 @@ namespace devDept.Eyeshot.Entities
             return Vertices[i] + (Vertices[i + 1] - Vertices[i]) * (t - i);
         }
 
-        public bool ClosestPointTo(Point3D point, out double t)
-        {
-            var lines = ConvertToLines();
-            t = 0;
-            double best = double.MaxValue;
-            for (int i = 0; i < lines.Length; i++)
-            {
-                lines[i].ClosestPointTo(point, out double s);
-                double d = lines[i].PointAt(s).DistanceTo(point);
-                if (d < best)
-                {
-                    best = d;
-                    t = i + (lines[i].Length() > 0 ? s / lines[i].Length() : 0);
-                }
-            }
-            return lines.Length > 0;
-        }
-
         public Point3D[] IntersectWith(ICurve curve) => CurveMath.Intersect(this, curve, 0);
         public Point3D[] IntersectWith(ICurve curve, double tolerance) => CurveMath.Intersect(this, curve, tolerance);
         public Point3D[] IntersectWith(ICurve curve, double tolerance, bool sort) => CurveMath.Intersect(this, curve, tolerance);
 
         public void Reverse() => Vertices = Vertices.Reverse().ToArray();
-
-        public ICurve Offset(double amount, Vector3D planeNormal) => new LinearPath(ConvertToLines().Select(l => (Line)l.Offset(amount, planeNormal)).SelectMany(l => new[] { l.StartPoint, l.EndPoint }).ToList());
 
         public Brep ExtrudeAsBrep(double dx, double dy, double dz, double tolerance) => new Region(this).ExtrudeAsBrep(dx, dy, dz);
     }

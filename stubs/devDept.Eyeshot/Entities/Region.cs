@@ -23,20 +23,6 @@ namespace devDept.Eyeshot.Entities
             set { }
         }
 
-        public Plane Plane
-        {
-            get
-            {
-                var v = Vertices;
-                for (int i = 2; i < v.Length; i++)
-                {
-                    var n = Vector3D.Cross(v[1] - v[0], v[i] - v[0]);
-                    if (n.Length > 1e-9) return new Plane(v[0], n);
-                }
-                return v.Length > 0 ? new Plane(v[0], Vector3D.AxisZ) : Plane.XY;
-            }
-        }
-
         public static Region CreateCircle(Plane plane, Point3D center, double radius) => new Region(new Circle(plane, center, radius));
 
         public static Region CreateCircle(double x, double y, double radius) => CreateCircle(Plane.XY, new Point3D(x, y), radius);

@@ -61,7 +61,6 @@ namespace devDept.Eyeshot
         public Color Color { get; set; } = Color.Black;
         public bool Visible { get; set; } = true;
         public float LineWeight { get; set; } = 1;
-        public string LineTypeName { get; set; }
     }
 
     public class LayerKeyedCollection : NamedCollection<Layer>
@@ -105,11 +104,6 @@ namespace devDept.Eyeshot
 
     public class TextStyle
     {
-        public TextStyle(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; set; }
     }
 

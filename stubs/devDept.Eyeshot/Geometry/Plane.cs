@@ -8,8 +8,6 @@ namespace devDept.Geometry
         public Vector3D AxisY { get; set; }
         public Vector3D AxisZ => Normalized(Vector3D.Cross(AxisX, AxisY));
 
-        public Plane() : this(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisY) { }
-
         public Plane(Point3D origin, Vector3D axisX, Vector3D axisY)
         {
             Origin = origin;
@@ -28,7 +26,6 @@ namespace devDept.Geometry
 
         public static Plane XY => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisY);
         public static Plane XZ => new Plane(Point3D.Origin, Vector3D.AxisX, Vector3D.AxisZ);
-        public static Plane YZ => new Plane(Point3D.Origin, Vector3D.AxisY, Vector3D.AxisZ);
         public static Plane ZY => new Plane(Point3D.Origin, new Vector3D(0, 0, -1), Vector3D.AxisY);
 
         public PlaneEquation Equation

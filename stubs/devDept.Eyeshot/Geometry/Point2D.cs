@@ -14,21 +14,14 @@ namespace devDept.Geometry
             Y = y;
         }
 
-        public static Point2D Origin => new Point2D(0, 0);
-
         public double DistanceTo(Point2D other) => Distance(this, other);
 
         internal static double Distance(Point2D a, Point2D b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
 
         public virtual object Clone() => new Point2D(X, Y);
 
-        public static Point2D operator +(Point2D a, Point2D b) => new Point2D(a.X + b.X, a.Y + b.Y);
         public static Point2D operator +(Point2D a, Vector2D b) => new Point2D(a.X + b.X, a.Y + b.Y);
-        public static Vector2D operator -(Point2D a, Point2D b) => new Vector2D(a.X - b.X, a.Y - b.Y);
         public static Point2D operator -(Point2D a, Vector2D b) => new Point2D(a.X - b.X, a.Y - b.Y);
-        public static Point2D operator *(Point2D a, double s) => new Point2D(a.X * s, a.Y * s);
-        public static Point2D operator *(double s, Point2D a) => new Point2D(a.X * s, a.Y * s);
-        public static Point2D operator /(Point2D a, double s) => new Point2D(a.X / s, a.Y / s);
 
         public override string ToString() => $"{X}, {Y}";
     }

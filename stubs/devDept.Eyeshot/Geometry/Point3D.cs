@@ -25,7 +25,7 @@ namespace devDept.Geometry
             }
         }
 
-        public new static Point3D Origin => new Point3D(0, 0, 0);
+        public static Point3D Origin => new Point3D(0, 0, 0);
 
         public double DistanceTo(Point3D other) => Distance(this, other);
 
@@ -45,14 +45,9 @@ namespace devDept.Geometry
 
         public override object Clone() => new Point3D(X, Y, Z);
 
-        public static Point3D operator +(Point3D a, Point3D b) => new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3D operator +(Point3D a, Vector3D b) => new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3D operator -(Point3D a, Point3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3D operator -(Point3D a, Vector3D b) => new Point3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static Point3D operator -(Point3D a) => new Point3D(-a.X, -a.Y, -a.Z);
-        public static Point3D operator *(Point3D a, double s) => new Point3D(a.X * s, a.Y * s, a.Z * s);
-        public static Point3D operator *(double s, Point3D a) => new Point3D(a.X * s, a.Y * s, a.Z * s);
-        public static Point3D operator /(Point3D a, double s) => new Point3D(a.X / s, a.Y / s, a.Z / s);
 
         public override string ToString() => $"{X}, {Y}, {Z}";
     }

@@ -12,10 +12,6 @@ namespace devDept.Geometry
             P1 = p1;
         }
 
-        public Segment2D(double x0, double y0, double x1, double y1) : this(new Point2D(x0, y0), new Point2D(x1, y1)) { }
-
-        public double Length => P0.DistanceTo(P1);
-
         public double DistanceTo(Point2D p)
         {
             double dx = P1.X - P0.X, dy = P1.Y - P0.Y;
@@ -35,8 +31,6 @@ namespace devDept.Geometry
             P0 = p0;
             P1 = p1;
         }
-
-        public double Length => P0.DistanceTo(P1);
     }
 
     public class Interval
@@ -49,8 +43,6 @@ namespace devDept.Geometry
             this.t0 = t0;
             this.t1 = t1;
         }
-
-        public double Length => t1 - t0;
 
         // parameter at a fraction (0..1) of the interval
         public double ParameterAt(double fraction) => t0 + fraction * (t1 - t0);

@@ -10,12 +10,6 @@ namespace devDept.Geometry
             Identity();
         }
 
-        public double this[int row, int col]
-        {
-            get => matrix[row, col];
-            set => matrix[row, col] = value;
-        }
-
         public void Identity()
         {
             matrix = new double[4, 4];
@@ -29,8 +23,6 @@ namespace devDept.Geometry
             matrix[1, 3] = dy;
             matrix[2, 3] = dz;
         }
-
-        public void Translation(Vector3D v) => Translation(v.X, v.Y, v.Z);
 
         public void Rotation(double angleInRadians, Vector3D axis) => Rotation(angleInRadians, axis, Point3D.Origin);
 
@@ -89,8 +81,6 @@ namespace devDept.Geometry
 
         // rotation about the line through two points
         public static Transformation CreateRotation(double angleInRadians, Point3D axisStart, Point3D axisEnd) => CreateRotation(angleInRadians, axisEnd - axisStart, axisStart);
-
-        public static Transformation CreateRotation(double angleInRadians, Vector3D axis) => CreateRotation(angleInRadians, axis, Point3D.Origin);
 
         public Point3D Apply(Point3D p)
         {
@@ -165,18 +155,12 @@ namespace devDept.Geometry
         }
     }
 
-    public class Identity : Transformation
-    {
-    }
-
     public class Translation : Transformation
     {
         public Translation(double dx, double dy, double dz = 0)
         {
             Translation(dx, dy, dz);
         }
-
-        public Translation(Vector3D v) : this(v.X, v.Y, v.Z) { }
     }
 
     public class Rotation : Transformation
@@ -198,7 +182,5 @@ namespace devDept.Geometry
         {
             Scaling(sx, sy, sz);
         }
-
-        public Scaling(double s) : this(s, s, s) { }
     }
 }

@@ -42,8 +42,6 @@ namespace devDept.Geometry
             return new LinearPath(hull.Select(p => new Point3D(p.X, p.Y)).ToList());
         }
 
-        public static LinearPath ConvexHull2D(IList<Point3D> points) => ConvexHull2D(points.Cast<Point2D>().ToList());
-
         // joins curves that touch end to end into composite curves; curves that join nothing stay as they are
         public static ICurve[] GetConnectedCurves(IList<ICurve> curves, double tolerance = 1e-6)
         {

@@ -3,8 +3,6 @@ namespace devDept.Geometry
 {
     public class Vector3D : Point3D
     {
-        public Vector3D() { }
-
         public Vector3D(double x, double y) : base(x, y, 0) { }
 
         public Vector3D(double x, double y, double z) : base(x, y, z) { }
@@ -60,11 +58,7 @@ namespace devDept.Geometry
         public override object Clone() => new Vector3D(X, Y, Z);
 
         public static Vector3D operator +(Vector3D a, Vector3D b) => new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3D operator -(Vector3D a) => new Vector3D(-a.X, -a.Y, -a.Z);
         public static Vector3D operator *(Vector3D a, double s) => new Vector3D(a.X * s, a.Y * s, a.Z * s);
-        public static Vector3D operator *(double s, Vector3D a) => new Vector3D(a.X * s, a.Y * s, a.Z * s);
-        public static double operator *(Vector3D a, Vector3D b) => Dot(a, b);
-        public static Vector3D operator /(Vector3D a, double s) => new Vector3D(a.X / s, a.Y / s, a.Z / s);
     }
 }

@@ -31,8 +31,6 @@ namespace devDept.Eyeshot.Translators
 
     public class ReadOBJ : ReadFileAsync
     {
-        public ReadOBJ(string fileName) { }
-
         public ReadOBJ(Stream objStream, Stream mtlStream) { }
     }
 }

@@ -5,15 +5,6 @@ namespace devDept.Eyeshot.Control.MultiTouch
 {
     public class TouchEventArgs : EventArgs
     {
-        public TouchEventArgs(int id, System.Windows.Point location, bool isPrimaryContact)
-        {
-            Id = id;
-            Location = location;
-            IsPrimaryContact = isPrimaryContact;
-        }
-
-        public int Id { get; }
-        public System.Windows.Point Location { get; }
         public bool IsPrimaryContact { get; }
     }
 
