@@ -27,15 +27,15 @@ namespace devDept.Eyeshot.Entities
         }
 
         // corners of the text's box around its insertion point
-        protected Point3D[] TextBox(Point3D at)
+        protected Point3D[] TextBox(Point3D at, string text)
         {
-            double w = Height * 0.6 * (TextString?.Length ?? 0) / 2, h = Height / 2;
+            double w = Height * 0.6 * (text?.Length ?? 0) / 2, h = Height / 2;
             return new[] { at - Plane.AxisX * w - Plane.AxisY * h, at + Plane.AxisX * w - Plane.AxisY * h, at + Plane.AxisX * w + Plane.AxisY * h, at - Plane.AxisX * w + Plane.AxisY * h };
         }
 
         public override Point3D[] Vertices
         {
-            get => TextBox(Plane.Origin);
+            get => TextBox(Plane.Origin, TextString);
             set { }
         }
 
@@ -71,11 +71,7 @@ namespace devDept.Eyeshot.Entities
         // definition points, then the box of the text
         public override Point3D[] Vertices
         {
-            get
-            {
-                TextString = MeasureText;
-                return points.Concat(TextBox(TextPosition)).ToArray();
-            }
+            get => points.Concat(TextBox(TextPosition, MeasureText)).ToArray();
             set { }
         }
 
