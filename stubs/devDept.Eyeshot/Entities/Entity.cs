@@ -47,14 +47,14 @@ namespace devDept.Eyeshot.Entities
         // the points that define the entity (its tessellation for curved ones)
         public virtual Point3D[] Vertices { get; set; } = new Point3D[0];
 
-        public Point3D BoxMin => Box(true);
-        public Point3D BoxMax => Box(false);
+        public Point3D BoxMin => Box(Vertices, true);
+        public Point3D BoxMax => Box(Vertices, false);
         public Vector3D BoxSize => BoxMax - BoxMin;
 
-        private Point3D Box(bool min)
+        // the lowest (or highest) coordinates of the points, each axis on its own
+        internal static Point3D Box(IList<Point3D> v, bool min)
         {
-            var v = Vertices;
-            if (v == null || v.Length == 0) return null;
+            if (v == null || v.Count == 0) return null;
             Func<IEnumerable<double>, double> f = min ? Enumerable.Min : Enumerable.Max;
             return new Point3D(f(v.Select(p => p.X)), f(v.Select(p => p.Y)), f(v.Select(p => p.Z)));
         }

@@ -22,15 +22,8 @@ namespace devDept.Eyeshot
         }
 
         // the box is worked out from the entities whenever it is read
-        public Point3D BoxMin => Box().Item1;
-        public Point3D BoxMax => Box().Item2;
-
-        private (Point3D, Point3D) Box()
-        {
-            var v = this.Select(e => e.BoxMin).Concat(this.Select(e => e.BoxMax)).Where(p => p != null).ToList();
-            if (v.Count == 0) return (null, null);
-            return (new Point3D(v.Min(p => p.X), v.Min(p => p.Y), v.Min(p => p.Z)), new Point3D(v.Max(p => p.X), v.Max(p => p.Y), v.Max(p => p.Z)));
-        }
+        public Point3D BoxMin => Entity.Box(this.Select(e => e.BoxMin).Where(p => p != null).ToList(), true);
+        public Point3D BoxMax => Entity.Box(this.Select(e => e.BoxMax).Where(p => p != null).ToList(), false);
 
         public void UpdateBoundingBox() { }
 
