@@ -137,7 +137,7 @@ public class AppModelTests
         Assert.Contains(files, f => Path.GetFileName(f) == steel.FileName);
         Assert.Same(steel, MaterialService.Default.GetMaterialById(steel.ID));
         Assert.Same(steel, MaterialService.Default.GetMaterialById(steel.ID.ToString()));
-        Assert.Null(MaterialService.Default.GetMaterialById("Steel"));
+        Assert.Same(MaterialService.Default.MaterialsCollection.First(), new Profile("Box").MaterialData);
         Assert.Equal(2.6, steel.GetBendRadius(90));
         Assert.Equal(10, steel.GetOverbend(164));
         Assert.Equal("Alublech", MaterialService.Default.FindMaterialByRawMaterialAndThickness("aluminium", 1.0).Name);

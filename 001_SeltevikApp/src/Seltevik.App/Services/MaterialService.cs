@@ -198,7 +198,7 @@ public class MaterialService
             return m;
         }
 
-        return null;
+        return MaterialsCollection.FirstOrDefault();
     }
 
     public Material FindMaterialByRawMaterialAndThickness(string rawMaterial, double thickness)
