@@ -307,9 +307,9 @@ namespace Seltevik.Core.Data
                 int edgeNbr;
 
                 if (_bendOrder[i].Rotate)
-                    edgeNbr = GetEdgeNbr(_bendOrder[i].Angle.Edge1());
+                    edgeNbr = _edges.FindIndex(e => e.Identifier == _bendOrder[i].Angle.Edge1());
                 else
-                    edgeNbr = GetEdgeNbr(_bendOrder[i].Angle.Edge2());
+                    edgeNbr = _edges.FindIndex(e => e.Identifier == _bendOrder[i].Angle.Edge2());
 
                 BasicProfileEdge edge = ClonedProfile._edges[edgeNbr];
                 ClonedProfile.DrawingAngle = ClonedProfile.DrawingAngle - ClonedProfile.AngleOfEdge(edgeNbr) % 180;
