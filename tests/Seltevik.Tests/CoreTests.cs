@@ -81,6 +81,15 @@ public class CoreTests : IDisposable
         AssertPoints(new[] { (-100.0, 0.0), (0, 0), (50, 0), (80, 0) }, sequence[0].ToPointArray());
         // before the second the first edge stands bent, the second bend line in the origin
         AssertPoints(new[] { (-50.0, 100.0), (-50, 0), (0, 0), (30, 0) }, sequence[1].ToPointArray());
+
+        // an edge added at the beginning: the bend line between it and the old first edge lies in the origin
+        var front = new BasicProfile();
+        front.AddEdge(100, 0);
+        front.AddEdge(50, 90);
+        front.ToggleEndpoint();
+        front.AddEdge(30, 45);
+        front.AddBendingOrder(0, 1);
+        AssertPoints(new[] { (-30.0, 0.0), (0, 0), (100, 0), (150, 0) }, front.ToSequence()[0].ToPointArray());
     }
 
     [Fact]
@@ -93,7 +102,9 @@ public class CoreTests : IDisposable
             [
                 new ProfilKante(0, 100),
                 new ProfilKante(90, 40) { Biegereihenfolge1 = 1, Biegereihenfolge2 = 1 },
+                new ProfilBogen(5, 30),
                 new ProfilKante(-45, 20) { Biegereihenfolge1 = 2, Biegereihenfolge2 = 2 },
+                new ProfilKante(-180, 10) { Biegereihenfolge1 = 3, Biegereihenfolge2 = 4 },
             ]
         };
         using (var stream = File.Create(file))
@@ -103,13 +114,16 @@ public class CoreTests : IDisposable
 
         var profile = ProfileImporter.ImportBasicProfile(file, ProfileImportType.Variobend);
 
-        Assert.Equal(3, profile.NumberOfEdges);
+        // the embossed arc adds no edge
+        Assert.Equal(4, profile.NumberOfEdges);
         Assert.Equal(90, profile.GetAngle(0, 1).Value);
-        AssertPoints(new[] { (0.0, 0.0), (100, 0), (100, 40), (114.142, 54.142) }, profile.ToPointArray());
+        AssertPoints(new[] { (0.0, 0.0), (100, 0), (100, 40), (114.142, 54.142), (107.071, 47.071) }, profile.ToPointArray());
         var sequence = profile.ToSequence();
-        Assert.Equal(2, sequence.Length);
+        Assert.Equal(4, sequence.Length);
         // bend 1 is done before bend 2
-        AssertPoints(new[] { (-40.0, 100.0), (-40, 0), (0, 0), (20, 0) }, sequence[1].ToPointArray());
+        AssertPoints(new[] { (-40.0, 100.0), (-40, 0), (0, 0), (20, 0), (30, 0) }, sequence[1].ToPointArray());
+        // the hem is pre-bent to -135 in its own direction before it is closed
+        AssertPoints(new[] { (14.142, -14.142), (0, 0), (10, 0) }, sequence[3].ToPointArray().Skip(2).ToArray());
         Assert.Null(ProfileImporter.ImportBasicProfile(notAProfile, ProfileImportType.Variobend));
     }
 

@@ -20,16 +20,17 @@ namespace Seltevik.Core.Data.Import
                             {
                                 Variobend.ProfilKante edge = (Variobend.ProfilKante)profile[i];
                                 sourceProfile.AddEdge(edge.BackGauge.Positions[0], edge.Winkel, (uint)edge.Biegereihenfolge1);
-                                if (i > 0 && edge.Biegereihenfolge1 > 0)
+                                int n = sourceProfile.NumberOfEdges - 1;
+                                if (n > 0 && edge.Biegereihenfolge1 > 0)
                                 {
                                     if (edge.Biegereihenfolge1 != edge.Biegereihenfolge2)
                                     {
-                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge1, (i - 1), i, 135);
-                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge2, (i - 1), i, edge.Winkel);
+                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge1, (n - 1), n, 135 * Math.Sign(edge.Winkel));
+                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge2, (n - 1), n, edge.Winkel);
                                     }
                                     else
                                     {
-                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge1, (i - 1), i, edge.Winkel);
+                                        sourceProfile.AddBendingOrder((uint)edge.Biegereihenfolge1, (n - 1), n, edge.Winkel);
                                     }
                                 }
                             }
