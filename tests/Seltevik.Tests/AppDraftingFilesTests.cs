@@ -4,6 +4,7 @@
 // (its sheet stepping is in SimulationTests). Those are checked by building and reading.
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
 using Seltevik.App.Core;
 
 namespace Seltevik.Tests;
@@ -13,17 +14,18 @@ public class AppDraftingFilesTests
     [Fact]
     public void ClickedCurveOfADxfDrawingPicksItsConnectedContourOnItsLayer()
     {
-        var leg = new Line(0, 50, 0, 0) { LayerName = "Profil" };
-        var web = new Line(0, 0, 100, 0) { LayerName = "Profil" };
-        var flange = new Line(100, 0, 100, 20) { LayerName = "Profil" };
-        var stray = new Line(200, 0, 300, 0) { LayerName = "Profil" };
-        var frame = new Line(0, 0, -40, 0) { LayerName = "Rahmen" };
-        var drawing = new EntityList(new Entity[] { leg, stray, web, frame, flange });
+        // a profile of lines and arcs on layer "Profil" (leg, bend, web, bend, flange, a stray line) and a frame line on "Rahmen"
+        var reader = new ReadAutodesk(Path.Combine(AppContext.BaseDirectory, "Profile.dxf"));
+        reader.DoWork();
+        var drawing = new EntityList(reader.Entities);
+        var web = drawing[2];
 
         var curves = CurveHelpers.ExtractCurves(drawing, web.LayerName);
-        var contour = CurveHelpers.ExtractConnectedContour(web, curves);
+        var contour = CurveHelpers.ExtractConnectedContour((ICurve)web, curves);
 
-        Assert.Equal(4, curves.Count);
-        Assert.Equal(new ICurve[] { web, leg, flange }, contour);
+        Assert.Equal(6, curves.Count);
+        Assert.Equal(new[] { curves[2], curves[1], curves[3], curves[4], curves[0] }, contour);
+        // the bends are quarter circles, the second one running across 0 degrees
+        Assert.Equal(150 + 5 * Math.PI, contour.Sum(c => c.Length()), 6);
     }
 }
