@@ -268,7 +268,7 @@ namespace Seltevik.Simulation
             _base.ColorMethod = colorMethodType.byEntity;
 
             block_upperBase.Entities.Add(_base);
-            _upperClamping = ((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _upperClamping = ((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
 
             _base = LoadDxf("WZ_Halter_oben");
             _base.Rotate(Math.PI, Vector3D.AxisY);
@@ -350,7 +350,7 @@ namespace Seltevik.Simulation
             _base.Color = System.Drawing.Color.FromArgb(79, 182, 247);
 
             _base.ColorMethod = colorMethodType.byEntity;
-            _lowerClamping = ((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _lowerClamping = ((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
 
             Entities.Add(_base, "Machine");
 
@@ -386,7 +386,7 @@ namespace Seltevik.Simulation
             _base.Color = System.Drawing.Color.FromArgb(55, 71, 79);
             _base.ColorMethod = colorMethodType.byEntity;
 
-            _lowerBendList.Add((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _lowerBendList.Add((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
             block_lowerBend.Entities.Add(_base);
 
             _base = LoadDxf("Abdeckung_unten");
@@ -596,7 +596,7 @@ namespace Seltevik.Simulation
             _base.ColorMethod = colorMethodType.byEntity;
 
             block_upperBase.Entities.Add(_base);
-            _upperClamping = ((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _upperClamping = ((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
 
             _base = LoadDxf("WZ_Halter_oben");
             _base.Rotate(Math.PI / 2, Vector3D.AxisX);
@@ -686,7 +686,7 @@ namespace Seltevik.Simulation
 
             _base.ColorMethod = colorMethodType.byEntity;
 
-            _lowerClamping = ((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _lowerClamping = ((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
             
 
             Entities.Add(_base, "Machine");
@@ -726,7 +726,7 @@ namespace Seltevik.Simulation
             _base.Color = System.Drawing.Color.FromArgb(55, 71, 79);
             _base.ColorMethod = colorMethodType.byEntity;
 
-            _lowerBendList.Add((_base.ContourList[0] as CompositeCurve).Clone() as CompositeCurve);
+            _lowerBendList.Add((_base.ContourList[0] as CompositeCurve ?? new CompositeCurve(_base.ContourList[0])).Clone() as CompositeCurve);
             block_lowerBend.Entities.Add(_base);
 
             _base = LoadDxf("Abdeckung_unten");
