@@ -1,6 +1,8 @@
 // Stand-in for the PLC device (the machine's controller): an in-memory symbol store that notifies the
 // watchers of a symbol on write, takes the command added to global.Command and reports it finished on
-// MAIN.st<Module>Command. It grants no licence: activation is refused and IsLicenced stays false.
+// MAIN.st<Module>Command, and runs the program downloaded to global.Process.CurrentProgram: it reports it
+// running on global.Process.StateData, steps the program counter and progress through its commands and reports
+// it finished; global.Process.Stop ends the run. It grants no licence: activation is refused and IsLicenced stays false.
 using Newtonsoft.Json.Linq;
 
 namespace PlcDevice;
@@ -13,6 +15,8 @@ public class Device
     private readonly List<DeviceConnection> _connections = new List<DeviceConnection>();
     private readonly object _lo = new object();
     private int _commandCount;
+    private int _run;
+    private volatile bool _stop;
 
     /// <summary>
     /// False: commands are taken but never reported finished.
@@ -21,6 +25,9 @@ public class Device
 
     // time the device takes to execute a command
     private const int ExecutionTime = 20;
+
+    // time from the download of a program to its start (the operator's start at the machine)
+    private const int StartTime = 500;
 
     public JToken Read(string symbol)
     {
@@ -54,6 +61,10 @@ public class Device
             TakeCommand((JObject)value);
         else if (symbol == "global.Machine.License")
             RefuseLicence((JObject)value);
+        else if (symbol == "global.Process.CurrentProgram")
+            RunProgram((int)value["count"]);
+        else if (symbol == "global.Process.Stop" && (bool)value)
+            _stop = true;
     }
 
     /// <summary>
@@ -65,6 +76,7 @@ public class Device
         {
             _symbols.Clear();
             _commandCount = 0;
+            _run++;
         }
         Responding = true;
     }
@@ -112,6 +124,38 @@ public class Device
         if (id >= 550 && id < 600) return "Fence";
         if (id >= 700 && id < 800) return "Cutter";
         return "Process";
+    }
+
+    // runs the downloaded program: a stop ends it reported stopped, a new download or Clear ends it unreported
+    private void RunProgram(int count)
+    {
+        int run = Interlocked.Increment(ref _run);
+        _stop = false;
+        Task.Run(async () =>
+        {
+            await Task.Delay(StartTime);
+            for (int pc = 1; pc <= count && run == _run; pc++)
+            {
+                bool stop = _stop;
+                WriteProcessState(!stop, false, stop, pc, 100 * (pc - 1) / count);
+                if (stop)
+                    return;
+                await Task.Delay(ExecutionTime);
+            }
+            if (run == _run)
+                WriteProcessState(false, true, false, count, 100);
+        });
+    }
+
+    private void WriteProcessState(bool running, bool finished, bool stopped, int pc, int progress)
+    {
+        var state = Read("global.Process.StateData") as JObject ?? new JObject();
+        state["IsRunning"] = running;
+        state["IsFinished"] = finished;
+        state["IsStopped"] = stopped;
+        state["pc"] = pc;
+        state["Progress"] = progress;
+        Write("global.Process.StateData", state);
     }
 
     private void RefuseLicence(JObject licence)

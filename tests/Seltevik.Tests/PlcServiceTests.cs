@@ -75,6 +75,31 @@ public class PlcServiceTests : IDisposable
     }
 
     [Fact]
+    public void DownloadedProgramRunsToItsEndAndAStopEndsIt()
+    {
+        var states = new List<ProcessStatusData>();
+        Service.CommandController.ProcessingStateChanged += (s, e) => { lock (states) states.Add(e.StateData); };
+        var commands = new List<Command> { new CommandTableMove(400), new CommandClampingMove(125, 70) };
+
+        Service.CommandController.DownloadProgram(commands);
+
+        Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsFinished); }));
+        lock (states)
+        {
+            Assert.Equal(new short[] { 1, 2 }, states.Where(d => d.IsRunning).Select(d => d.pc));
+            Assert.Equal(100, states.Last().Progress);
+            states.Clear();
+        }
+
+        Service.CommandController.DownloadProgram(commands);
+        Service.Machine.StopProcess();
+
+        Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsStopped); }));
+        lock (states)
+            Assert.DoesNotContain(states, d => d.IsRunning || d.IsFinished);
+    }
+
+    [Fact]
     public void DeviceStatesReachTheirEvents()
     {
         MachineStateChangedEventArgs machineArgs = null;
