@@ -3,6 +3,7 @@ using Seltevik.Core;
 using Seltevik.PLC;
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
@@ -97,6 +98,21 @@ public class PlcServiceTests : IDisposable
         Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsStopped); }));
         lock (states)
             Assert.DoesNotContain(states, d => d.IsRunning || d.IsFinished);
+    }
+
+    [Fact]
+    public void DevicePositionsReachTheMachineView()
+    {
+        var view = new SimulationTests.Consumer();
+        SimulationController.Instance.RegisterConsumer(ActiveComponents.GripperPosition1, view);
+        SimulationController.Instance.RegisterConsumer(ActiveComponents.TorsionMotor, view);
+
+        Device.Default.Write("global.Gripper.StateData", new GripperStateData { CurrentPosition = new double[] { 250, 0, 0 } });
+        Device.Default.Write("global.Clamping.StateData", new ClampingStateData { ActualPosition = 90 });
+        SimulationController.Instance.UnregisterCosnumer(view);
+
+        // the view takes the gripper in mm, the clamping as torsion motor angle: twice the clamping angle in radians
+        Assert.Equal(new[] { 250, Math.PI }, view.Values.Cast<DoubleValue>().Select(v => v.Value));
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public class SimulationCollection
 [Collection("Simulation")]
 public class SimulationTests
 {
-    private class Consumer : IComponentConsumer
+    internal class Consumer : IComponentConsumer
     {
         public List<ValueObject> Values { get; } = new();
         public bool Throw { get; set; }

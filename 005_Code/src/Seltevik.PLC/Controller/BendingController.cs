@@ -1,5 +1,6 @@
 using Seltevik.Core.Material;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 using Serilog;
 
 namespace Seltevik.PLC;
@@ -23,8 +24,10 @@ public class BendingController
     {
         _upperState = new PlcObject<BendingBeamStateData>("global.Bending.UpperStateData", true);
         _upperState.ValueChanged += (s, e) => BendingBeamStateChanged?.Invoke(this, new BendingBeamStateChangedEventArgs(BendCheekPosition.Upper, e.Value));
+        _upperState.ValueChanged += (s, e) => UpdateSimulation(e.Value, ActiveComponents.UpperBendingbeamPosition, ActiveComponents.UpperWedgePosition, ActiveComponents.UpperBendAngle);
         _lowerState = new PlcObject<BendingBeamStateData>("global.Bending.LowerStateData", true);
         _lowerState.ValueChanged += (s, e) => BendingBeamStateChanged?.Invoke(this, new BendingBeamStateChangedEventArgs(BendCheekPosition.Lower, e.Value));
+        _lowerState.ValueChanged += (s, e) => UpdateSimulation(e.Value, ActiveComponents.LowerBendingbeamPosition, ActiveComponents.LowerWedgePosition, ActiveComponents.LowerBendAngle);
         _upperManualBend = new PlcObject<ManualBendData>("global.Bending.UpperManualBend");
         _lowerManualBend = new PlcObject<ManualBendData>("global.Bending.LowerManualBend");
         _material = new PlcObject<MaterialData>("global.Bending.Material");
@@ -35,6 +38,16 @@ public class BendingController
 
     public double UpperPosition => _upperState.Data.MasterPosition;
     public double LowerPosition => _lowerState.Data.MasterPosition;
+
+    /// <summary>
+    /// Hands the beam on to the machine view: axis positions in mm, bend angle in degrees
+    /// </summary>
+    private static void UpdateSimulation(BendingBeamStateData state, ActiveComponents bend, ActiveComponents wedge, ActiveComponents angle)
+    {
+        SimulationController.Instance.UpdateValue(bend, state.BendAxisPosition);
+        SimulationController.Instance.UpdateValue(wedge, state.WedgeAxisPosition);
+        SimulationController.Instance.UpdateValue(angle, state.ActualAngle);
+    }
 
     /// <summary>
     /// Enables or disables bending by pedal to the target angle with the given beam

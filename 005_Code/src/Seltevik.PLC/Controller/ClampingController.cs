@@ -1,4 +1,6 @@
+using Seltevik.Core.Util;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 
 namespace Seltevik.PLC;
 
@@ -17,6 +19,8 @@ public class ClampingController
     {
         _stateData = new PlcObject<ClampingStateData>("global.Clamping.StateData", true);
         _stateData.ValueChanged += (s, e) => ClampingStateChanged?.Invoke(this, new ClampingStateChangedEventArgs(e.Value));
+        // the machine view takes the torsion motor angle: twice the clamping angle, in radians
+        _stateData.ValueChanged += (s, e) => SimulationController.Instance.UpdateValue(ActiveComponents.TorsionMotor, 2 * MathUtil.Deg2Rad(e.Value.ActualPosition));
         _manualMinPosition = new PlcObject<double>("global.Clamping.ManualMinPosition");
         _transportMode = new PlcObject<bool>("global.Clamping.TransportMode");
     }

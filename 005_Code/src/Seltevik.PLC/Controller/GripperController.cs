@@ -1,5 +1,6 @@
 using Seltevik.Config;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 
 namespace Seltevik.PLC;
 
@@ -17,12 +18,24 @@ public class GripperController
     {
         _stateData = new PlcObject<GripperStateData>("global.Gripper.StateData", true);
         _stateData.ValueChanged += (s, e) => GripperStateChanged?.Invoke(this, new GripperStateChangedEventArgs(e.Value));
+        _stateData.ValueChanged += (s, e) => UpdateSimulation(e.Value);
         _config = new PlcObject<GripperConfig>("global.Gripper.Config");
     }
 
     public GripperStateData GripperState => _stateData.Data;
 
     public double[] CurrentPosition => _stateData.Data.CurrentPosition;
+
+    /// <summary>
+    /// Hands the gripper positions (mm) and the fingers on to the machine view
+    /// </summary>
+    private static void UpdateSimulation(GripperStateData state)
+    {
+        SimulationController.Instance.UpdateValue(ActiveComponents.GripperPosition1, state.CurrentPosition[0]);
+        SimulationController.Instance.UpdateValue(ActiveComponents.GripperPosition2, state.CurrentPosition[1]);
+        SimulationController.Instance.UpdateValue(ActiveComponents.GripperPosition3, state.CurrentPosition[2]);
+        SimulationController.Instance.UpdateValue(ActiveComponents.OpenGripper, state.FingerOpen);
+    }
 
     /// <summary>
     /// Downloads the gripper settings of the machine configuration to the PLC

@@ -1,5 +1,6 @@
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 
 namespace Seltevik.PLC;
 
@@ -14,6 +15,7 @@ public class TableController : ITableController
     {
         _stateData = new PlcObject<TableStateData>("global.Table.StateData", true);
         _stateData.ValueChanged += (s, e) => TableStateChanged?.Invoke(this, new TableStateChangedEventArgs(e.Value));
+        _stateData.ValueChanged += (s, e) => SimulationController.Instance.UpdateValue(ActiveComponents.TablePosition, e.Value.Position);
         _tableSplit = new PlcObject<bool>("global.StSetup1DN.tableSplit");
     }
 

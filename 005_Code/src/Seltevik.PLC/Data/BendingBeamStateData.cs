@@ -8,4 +8,6 @@ public class BendingBeamStateData
     public bool InHomePosition;
     public double MasterPosition;
     public double ActualAngle;
+    public double BendAxisPosition;
+    public double WedgeAxisPosition;
 }
