@@ -3,6 +3,7 @@ using Seltevik.Core;
 using Seltevik.PLC;
 using Seltevik.PLC.CLI;
 using Seltevik.PLC.Data;
+using Seltevik.Simulation.Controller;
 using static Seltevik.Tests.TestSetup;
 
 namespace Seltevik.Tests;
@@ -72,6 +73,46 @@ public class PlcServiceTests : IDisposable
         Assert.Equal(CommandID.table_move, program.Commands[0].ID);
         Assert.Equal(CommandID.clamping_move, program.Commands[1].ID);
         Assert.Equal(2, Service.CommandController.GetProgramSteps(commands));
+    }
+
+    [Fact]
+    public void DownloadedProgramRunsToItsEndAndAStopEndsIt()
+    {
+        var states = new List<ProcessStatusData>();
+        Service.CommandController.ProcessingStateChanged += (s, e) => { lock (states) states.Add(e.StateData); };
+        var commands = new List<Command> { new CommandTableMove(400), new CommandClampingMove(125, 70) };
+
+        Service.CommandController.DownloadProgram(commands);
+
+        Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsFinished); }));
+        lock (states)
+        {
+            Assert.Equal(new short[] { 1, 2 }, states.Where(d => d.IsRunning).Select(d => d.pc));
+            Assert.Equal(100, states.Last().Progress);
+            states.Clear();
+        }
+
+        Service.CommandController.DownloadProgram(commands);
+        Service.Machine.StopProcess();
+
+        Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsStopped); }));
+        lock (states)
+            Assert.DoesNotContain(states, d => d.IsRunning || d.IsFinished);
+    }
+
+    [Fact]
+    public void DevicePositionsReachTheMachineView()
+    {
+        var view = new SimulationTests.Consumer();
+        SimulationController.Instance.RegisterConsumer(ActiveComponents.GripperPosition1, view);
+        SimulationController.Instance.RegisterConsumer(ActiveComponents.TorsionMotor, view);
+
+        Device.Default.Write("global.Gripper.StateData", new GripperStateData { CurrentPosition = new double[] { 250, 0, 0 } });
+        Device.Default.Write("global.Clamping.StateData", new ClampingStateData { ActualPosition = 90 });
+        SimulationController.Instance.UnregisterCosnumer(view);
+
+        // the view takes the gripper in mm, the clamping as torsion motor angle: twice the clamping angle in radians
+        Assert.Equal(new[] { 250, Math.PI }, view.Values.Cast<DoubleValue>().Select(v => v.Value));
     }
 
     [Fact]
