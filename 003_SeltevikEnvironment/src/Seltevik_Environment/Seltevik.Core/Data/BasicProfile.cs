@@ -307,9 +307,9 @@ namespace Seltevik.Core.Data
                 int edgeNbr;
 
                 if (_bendOrder[i].Rotate)
-                    edgeNbr = _edges.FindIndex(e => e.Identifier == _bendOrder[i].Angle.Edge1());
+                    edgeNbr = GetEdgeNbr(_bendOrder[i].Angle.Edge1());
                 else
-                    edgeNbr = _edges.FindIndex(e => e.Identifier == _bendOrder[i].Angle.Edge2());
+                    edgeNbr = GetEdgeNbr(_bendOrder[i].Angle.Edge2());
 
                 BasicProfileEdge edge = ClonedProfile._edges[edgeNbr];
                 ClonedProfile.DrawingAngle = ClonedProfile.DrawingAngle - ClonedProfile.AngleOfEdge(edgeNbr) % 180;
@@ -421,13 +421,7 @@ namespace Seltevik.Core.Data
         }
         private int GetEdgeNbr(string id)
         {
-            int nbr = 0;
-            for (int i =0; i < id.Length; i++)
-            {
-                nbr *= 26;
-                nbr += Convert.ToInt32(id[i]) - Convert.ToInt32('a');
-            }
-            return nbr;
+            return _edges.FindIndex(e => e.Identifier == id);
         }
         private string GetAngleId(int edge1, int edge2)
         {
