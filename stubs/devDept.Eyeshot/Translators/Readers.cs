@@ -74,7 +74,8 @@ namespace devDept.Eyeshot.Translators
                     else if (type == "LWPOLYLINE")
                     {
                         double[] x = all(10), y = all(20);
-                        var points = x.Select((xi, i) => new Point3D(xi, y[i], d(38))).ToList();
+                        double z = d(38);
+                        var points = x.Select((xi, i) => new Point3D(xi, y[i], z)).ToList();
                         if (((int)d(70) & 1) == 1) points.Add((Point3D)points[0].Clone());
                         e = new LinearPath(points);
                     }
