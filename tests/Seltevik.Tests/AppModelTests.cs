@@ -138,6 +138,20 @@ public class AppModelTests
         Assert.Same(steel, MaterialService.Default.GetMaterialById(steel.ID));
         Assert.Same(steel, MaterialService.Default.GetMaterialById(steel.ID.ToString()));
         Assert.Same(MaterialService.Default.MaterialsCollection.First(), new Profile("Box").MaterialData);
+        var config = MachineConfigService.Instance.ConfigData.AppConfig;
+        var fallback = MaterialService.Default.MaterialsCollection.Last();
+        var previous = config.DefaultMaterial;
+        config.DefaultMaterial = fallback.ID.ToString();
+        try
+        {
+            var profile = new Profile("Wrong") { Material = "no-such-material" };
+            Assert.Same(fallback, profile.MaterialData);
+            Assert.Equal(fallback.ID.ToString(), profile.Material);
+        }
+        finally
+        {
+            config.DefaultMaterial = previous;
+        }
         Assert.Equal(2.6, steel.GetBendRadius(90));
         Assert.Equal(10, steel.GetOverbend(164));
         Assert.Equal("Alublech", MaterialService.Default.FindMaterialByRawMaterialAndThickness("aluminium", 1.0).Name);

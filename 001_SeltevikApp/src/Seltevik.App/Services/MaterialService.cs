@@ -198,7 +198,7 @@ public class MaterialService
             return m;
         }
 
-        return MaterialsCollection.FirstOrDefault();
+        return string.IsNullOrEmpty(id) ? MaterialsCollection.FirstOrDefault() : null;
     }
 
     public Material FindMaterialByRawMaterialAndThickness(string rawMaterial, double thickness)
