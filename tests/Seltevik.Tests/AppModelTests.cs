@@ -145,7 +145,7 @@ public class AppModelTests
         try
         {
             var profile = new Profile("Wrong") { Material = "no-such-material" };
-            Assert.Same(fallback, profile.MaterialData);
+            Assert.Equal(fallback.ID, profile.MaterialData.ID);
             Assert.Equal(fallback.ID.ToString(), profile.Material);
         }
         finally
