@@ -2,7 +2,8 @@
 // watchers of a symbol on write, takes the command added to global.Command and reports it finished on
 // MAIN.st<Module>Command, and runs the program downloaded to global.Process.CurrentProgram: it reports it
 // running on global.Process.StateData, steps the program counter and progress through its commands and reports
-// it finished; global.Process.Stop ends the run. It grants no licence: activation is refused and IsLicenced stays false.
+// it finished. An hmi_table or hmi_user_action command is written to global.HMICommand with Execute set, and the
+// run waits at it until the operator program answers (Execute false); global.Process.Stop ends the run. It grants no licence: activation is refused and IsLicenced stays false.
 using Newtonsoft.Json.Linq;
 
 namespace PlcDevice;
@@ -62,7 +63,7 @@ public class Device
         else if (symbol == "global.Machine.License")
             RefuseLicence((JObject)value);
         else if (symbol == "global.Process.CurrentProgram")
-            RunProgram((int)value["count"]);
+            RunProgram((JObject)value.DeepClone());
         else if (symbol == "global.Process.Stop" && (bool)value)
             _stop = true;
     }
@@ -127,8 +128,9 @@ public class Device
     }
 
     // runs the downloaded program: a stop ends it reported stopped, a new download or Clear ends it unreported
-    private void RunProgram(int count)
+    private void RunProgram(JObject program)
     {
+        int count = (int)program["count"];
         int run = Interlocked.Increment(ref _run);
         _stop = false;
         Task.Run(async () =>
@@ -137,9 +139,25 @@ public class Device
             for (int pc = 1; pc <= count && run == _run; pc++)
             {
                 bool stop = _stop;
-                WriteProcessState(!stop, false, stop, pc, 100 * (pc - 1) / count);
+                int progress = 100 * (pc - 1) / count;
+                WriteProcessState(!stop, false, stop, pc, progress);
                 if (stop)
                     return;
+                var command = (JObject)program["Commands"][pc - 1];
+                if ((int)command["ID"] is 601 or 602) // hmi_table, hmi_user_action: waits for the operator program's answer
+                {
+                    command["Execute"] = true;
+                    Write("global.HMICommand", command);
+                    while (run == _run && (bool)Read("global.HMICommand")["Execute"])
+                    {
+                        if (_stop)
+                        {
+                            WriteProcessState(false, false, true, pc, progress);
+                            return;
+                        }
+                        await Task.Delay(ExecutionTime);
+                    }
+                }
                 await Task.Delay(ExecutionTime);
             }
             if (run == _run)

@@ -76,14 +76,21 @@ public class PlcServiceTests : IDisposable
     }
 
     [Fact]
-    public void DownloadedProgramRunsToItsEndAndAStopEndsIt()
+    public void DownloadedProgramWaitsForTheUserActionRunsToItsEndAndAStopEndsIt()
     {
         var states = new List<ProcessStatusData>();
         Service.CommandController.ProcessingStateChanged += (s, e) => { lock (states) states.Add(e.StateData); };
-        var commands = new List<Command> { new CommandTableMove(400), new CommandClampingMove(125, 70) };
+        var actions = new List<short>();
+        Service.CommandController.UserAction += (s, e) => { lock (actions) actions.Add(e.PlcCommand.iParam[0]); };
+        var commands = new List<Command> { new CommandTableMove(400), new CommandHMIUserAction(3) };
 
         Service.CommandController.DownloadProgram(commands);
 
+        Assert.True(WaitFor(() => { lock (actions) return actions.Contains(3); }));
+        Thread.Sleep(200);
+        lock (states)
+            Assert.True(states.Last().IsRunning && !states.Any(d => d.IsFinished));
+        Service.CommandController.CommandFinished(false);
         Assert.True(WaitFor(() => { lock (states) return states.Any(d => d.IsFinished); }));
         lock (states)
         {
