@@ -3,7 +3,8 @@
 // MAIN.st<Module>Command, and runs the program downloaded to global.Process.CurrentProgram: it reports it
 // running on global.Process.StateData, steps the program counter and progress through its commands and reports
 // it finished. An hmi_table or hmi_user_action command is written to global.HMICommand with Execute set, and the
-// run waits at it until the operator program answers (Execute false); global.Process.Stop ends the run. It grants no licence: activation is refused and IsLicenced stays false.
+// run waits at it until the operator program answers (Execute false); global.Process.Stop ends the run.
+// It grants no licence: activation is refused and IsLicenced stays false.
 using Newtonsoft.Json.Linq;
 
 namespace PlcDevice;
