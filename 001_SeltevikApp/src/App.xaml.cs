@@ -272,7 +272,7 @@ namespace Seltevik.App
                 return;
             }
 
-            var propertyType = binding.DataItem.GetType().GetProperty(binding.ParentBinding.Path.Path)?.PropertyType;
+            var propertyType = binding.DataItem?.GetType().GetProperty(binding.ParentBinding.Path.Path)?.PropertyType;
             var keyboardType = propertyType == typeof(double)
                 ? VirtualKeyboard.VirtualKeyboardType.NumPad
                 : VirtualKeyboard.VirtualKeyboardType.AlphaNumeric;
