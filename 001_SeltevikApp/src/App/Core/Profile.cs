@@ -196,7 +196,7 @@ namespace Seltevik.App.Core
                 if (MaterialData == null)
                     return 0;
                 if (MachineConfigService.Instance.ConfigData.AppConfig.IsInch)
-                    return Math.Round(ProfileLength * ProfileWidth * MaterialData.Thickness * MaterialData.MassDensity / 1000 / 1000 * 0.453592, 2);
+                    return Math.Round(ProfileLength * ProfileWidth * MaterialData.Thickness * MaterialData.MassDensity / 1000 / 1000 / 0.453592, 2);
                 else
                     return Math.Round(ProfileLength * ProfileWidth * MaterialData.Thickness * MaterialData.MassDensity / 1000 / 1000, 2);
             }
