@@ -466,7 +466,7 @@ namespace Seltevik.App.Drafting
 
             // Get edge id's that needs to be duplicated
             List<String> entityIds = DraftingFunction.Model.Entities.
-                Where(e => e.Selected && !(e is BendArc)).Select(e => (e as IBendEntity).ID).ToList();
+                Where(e => e.Selected && !(e is BendArc) && e is IBendEntity).Select(e => (e as IBendEntity).ID).ToList();
 
             bool addToBack = true;
             if (DraftingFunction.ViewModel.Profile.Sequence[0].ID == id)
