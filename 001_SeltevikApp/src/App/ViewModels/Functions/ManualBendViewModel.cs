@@ -393,7 +393,8 @@ namespace Seltevik.App.ViewModels.Functions
         private void EnablePinching()
         {
             if (!PLC.PLC.Instance.Service.Bending.UpperBendingState.InHomePosition ||
-                !PLC.PLC.Instance.Service.Bending.LowerBendingState.InHomePosition)
+                !PLC.PLC.Instance.Service.Bending.LowerBendingState.InHomePosition ||
+                CurrentMaterial == null)
             {
                 EnablePinch = false;
                 return;
@@ -407,6 +408,7 @@ namespace Seltevik.App.ViewModels.Functions
 
         private void DisablePinching()
         {
+            if (CurrentMaterial == null) return;
             var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.Standard, 
                 CurrentMaterial!.MaterialBendInfo.ToolRadius, CurrentMaterial.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
@@ -414,6 +416,12 @@ namespace Seltevik.App.ViewModels.Functions
 
         private void EnableSmartBending()
         {
+            if (CurrentMaterial == null)
+            {
+                EnableSmartBend = false;
+                return;
+            }
+
             var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.SmartBend, -10,
                  CurrentMaterial!.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
@@ -424,6 +432,7 @@ namespace Seltevik.App.ViewModels.Functions
 
         private void DisableSmartBending()
         {
+            if (CurrentMaterial == null) return;
             var cmd = new CommandBendingChangePath(BendCheekPosition.Upper, BendPathType.Standard, 
                 CurrentMaterial!.MaterialBendInfo.ToolRadius, CurrentMaterial!.Thickness, 1.5);
             PLC.PLC.Instance.Service.CommandController.SendCommand(cmd);
