@@ -47,6 +47,9 @@ namespace Seltevik.App.Drafting
             var bendingArc2 = new BendArc(Center, Radius, StartAngle, EndAngle);
             bendingArc2.IsPositiv = IsPositiv;
             bendingArc2.ID = ID;
+            bendingArc2.BendOrder1 = BendOrder1;
+            bendingArc2.BendOrder2 = BendOrder2;
+            bendingArc2.FlapSize = FlapSize;
             return bendingArc2;
         }
 
