@@ -211,7 +211,7 @@ namespace Seltevik.App.Drafting
                     if (b2.Pos > b1.Pos)
                         bowPos = 1;
 
-                    if (ViewModel.Profile.BendSetup.StartShortPartInside)
+                    if (bendSetup.StartShortPartInside)
                     {
                         if (bowPos == 1)
                             bowPos = 0;
