@@ -1465,7 +1465,7 @@ namespace Seltevik.App.Core
                 BendSpeedMoveSyncU = sync;
                 BendSpeedBendingU = mid;
                 BendSpeedMoveBackU = park;
-                turningPointsLower = GetTurningPoints(BendBeamPos.Up, toolRadius);
+                turningPointsUpper = GetTurningPoints(BendBeamPos.Up, toolRadius);
             }
         }
 
