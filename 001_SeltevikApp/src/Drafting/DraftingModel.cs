@@ -213,10 +213,10 @@ public partial class DraftingModel : Design
         if (standardOrderIndex == -1)
         {
             var firstToRight = true;
-            var firstBend = DraftingList.OfType<BendArc>().First();
-            var lastBend = DraftingList.OfType<BendArc>().Last();
+            var firstBend = DraftingList.OfType<BendArc>().FirstOrDefault();
+            var lastBend = DraftingList.OfType<BendArc>().LastOrDefault();
 
-            if (Math.Abs(firstBend.AngleInDegrees) <= 150 && Math.Abs(lastBend.AngleInDegrees) > 150)
+            if (firstBend != null && Math.Abs(firstBend.AngleInDegrees) <= 150 && Math.Abs(lastBend.AngleInDegrees) > 150)
                 firstToRight = false;
 
             var counter = 1;
