@@ -430,7 +430,7 @@ public partial class DraftingModel : Design
                 else if (OutlineList2[0][i] is BendCurve)
                 {
                     conicity = (DraftingList[i] as BendCurve).Conicity;
-                    var currentBendCurve = OutlineList[0][i] as BendCurve;
+                    var currentBendCurve = OutlineList2[0][i] as BendCurve;
                     width += currentBendCurve.Length() + conicity;
                 }
                 else
