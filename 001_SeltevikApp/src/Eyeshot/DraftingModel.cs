@@ -344,7 +344,7 @@ public partial class DraftingModel : devDept.Eyeshot.Control.Design
             var font = UtilityEx.GetFont(FontFamily, FontStyle, FontWeights.Bold, FontSize * BendingRadius);
             string text = "";
             if (MachineConfigService.Instance.ConfigData.AppConfig.IsInch)
-                text = $"{App.ToInch(scale):0} inch";
+                text = $"{App.ToInch(scale):0.#} inch";
             else
                 text = $"{scale:0}mm";
 
