@@ -929,7 +929,7 @@ namespace Seltevik.App.ViewModels
                 var oldValue = ToolRadius;
                 var oldvalue1 = NewProfileCommand;
                 var oldvalue2 = DxfImportCommand;
-                if (value < Profile.MaterialData.MaterialBendInfo.MinToolRadius)
+                if (Profile.MaterialData != null && value < Profile.MaterialData.MaterialBendInfo.MinToolRadius)
                 {
                     DialogService.ShowDialog(App.GetLocString("lbl_InvalidValue"),
                         new InvalidInputDialogView(App.GetLocString("txt_InvalidToolRadius"),
@@ -1013,7 +1013,7 @@ namespace Seltevik.App.ViewModels
                     return;
 
                 var oldValue = FingerPos;
-                if (value >= 0 && value <= 95)
+                if (value >= 0 && (MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToMM(value) : value) <= 95)
                 {
                     if (MachineConfigService.Instance.ConfigData.AppConfig.IsInch)
                         DraftingModel.SetCurrentFingerPos(App.ToMM(value));
@@ -1954,7 +1954,9 @@ namespace Seltevik.App.ViewModels
 
         public void SetProfile(Profile profile)
         {
-            _toolRadius = profile.BendSetup.UserDefinedToolRadius;
+            _toolRadius = profile.BendSetup.UserDefinedToolRadius > 0
+                ? profile.BendSetup.UserDefinedToolRadius
+                : (profile.MaterialData != null ? profile.MaterialData.MaterialBendInfo.ToolRadius : 8.0);
             MaxBendAngle = SimulationModel.BendCollisionDetection(_toolRadius);
             _clampOpenEnd = profile.BendSetup.ClampingOpenEnd;
             Profile = profile;
