@@ -390,8 +390,10 @@ namespace Seltevik.App.Core
             set
             {
                 if (string.Equals(DisplayValue, value, StringComparison.Ordinal)) return;
-                if(!IsBendStep && MachineConfigService.Instance.ConfigData.AppConfig.IsInch) Value = App.ToMM(double.Parse(value));
-                else Value = double.Parse(value);
+                var text = value.Trim();
+                if (text.EndsWith(Unit, StringComparison.Ordinal)) text = text.Substring(0, text.Length - Unit.Length).Trim();
+                if(!IsBendStep && MachineConfigService.Instance.ConfigData.AppConfig.IsInch) Value = App.ToMM(double.Parse(text));
+                else Value = double.Parse(text);
                 OnPropertyChanged("DisplayValue");
             }
         }
