@@ -66,59 +66,64 @@ namespace Seltevik.App.ViewModels
             Profile = profile;
         }
 
+        private readonly object updateViewLock = new object();
+
         public void UpdateView()
         {
-            if (SimulationModel == null)
-                return;
-            Seltevik.Simulation.Sheet.v2.BendingConfig cfg = new Seltevik.Simulation.Sheet.v2.BendingConfig();
-            cfg.ColorSide = Profile.ColorSide;
-            cfg.LoadedReversed = Profile.BendSetup.BowIndex == 0;
-            if (Profile.BendSetup.StartShortPartInside)
-                cfg.LoadedReversed = !cfg.LoadedReversed;
-            SimulationModel.LoadSheet(Profile.Export(), cfg);
-            int i = -1;
-            do
+            lock (updateViewLock)
             {
-                i++;
-                if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Move ||
-                    Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.FlipRotate ||
-                    Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Flip ||
-                    Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Rotate)
+                if (SimulationModel == null)
+                    return;
+                Seltevik.Simulation.Sheet.v2.BendingConfig cfg = new Seltevik.Simulation.Sheet.v2.BendingConfig();
+                cfg.ColorSide = Profile.ColorSide;
+                cfg.LoadedReversed = Profile.BendSetup.BowIndex == 0;
+                if (Profile.BendSetup.StartShortPartInside)
+                    cfg.LoadedReversed = !cfg.LoadedReversed;
+                SimulationModel.LoadSheet(Profile.Export(), cfg);
+                int i = -1;
+                do
                 {
-                    if (Profile.BendSetup.CommandSteps[i].Flip) SimulationModel.FlipSheet();
-                    if (Profile.BendSetup.CommandSteps[i].Rotate) SimulationModel.RotateSheet();
-                    SimulationModel.MoveStopper(Profile.BendSetup.CommandSteps[i].Value);
-                }
-                else if (Profile.BendSetup.CommandSteps[i].IsBendStep)
-                {
-                    double angle = Profile.BendSetup.CommandSteps[i].Value;
-                    if (angle > 0)
+                    i++;
+                    if (Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Move ||
+                        Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.FlipRotate ||
+                        Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Flip ||
+                        Profile.BendSetup.CommandSteps[i].StepType == CommandStepType.Rotate)
                     {
-                        SimulationModel.BendDown(angle);
+                        if (Profile.BendSetup.CommandSteps[i].Flip) SimulationModel.FlipSheet();
+                        if (Profile.BendSetup.CommandSteps[i].Rotate) SimulationModel.RotateSheet();
+                        SimulationModel.MoveStopper(Profile.BendSetup.CommandSteps[i].Value);
                     }
-                    else
+                    else if (Profile.BendSetup.CommandSteps[i].IsBendStep)
                     {
-                        SimulationModel.BendUp(angle);
+                        double angle = Profile.BendSetup.CommandSteps[i].Value;
+                        if (angle > 0)
+                        {
+                            SimulationModel.BendDown(angle);
+                        }
+                        else
+                        {
+                            SimulationModel.BendUp(angle);
+                        }
+                        if (Profile.BendSetup.CommandSteps[i] != SelectedCommandStep && i < (Profile.BendSetup.CommandSteps.Count - 1) && Profile.BendSetup.CommandSteps[i + 1].StepType == CommandStepType.Press)
+                        {
+                            if (Profile.BendSetup.CommandSteps[i].Value > 0) SimulationModel.BendDown(180);
+                            else SimulationModel.BendUp(180);
+                        }
                     }
-                    if (Profile.BendSetup.CommandSteps[i] != SelectedCommandStep && i < (Profile.BendSetup.CommandSteps.Count - 1) && Profile.BendSetup.CommandSteps[i + 1].StepType == CommandStepType.Press)
-                    {
-                        if (Profile.BendSetup.CommandSteps[i].Value > 0) SimulationModel.BendDown(180);
-                        else SimulationModel.BendUp(180);
-                    }
-                }
 
+                    Application.Current.Dispatcher.InvokeAsync(delegate {
+                        SimulationModel.ZoomFit(50);
+                        SimulationModel.Invalidate();
+
+                    });
+
+                } while (Profile.BendSetup.CommandSteps[i] != SelectedCommandStep);
                 Application.Current.Dispatcher.InvokeAsync(delegate {
                     SimulationModel.ZoomFit(50);
                     SimulationModel.Invalidate();
 
                 });
-
-            } while (Profile.BendSetup.CommandSteps[i] != SelectedCommandStep);
-            Application.Current.Dispatcher.InvokeAsync(delegate {
-                SimulationModel.ZoomFit(50);
-                SimulationModel.Invalidate();
-
-            });
+            }
         }
 
         public RelayCommand UpdateCommand
