@@ -51,6 +51,14 @@ namespace Seltevik.App.Core
                 MaxBendAngle = orig.MaxBendAngle;
                 ClampingOpenEnd = orig.ClampingOpenEnd;
                 PlcVersion = orig.PlcVersion;
+                ReferencePoint = orig.ReferencePoint;
+                ReferencePoint2 = orig.ReferencePoint2;
+                ReferencePoint3 = orig.ReferencePoint3;
+                ClampOpenLoading = orig.ClampOpenLoading;
+                OverlapGap = orig.OverlapGap;
+                RawSheetWidth = orig.RawSheetWidth;
+                ProfileMaterialSettings = orig.ProfileMaterialSettings;
+                CustomProperties = orig.CustomProperties.ToDictionary(kv => kv.Key, kv => new Dictionary<BowProperty, BowPropertyValue>(kv.Value));
             }
             else
             {
@@ -59,6 +67,9 @@ namespace Seltevik.App.Core
                 IsUseGripper = true;
                 MaxBendAngle = 150;
                 ClampingOpenEnd = 6;
+                ReferencePoint = MachineConfigService.Instance.ConfigData.Bending.DefaultZeroPoint;
+                ReferencePoint2 = ReferencePoint;
+                ReferencePoint3 = ReferencePoint;
             }
         }
 
