@@ -73,7 +73,7 @@ namespace Seltevik.App.Core
                             current = allCurves[i].StartPoint;
                     }
 
-                    if (target.DistanceTo(allCurves[i].StartPoint) < 0.1 || target.DistanceTo(allCurves[i].EndPoint) < 0.1)
+                    else if (target.DistanceTo(allCurves[i].StartPoint) < 0.1 || target.DistanceTo(allCurves[i].EndPoint) < 0.1)
                     {
                         result.Add(allCurves[i]);
                         if (target.DistanceTo(allCurves[i].StartPoint) < 0.1)
