@@ -819,7 +819,7 @@ namespace Seltevik.App.Drafting
 		{
 			base.OnMouseLeave(e);
 
-			if (ViewModel.MenuVisible == Visibility.Visible)
+			if (ViewModel != null && ViewModel.MenuVisible == Visibility.Visible)
 				IsPressed = false;
 
 			IsPointerMoved = false;
