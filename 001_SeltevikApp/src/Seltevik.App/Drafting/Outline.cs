@@ -379,15 +379,22 @@ namespace Seltevik.App.Drafting
                 BendLine nextLine = list1[i + 1];
 
                 BendArc arc = GetArc(currentLine, nextLine, side,false, arcs[i], dist);
+                currentLine.EndPoint = arc.StartPoint;
+                nextLine.StartPoint = arc.EndPoint;
 
                 if (i == 0) OutlineList2[0].Add(currentLine);
+                OutlineList2[0].Add(arc);
                 OutlineList2[0].Add(nextLine);
 
                 currentLine = list2[i];
                 nextLine = list2[i + 1];
 
+                arc = GetArc(currentLine, nextLine, side,true, arcs[i], dist);
+                currentLine.EndPoint = arc.StartPoint;
+                nextLine.StartPoint = arc.EndPoint;
 
                 if (i == 0) OutlineList2[1].Add(currentLine);
+                OutlineList2[1].Add(arc);
                 OutlineList2[1].Add(nextLine);
             }
         }
