@@ -576,8 +576,11 @@ namespace Seltevik.App.ProfileServices
                         // actually delete file or folder
                         DeleteFileOrFolder(fileName);
                         
-                        CurrentProfile = null;
-                        CurrentProfileReference = null;
+                        if (CurrentProfileReference != null && CurrentProfileReference.FullName == fileName)
+                        {
+                            CurrentProfile = null;
+                            CurrentProfileReference = null;
+                        }
                         RemoveRecentProfile(fileName);
                         string profexFn = fileName.ToLower().Replace(".profile", ".profex");
                         if (File.Exists(profexFn))
@@ -616,7 +619,7 @@ namespace Seltevik.App.ProfileServices
             Directory.GetFiles(Seltevik.Config.MachineConfigService.Instance.ConfigData.AppConfig.LocalProfilesFolderPath, "*.profile", SearchOption.AllDirectories).ToList().ForEach(
                 f =>
                 {
-                    if (f.ToLower().EndsWith(fileName))
+                    if (profile == null && f.ToLower().EndsWith(fileName))
                     {
                         profile = Load(new FolderItem()
                         {
