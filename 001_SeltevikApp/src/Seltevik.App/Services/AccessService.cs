@@ -59,7 +59,7 @@ namespace Seltevik.App.Services
             var totp = new Totp(keyBytes);
 
             // Testwert für den aktuellen 30-Sekunden-Zeitraum berechnen
-            var isValid = totp.VerifyTotp(result.ToString(), out _, new VerificationWindow(1, 1));
+            var isValid = totp.VerifyTotp(compareResult, out _, new VerificationWindow(1, 1));
 
             if (compareString == compareResult || isValid)
                 Role = UserRole.Administrator;
