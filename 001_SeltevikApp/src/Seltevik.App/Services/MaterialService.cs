@@ -157,8 +157,7 @@ public class MaterialService
         }
         catch (Exception ex)
         {
-            _logger.Error(ex.Message);
-            file.Delete();
+            _logger.Error(ex, "Could not load material file '{0}'", file.FullName);
         }
 
         return null;
