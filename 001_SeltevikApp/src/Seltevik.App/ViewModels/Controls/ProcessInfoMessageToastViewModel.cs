@@ -145,7 +145,7 @@ namespace Seltevik.App.ViewModels.Controls
                     Pedal2Caption = App.GetLocString("txt_InfoPedalStart");
                     IsVisible = Visibility.Visible;
                 }
-                else if(data.CutterCommand != CommandID.cutter_cut && data.SafetyModeCutting != SafetyMode.safety_auto_start)
+                else if(data.CutterCommand == CommandID.cutter_cut && data.SafetyModeCutting != SafetyMode.safety_auto_start)
                 {
                     InfoMessage = App.GetLocString("txt_InfoStartCutWithPedal");
                     Pedal2Caption = App.GetLocString("txt_InfoPedalStart");
