@@ -120,8 +120,16 @@ public class BrowserDialogViewModel : DialogViewModel
 			if (directoryInfo.Attributes.HasFlag(FileAttributes.System))
 				continue;
 
-			var directories = directoryInfo.GetDirectories().Length;
-            var files = directoryInfo.GetFiles().Length;
+			int directories, files;
+            try
+            {
+                directories = directoryInfo.GetDirectories().Length;
+                files = directoryInfo.GetFiles().Length;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                continue;
+            }
             var folderItem = new FolderItem()
             {
                 Description = directoryInfo.Name,
