@@ -180,6 +180,7 @@ namespace Seltevik.App.ViewModels.Dialogs
 
         private void Apply()
         {
+            IsEnter = true;
             CloseWindow();
         }
 
