@@ -155,6 +155,7 @@ namespace Seltevik.App.ViewModels.Dialogs
 
         private void Cancel()
         {
+            IsEnter = false;
             CloseWindow();
         }
         
