@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace Seltevik.App.ViewModels;
 
@@ -19,11 +20,11 @@ public class LoginViewModel : BaseViewModel
 
     public LoginViewModel()
     {
-        if (MachineConfigService.Instance.ConfigData.AppConfig.RequireLogin == false)
-            LoginComplete();
-        RememberUser = !MachineConfigService.Instance.ConfigData.AppConfig.RequireLogin;
-
         Messenger.Default.Register<ShowKeyboardMessage>(this, ShowKeyboard);
+
+        if (MachineConfigService.Instance.ConfigData.AppConfig.RequireLogin == false)
+            Dispatcher.CurrentDispatcher.BeginInvoke(new Action(LoginComplete));
+        RememberUser = !MachineConfigService.Instance.ConfigData.AppConfig.RequireLogin;
     }
 
     #endregion Constructors
