@@ -61,8 +61,15 @@ namespace Seltevik.App.ViewModels
 
         void UpdateLanguage()
         {
-            var machineCultureInfo = new System.Globalization.CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig
-                .LanguageCode);
+            System.Globalization.CultureInfo machineCultureInfo = null;
+            try
+            {
+                machineCultureInfo = new System.Globalization.CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig
+                    .LanguageCode);
+            }
+            catch (ArgumentException)
+            {
+            }
             var cultureInfo = machineCultureInfo ?? Thread.CurrentThread.CurrentCulture;
             var localizeDictionary = LocalizeDictionary.Instance;
             var availableLanguages = localizeDictionary.DefaultProvider.AvailableCultures;
