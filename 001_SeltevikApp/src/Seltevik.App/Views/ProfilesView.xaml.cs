@@ -307,10 +307,14 @@ namespace Seltevik.App.Views
                         {
                             string sourcePath = sourceItem.Path.FullName;
                             string targetPath = targetItem.Path.FullName + "/" + sourceItem.Description;
-                            if (Directory.Exists(targetPath))
-                                Directory.Delete(targetPath, true);
-                            Directory.Move(sourcePath, targetPath);
-                            (this.DataContext as ProfilesViewModel).RefreshDirectory((this.DataContext as ProfilesViewModel).CurrentDirectory);
+                            bool proceed = !Directory.Exists(targetPath) || (bool)DialogService.ShowDialog(string.Format(App.GetLocString("txt_DeleteProfileWarning"), sourceItem.Description), new DeleteConfirmationDialogView(), null, DialogButtonsType.OkCancel);
+                            if (proceed)
+                            {
+                                if (Directory.Exists(targetPath))
+                                    Directory.Delete(targetPath, true);
+                                Directory.Move(sourcePath, targetPath);
+                                (this.DataContext as ProfilesViewModel).RefreshDirectory((this.DataContext as ProfilesViewModel).CurrentDirectory);
+                            }
                         }
                     }
                     ProfileService.Default.CheckRecentProfilesList();
