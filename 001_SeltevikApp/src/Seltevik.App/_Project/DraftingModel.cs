@@ -243,7 +243,7 @@ namespace Seltevik.App.Drafting
                             for (int x = 0; x < 5; x++)
                             {
                                 int filterX = x - filterOffset;
-                                current = (byte)((rowSrcFilter[(offsetX * 3) + (filterX)] + rowSrcFilter[(offsetX * 3) + (filterX) + 1] + rowSrcFilter[(offsetX * 3) + (filterX) + 2]) / 3);
+                                current = (byte)((rowSrcFilter[(offsetX + filterX) * 3] + rowSrcFilter[((offsetX + filterX) * 3) + 1] + rowSrcFilter[((offsetX + filterX) * 3) + 2]) / 3);
                                 if (max < current)
                                     if (kernel[y, x] != 0)
                                         max = current;
