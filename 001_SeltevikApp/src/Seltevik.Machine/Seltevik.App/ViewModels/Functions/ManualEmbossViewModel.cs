@@ -54,8 +54,8 @@ namespace Seltevik.App.ViewModels.Functions
 
                 if (MachineConfigService.Instance.ConfigData.AppConfig.IsInch)
                 {
-                    RaisePropertyChanged(nameof(Distance), oldValue, Distance);
                     _distance = App.ToMM(value);
+                    RaisePropertyChanged(nameof(Distance), oldValue, Distance);
                 }
                 else
                 {
@@ -83,8 +83,8 @@ namespace Seltevik.App.ViewModels.Functions
 
                 if (MachineConfigService.Instance.ConfigData.AppConfig.IsInch)
                 {
-                    RaisePropertyChanged(nameof(Depth), oldValue, Depth);
                     _depth = App.ToMM(value);
+                    RaisePropertyChanged(nameof(Depth), oldValue, Depth);
                 }
                 else
                 {
@@ -262,6 +262,7 @@ namespace Seltevik.App.ViewModels.Functions
 
         private void UpdateAngleCorrection()
         {
+            if (StepWidth == 0) return;
             Steps = (int)Math.Round(_arcLen / StepWidth);
             StepWidth = Math.Round(_arcLen / Steps, 1);
         }
