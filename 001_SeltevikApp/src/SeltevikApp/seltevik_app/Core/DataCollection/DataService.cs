@@ -302,7 +302,8 @@ namespace Seltevik.App.Core.DataCollection
 
                     string insertQuery = @"
                     INSERT INTO ValueTable (ts, name, value)
-                    VALUES (@timestamp, @name, @value)";
+                    SELECT MIN(t), @name, @value FROM (SELECT @timestamp AS t UNION SELECT ts + 1 FROM ValueTable WHERE ts >= @timestamp)
+                    WHERE t NOT IN (SELECT ts FROM ValueTable)";
 
                     using (var command = new SqliteCommand(insertQuery, connection))
                     {
