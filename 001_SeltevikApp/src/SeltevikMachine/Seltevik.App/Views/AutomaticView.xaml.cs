@@ -53,11 +53,9 @@ namespace Seltevik.App.Views
                 Model1.RemoveSheet();
             }
         }
-        public AutomaticView(AutomaticViewModel viewModel)
+        public AutomaticView(AutomaticViewModel viewModel) : this()
         {
             DataContext = viewModel;
-            InitializeComponent();
-            Messenger.Default.Register<MainWindowRenderedMessage>(this, LoadMachine);
         }
 
 
