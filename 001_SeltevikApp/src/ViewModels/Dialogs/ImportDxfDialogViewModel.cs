@@ -244,6 +244,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                         SequenceStep sequenceStep2 = new SequenceStep(Profile);
                         sequenceStep2.IsFirst = false;
                         sequenceStep2.Length = lineSegment.Length + lineOffset;
+                        lineOffset = 0.0;
                         sequenceStep2.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(lineSegment2));
                         Profile.Sequence.Add(sequenceStep2);
                     }
@@ -344,7 +345,7 @@ namespace Seltevik.App.ViewModels.Dialogs
 
                 if (curve2 is Line && curve3 is Line && curve4 is Line)
                 {
-                    if (num == -1) num = i + 1; else num2 = i + 1;
+                    if (num == -1) num = (i + 1) % count; else num2 = (i + 1) % count;
                 }
             }
 
@@ -356,14 +357,14 @@ namespace Seltevik.App.ViewModels.Dialogs
             {
                 double num3 = ((Line)curve.CurveList[num]).Length();
 
-                int num4 = num + 1;
+                int num4 = (num + 1) % count;
                 while (num4 != num2)
                 {
                     obj[0].Add(curve.CurveList[num4]);
                     num4 = (num4 + 1) % curve.CurveList.Count;
                 }
 
-                num4 = num2 - 1;
+                num4 = (num2 - 1 + count) % count;
                 while (num4 != num)
                 {
                     obj[1].Add(curve.CurveList[num4]);
