@@ -192,8 +192,8 @@ namespace Seltevik.App.ViewModels.Dialogs
             {
                 if (((ContentControl)window).Content is LoginDialogView)
                 {
-                    ReturnValue = IsEnter;
-                    window.DialogResult = IsEnter;
+                    ReturnValue = true;
+                    window.DialogResult = true;
                     window.Close();
                 }
             }
