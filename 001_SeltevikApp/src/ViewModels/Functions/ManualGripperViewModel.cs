@@ -226,12 +226,14 @@ public partial class ManualGripperViewModel : BaseViewModel
 
         if (PLC.PLC.Instance.Service.Gripper.GripperState.FingerOpen)
         {
-            TargetPosition = Math.Round(PLC.PLC.Instance.Service.Gripper.CurrentPosition[0], 1) + distGripperBack;
+            var posGripper = Math.Round(PLC.PLC.Instance.Service.Gripper.CurrentPosition[0], 1) + distGripperBack;
+            TargetPosition = MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToInch(posGripper) : posGripper;
             IsGripper = true;
         }
         else
         {
-            TargetPosition = Math.Round(PLC.PLC.Instance.Service.Gripper.CurrentPosition[0], 1);
+            var posFinger = Math.Round(PLC.PLC.Instance.Service.Gripper.CurrentPosition[0], 1);
+            TargetPosition = MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToInch(posFinger) : posFinger;
             IsGripper = false;
         }
 
