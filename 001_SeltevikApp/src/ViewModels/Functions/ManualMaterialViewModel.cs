@@ -78,7 +78,7 @@ public class ManualMaterialViewModel : BaseViewModel
             RaisePropertyChanged(nameof(SelectedMaterial), oldValue, SelectedMaterial);
 
             ExecuteProfileService.Default.WriteSheetThickness(material.Thickness);
-            ExecuteProfileService.Default.UpdateMaterialData(material, Length);
+            ExecuteProfileService.Default.UpdateMaterialData(material, MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToMM(Length) : Length);
             PLC.PLC.Instance.Service.Clamping.SetManualMinPosition(material.MaterialBendInfo.ClampForce);
             Messenger.Default.Send(new MaterialChangedMessage(material));
         }
