@@ -38,6 +38,7 @@ namespace Seltevik.App.ViewModels.Settings
                         {
                             _selectedMaterial = value;
                         });
+                        if (_selectedMaterial == null) return;
                         Config.MachineConfigService.Instance.ConfigData.AppConfig.DefaultMaterial = _selectedMaterial.ID.ToString();
                         Config.MachineConfigService.Instance.SaveMachineConfigData();
                     }
