@@ -8,19 +8,19 @@ namespace Seltevik.Config.Config
         public double Correction_60
         {
             get => GetDouble(nameof(Correction_60));
-            set => SetValue(value, nameof(Correction_60));
+            set { splineOverbend = null; SetValue(value, nameof(Correction_60)); }
         }
                     
         public double Correction_90
         {
             get => GetDouble(nameof(Correction_90));
-            set => SetValue(value, nameof(Correction_90));
+            set { splineOverbend = null; SetValue(value, nameof(Correction_90)); }
         }
                     
         public double Correction_120
         {
             get => GetDouble(nameof(Correction_120));
-            set => SetValue(value, nameof(Correction_120));
+            set { splineOverbend = null; SetValue(value, nameof(Correction_120)); }
         }
 
         public double AngleOffsetSmartBend
