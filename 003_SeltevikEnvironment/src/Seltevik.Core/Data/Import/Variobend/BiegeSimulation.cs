@@ -8,7 +8,7 @@ namespace Seltevik.Core.Data.Import.Variobend
     {
         private ProfileType m_profileType;
         private int m_firstBendingStepOffset;
-        private List<SimulationStep> m_simulationSteps;
+        private List<SimulationStep> m_simulationSteps = new List<SimulationStep>();
         private Profil m_serializedOriginalProfile;
 
         public BiegeSimulation()
@@ -96,7 +96,7 @@ namespace Seltevik.Core.Data.Import.Variobend
             if (m_simulationSteps.Count > 0)
             {
                 if (m_simulationSteps[0].SimulationStepType == SimulationStepType.Cut)
-                    return m_simulationSteps[0].Rotated || m_simulationSteps[1].Rotated;
+                    return m_simulationSteps[0].Rotated || (m_simulationSteps.Count > 1 && m_simulationSteps[1].Rotated);
                 else
                     return m_simulationSteps[0].Rotated;
             }
@@ -265,7 +265,7 @@ namespace Seltevik.Core.Data.Import.Variobend
             {
                 RotateSimulationStep(1 - m_firstBendingStepOffset + stepStartIndex, false, true, true);
                 TurnOverSimulationStep(1 - m_firstBendingStepOffset + stepStartIndex, false, true);
-                InitCalcOffsets(0);
+                InitCalcOffsets(stepStartIndex);
             }
 
             // Überprüfung ob Langteil mit dem ersten Biegeschritt in der Anlage liegt
