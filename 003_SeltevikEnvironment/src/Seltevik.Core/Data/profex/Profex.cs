@@ -109,6 +109,7 @@ namespace Seltevik.Core.Data.profex
                     arcSeg.RotateStartPoint(MathUtil.Deg2Rad(arc));
                     lastPoint = arcSeg.End;
                 }
+                else lastPoint = nextLine.End;
             }
             if (lastPoint.X < min_x) min_x = lastPoint.X;
             if (lastPoint.X > max_x) max_x = lastPoint.X;
