@@ -226,7 +226,8 @@ namespace Seltevik.Core.Data
             {
                 lstPoints.Add(_edges[i].P1);                
             }
-            lstPoints.Add(_edges[_edges.Count - 1].P2);
+            if (_edges.Count > 0)
+                lstPoints.Add(_edges[_edges.Count - 1].P2);
             return lstPoints.ToArray();
         }
 
