@@ -106,6 +106,8 @@ namespace Seltevik.Core.Data
             copy._length = _length;
             copy._identifier = _identifier;
             copy._edgeData = null;
+            copy.DimStartPoint = DimStartPoint;
+            copy.DimEndPoint = DimEndPoint;
             return copy;
         }
         #endregion
