@@ -48,6 +48,7 @@ namespace Seltevik.Core.Data
         {
             Thickness = double.Parse(reader.GetAttribute(nameof(Thickness)));
             MaterialName = reader.GetAttribute(nameof(MaterialName));
+            reader.Skip();
         }
         public void WriteXml(System.Xml.XmlWriter writer)
         {
