@@ -44,12 +44,12 @@ namespace Seltevik.Online
             {
                 var storedModel = await ReadMachineModel(model.Serial);
                 if (storedModel == null)
-                    CreateDbEntry(model);
+                    await CreateDbEntry(model);
                 else
                 {
                     model._id = storedModel._id;
                     model._rev = storedModel._rev;
-                    UpdateDbEntry(model);
+                    await UpdateDbEntry(model);
                 }
                 Succeeded?.Invoke(this, EventArgs.Empty);
             }
@@ -108,7 +108,7 @@ namespace Seltevik.Online
 
                 if (!JToken.DeepEquals(json, storedModel))
                 {
-                    CreateDbEntry(data);
+                    await CreateDbEntry(data);
                 }
                 Succeeded?.Invoke(this, EventArgs.Empty);
             }
