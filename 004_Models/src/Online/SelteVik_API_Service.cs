@@ -36,6 +36,7 @@ namespace Seltevik.Online
         {
             if (cancellationTokenSource != null)
                 cancellationTokenSource.Cancel();
+            cancellationTokenSource = new CancellationTokenSource();
         }
 
         public async Task UpdateMachineModel(MachineModelAPI model)
@@ -70,7 +71,6 @@ namespace Seltevik.Online
 
                 var modelWithId = await url
                             .WithHeader("Content-Type", "application/json")
-                            .AllowAnyHttpStatus()
                             .WithOAuthBearerToken(token)
                             .PostStringAsync(json, cancellationTokenSource.Token)
                             .ReceiveJson<MachineModelAPI>();
@@ -115,6 +115,8 @@ namespace Seltevik.Online
                 var status = ex.Call?.Response?.StatusCode;
                 var body = ex.Call is null ? null : await ex.GetResponseStringAsync();
                 logger.Error($"GET {url} failed. Status: {status}. Error: {ex.Message}. Body: {body}");
+                if ((int?)status != 404)
+                    throw;
                 return null;
             }
 
@@ -133,7 +135,6 @@ namespace Seltevik.Online
             {
                 var modelWithId = await url
                     .WithHeader("Content-Type", "application/json")
-                                .AllowAnyHttpStatus()
                                 .WithOAuthBearerToken(token)
                                 .PutStringAsync(json, cancellationTokenSource.Token)
                                 .ReceiveJson<MachineModelAPI>();
