@@ -201,10 +201,15 @@ namespace Seltevik.PLC.CLI
 
         public bool ExecuteCommand(Command cmd, int timeout = 0)
         {
-            SendCommand(cmd);
+            ManualResetEvent wh;
+            lock (lo)
+            {
+                SendCommand(cmd);
+                wh = _waitHandles[(int)cmd.PlcCommand.Magic];
+            }
             if (timeout > 0)
             {
-                bool finished = _waitHandles[(int)cmd.PlcCommand.Magic].WaitOne(timeout);
+                bool finished = wh.WaitOne(timeout);
                 if (!finished)
                 {
                     lock (lo)
@@ -215,7 +220,7 @@ namespace Seltevik.PLC.CLI
                 return finished;
             }
             else
-                return _waitHandles[(int)cmd.PlcCommand.Magic].WaitOne();
+                return wh.WaitOne();
         }
 
         public void ClearCommandList()
