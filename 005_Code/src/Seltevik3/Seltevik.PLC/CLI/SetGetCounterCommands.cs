@@ -5,8 +5,8 @@ namespace Seltevik.PLC.CLI
         private CommandSetCounter() : base("SET_COUNTER", "COUNTER")
         {
             PlcCommand.ID = CommandID.set_counter;
-            RequiredParamTypeList.Add(typeof(int));
-            RequiredParamTypeList.Add(typeof(int));
+            RequiredParamTypeList.Add(typeof(short));
+            RequiredParamTypeList.Add(typeof(short));
         }
 
         public CommandSetCounter(short counter, short value) : base("SET_COUNTER", "COUNTER")
