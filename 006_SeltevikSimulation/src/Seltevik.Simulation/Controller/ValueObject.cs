@@ -31,7 +31,7 @@ namespace Seltevik.Simulation.Controller
 
 		public override bool UpdateValue(object newValue)
 		{
-			if (newValue is bool && _newValue != newValue)
+			if (newValue is bool && !newValue.Equals(_newValue))
 			{
 				_oldValue = _newValue;
 				_newValue = newValue;
@@ -59,7 +59,7 @@ namespace Seltevik.Simulation.Controller
 
 		public override bool UpdateValue(object newValue)
 		{
-			if( newValue is double && _newValue != newValue)
+			if( newValue is double && !newValue.Equals(_newValue))
 			{
 				_oldValue = _newValue;
 				_newValue = newValue;
