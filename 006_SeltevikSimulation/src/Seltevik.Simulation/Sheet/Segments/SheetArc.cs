@@ -116,7 +116,7 @@ public class SheetArc : SheetSegment
         if (Outer.BoxMin.X < res)
             res = Outer.BoxMin.X;
 
-        return double.MaxValue;
+        return res;
     }
 
     public override double MaxX()
@@ -128,7 +128,7 @@ public class SheetArc : SheetSegment
         if (Outer.BoxMax.X > res)
             res = Outer.BoxMax.X;
 
-        return double.MinValue;
+        return res;
     }
 
     public override double MaxX2()
