@@ -50,7 +50,7 @@ public class SheetBar : SheetSegment
         Vector3D v = new Vector3D(from, to);
         Vector3D v2 = new Vector3D(v.Y, -v.X);
         _a1 = new Line(from + v2, to + v2);
-        _a2 = new Line(from - v2, to + v2);
+        _a2 = new Line(from - v2, to - v2);
 
         _b1 = new Line(_a1.StartPoint, _a2.StartPoint);
         _b2 = new Line(_a1.EndPoint, _a2.EndPoint);
