@@ -14,14 +14,15 @@ public class SheetCurve : SheetSegment
 
     public SheetCurve(double thickness, double width, double height, bool isUp)
     {
+        double dir = isUp ? 1 : -1;
         Point3D p1 = new Point3D(0, 0);
-        Point3D p2 = new Point3D(height, -width / 2);
+        Point3D p2 = new Point3D(dir * height, -width / 2);
         Point3D p3 = new Point3D(0, -width);
 
         Outer = new Arc(p1, p2, p3, true);
 
         p1 = new Point3D(0, thickness);
-        p2 = new Point3D(height + thickness, -width / 2);
+        p2 = new Point3D(dir * (height + thickness), -width / 2);
         p3 = new Point3D(0, -width - thickness);
 
         Inner = new Arc(p1, p2, p3, true);
