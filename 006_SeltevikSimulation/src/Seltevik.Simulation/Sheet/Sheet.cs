@@ -389,7 +389,7 @@ namespace Seltevik.Simulation.Sheet
         public double GetOutsideY()
         {
             int bendIdx = LoadIndex + 1;
-            if (bendIdx >= 0)
+            if (bendIdx >= 0 && bendIdx < Segments.Count)
             {
                 if (Segments[bendIdx] is SheetArc)
                     bendIdx--;
