@@ -78,7 +78,7 @@ namespace Seltevik.Simulation.Entities
         public Transformation GetMovement(double value, double dx, double dy)
         {
             if (IsPlaneXZ)
-                return Transformation.CreateRotation(value, Vector3D.AxisMinusY, new Point3D(_center.X + dx, 0, _center.Y + dy));
+                return Transformation.CreateRotation(value, Vector3D.AxisMinusY, new Point3D(_center.X + dx, 0, _center.Z + dy));
             else
                 return Transformation.CreateRotation(value, Vector3D.AxisZ, new Point3D(_center.X + dx, _center.Y + dy));
         }
