@@ -130,24 +130,24 @@ namespace Seltevik.Simulation.Sheet.v2
 
         public double GetMaxX()
         {
-            double x = 0;
+            double x = double.MinValue;
             for (int i = 0; i < Entities.Count; i++)
             {
                 if (Entities[i].BoxMax != null && ((Point2D)Entities[i].BoxMax).X > x)
                     x = ((Point2D)Entities[i].BoxMax).X;
             }
-            return x;
+            return x == double.MinValue ? 0 : x;
         }
 
         public double GetMinX()
         {
-            double x = 0;
+            double x = double.MaxValue;
             for (int i = 0; i < Entities.Count; i++)
             {
                 if (Entities[i].BoxMin != null && ((Point2D)Entities[i].BoxMin).X < x)
                     x = ((Point2D)Entities[i].BoxMin).X;
             }
-            return x;
+            return x == double.MaxValue ? 0 : x;
         }
     }
 }
