@@ -52,6 +52,8 @@ namespace Seltevik.Simulation
         private void _timer1_Tick(object? sender, EventArgs e)
         {      
             currentAngle += targetAngle*0.1;
+            if (Math.Abs(targetAngle - currentAngle) < Math.Abs(targetAngle * 0.1) / 2)
+                currentAngle = targetAngle;
             _theSheet.Bend(currentAngle);
 
             if (Math.Abs(currentAngle) >= Math.Abs(targetAngle))
