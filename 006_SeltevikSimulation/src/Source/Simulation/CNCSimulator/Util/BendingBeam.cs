@@ -1249,6 +1249,7 @@ namespace Seltevik.Simulation.Util
             if (positions.Count < pp)
             {
                 positions.Add(new BendingBeamPosition(t, s.X, s.Y, Material, Material.MaterialBendInfo.GetBendRadius(0), true));
+                last = s;
                 t++;
             }
 
@@ -1295,7 +1296,8 @@ namespace Seltevik.Simulation.Util
 
             var v = VectorUtil.Normalize(tempPath) * len;
 
-            for (int i = 0; i <= steps; ++i)
+            s = v + last;
+            for (int i = 0; i < steps; ++i)
             {
                 positions.Add(new BendingBeamPosition(t, s.X, s.Y, Material, Material.MaterialBendInfo.GetBendRadius(0), true));
                 s = v + s;
