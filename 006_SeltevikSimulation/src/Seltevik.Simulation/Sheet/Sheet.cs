@@ -413,7 +413,7 @@ namespace Seltevik.Simulation.Sheet
             int bendIdx = LoadIndex + 1;
             if (bendIdx >= 0)
             {
-                if (Segments[bendIdx] is SheetArc)
+                if (bendIdx < Segments.Count && Segments[bendIdx] is SheetArc)
                     bendIdx--;
                 double xMax = 0;
                 for (int i = bendIdx; i < Segments.Count; i++)
@@ -438,7 +438,7 @@ namespace Seltevik.Simulation.Sheet
             int bendIdx = LoadIndex + 1;
             if (bendIdx >= 0)
             {
-                if (Segments[bendIdx] is SheetArc)
+                if (bendIdx < Segments.Count && Segments[bendIdx] is SheetArc)
                     bendIdx--;
                 double xMax = 0;
                 for (int i = bendIdx; i < Segments.Count; i++)
@@ -463,7 +463,7 @@ namespace Seltevik.Simulation.Sheet
             int bendIdx = LoadIndex + 1;
             if (bendIdx >= 0)
             {
-                if (Segments[bendIdx] is SheetArc)
+                if (bendIdx < Segments.Count && Segments[bendIdx] is SheetArc)
                     bendIdx--;
                 double xMax = 0;
                 for (int i = bendIdx; i < Segments.Count; i++)
