@@ -747,7 +747,7 @@ namespace Seltevik.App.Drafting
 		{
 			if (!Viewports[0].Contains(mousePos) || ViewModel == null)
 			{
-				if (IsDrawing)
+				if (ViewModel != null && IsDrawing)
 				{
 					if (mousePos.X > Viewports[0].Size.Width)
 						PanLeft(5);
