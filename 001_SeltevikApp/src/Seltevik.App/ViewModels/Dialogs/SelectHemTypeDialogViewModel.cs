@@ -168,6 +168,7 @@ namespace Seltevik.App.ViewModels.Dialogs
         }
         private void Apply()
         {
+            IsEnter = true;
             CloseWindow();
         }
         private void CloseWindow()
