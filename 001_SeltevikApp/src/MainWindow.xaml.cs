@@ -78,7 +78,13 @@ namespace Seltevik.App
         {
             _logger = Log.ForContext<MainWindow>();
             
-            SettingsCultureInfo = new CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode);
+            try
+            {
+                SettingsCultureInfo = new CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode);
+            }
+            catch (ArgumentException)
+            {
+            }
 
             if(MachineConfigService.Instance.ConfigData.AppConfig.StartBorderlessMaximized)
             {
@@ -259,7 +265,13 @@ namespace Seltevik.App
 
         public void UpdateLanguage()
         {
-            SettingsCultureInfo = new CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode);
+            try
+            {
+                SettingsCultureInfo = new CultureInfo(MachineConfigService.Instance.ConfigData.AppConfig.LanguageCode);
+            }
+            catch (ArgumentException)
+            {
+            }
                 var culture = (!this.UseSystemLanguage && SettingsCultureInfo != null) ? SettingsCultureInfo : System.Threading.Thread.CurrentThread.CurrentCulture;
 
                 var dic = WPFLocalizeExtension.Engine.LocalizeDictionary.Instance;
