@@ -249,7 +249,7 @@ namespace Seltevik.App.ViewModels
 			}
 
 			ExecuteProfileService.Default.WriteSheetThickness(MaterialViewModel.SelectedMaterial.Thickness);
-			ExecuteProfileService.Default.UpdateMaterialData(MaterialViewModel.SelectedMaterial, MaterialViewModel.Length);
+			ExecuteProfileService.Default.UpdateMaterialData(MaterialViewModel.SelectedMaterial, MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToMM(MaterialViewModel.Length) : MaterialViewModel.Length);
 
 			ManualBendViewModel.CurrentMaterial = MaterialViewModel.SelectedMaterial;
 			ManualBendViewModel.UpdateView();
