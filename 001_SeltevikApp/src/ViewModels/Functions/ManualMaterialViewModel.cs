@@ -76,6 +76,7 @@ public class ManualMaterialViewModel : BaseViewModel
             material = value;
             RaisePropertyChanged(nameof(Thickness), oldThicknes, Thickness);
             RaisePropertyChanged(nameof(SelectedMaterial), oldValue, SelectedMaterial);
+            if (material == null) return;
 
             ExecuteProfileService.Default.WriteSheetThickness(material.Thickness);
             ExecuteProfileService.Default.UpdateMaterialData(material, MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToMM(Length) : Length);
