@@ -26,9 +26,9 @@ namespace Seltevik.App.ViewModels.Functions
                 {
                     object oldValue = SheetWidth;
                     bool inRange = value >= App.ToInch(100) && value <= App.ToInch(1400);
-                    RaisePropertyChanged(nameof(SheetWidth), oldValue, SheetWidth);
                     if (inRange)
                         _sheetWidth = value;
+                    RaisePropertyChanged(nameof(SheetWidth), oldValue, SheetWidth);
                 }
                 else
                 {
