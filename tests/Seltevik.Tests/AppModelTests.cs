@@ -58,6 +58,18 @@ public class AppModelTests
         Assert.Equal(2.6, profile.MaterialData.GetBendRadius(-90));
         Assert.Equal(5.0, profile.MaterialData.GetOverbend(82), 6);
         Assert.Equal(0.6, profile.MaterialData.Thickness);
+        var box = new Profile("Box") { Material = steel.ID.ToString(), ProfileWidth = 200 };
+        double kilograms = box.Mass;
+        var config = MachineConfigService.Instance.ConfigData.AppConfig;
+        config.IsInch = true;
+        try
+        {
+            Assert.Equal(kilograms / 0.453592, box.Mass, 1);
+        }
+        finally
+        {
+            config.IsInch = false;
+        }
     }
 
     [Fact]
@@ -155,6 +167,12 @@ public class AppModelTests
         Assert.Equal(2.6, steel.GetBendRadius(90));
         Assert.Equal(10, steel.GetOverbend(164));
         Assert.Equal("Alublech", MaterialService.Default.FindMaterialByRawMaterialAndThickness("aluminium", 1.0).Name);
+
+        var unreadable = Path.GetTempFileName();
+        File.WriteAllText(unreadable, "{ not a material");
+        Assert.Null(MaterialService.Default.Load(new FileInfo(unreadable)));
+        Assert.True(File.Exists(unreadable));
+        File.Delete(unreadable);
     }
 
     [Fact]
