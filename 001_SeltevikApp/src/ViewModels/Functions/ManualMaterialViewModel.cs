@@ -76,9 +76,10 @@ public class ManualMaterialViewModel : BaseViewModel
             material = value;
             RaisePropertyChanged(nameof(Thickness), oldThicknes, Thickness);
             RaisePropertyChanged(nameof(SelectedMaterial), oldValue, SelectedMaterial);
+            if (material == null) return;
 
             ExecuteProfileService.Default.WriteSheetThickness(material.Thickness);
-            ExecuteProfileService.Default.UpdateMaterialData(material, Length);
+            ExecuteProfileService.Default.UpdateMaterialData(material, MachineConfigService.Instance.ConfigData.AppConfig.IsInch ? App.ToMM(Length) : Length);
             PLC.PLC.Instance.Service.Clamping.SetManualMinPosition(material.MaterialBendInfo.ClampForce);
             Messenger.Default.Send(new MaterialChangedMessage(material));
         }

@@ -155,6 +155,7 @@ namespace Seltevik.App.ViewModels.Dialogs
 
         private void Cancel()
         {
+            IsEnter = false;
             CloseWindow();
         }
         
@@ -167,6 +168,7 @@ namespace Seltevik.App.ViewModels.Dialogs
         }
         private void Apply()
         {
+            IsEnter = true;
             CloseWindow();
         }
         private void CloseWindow()
