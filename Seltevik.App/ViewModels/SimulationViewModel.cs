@@ -22,7 +22,7 @@ namespace Seltevik.App.ViewModels
                 RaisePropertyChanged("UpdateCommand", this.SelectedCommandStep, this.UpdateCommand);
                 commandStep = value;
                 RaisePropertyChanged("UpdateCommand", this.SelectedCommandStep, this.UpdateCommand);
-                RaisePropertyChanged(nameof (SelectedCommandStep), (object) this.SelectedCommandStep, (object) value);
+                RaisePropertyChanged(nameof (SelectedCommandStep), this.SelectedCommandStep, value);
                 if (commandStep != null)
                 Task.Run(() => UpdateView());
             }
@@ -36,7 +36,7 @@ namespace Seltevik.App.ViewModels
             {
                 if (Equals(this.lastvm, value))
                     return;
-                RaisePropertyChanged(nameof(LastViewModel), (object)this.LastViewModel, (object)value);
+                RaisePropertyChanged(nameof(LastViewModel), this.LastViewModel, value);
                 this.lastvm = value;
             }
         }
@@ -48,12 +48,12 @@ namespace Seltevik.App.ViewModels
             get => this.simMachine;
             set
             {
-                if (object.Equals(this.simMachine, (object)value))
+                if (object.Equals(this.simMachine, value))
                     return;
-                this.RaisePropertyChanged("UpdateCommand", this.SimulationModel, (object)this.UpdateCommand);
+                this.RaisePropertyChanged("UpdateCommand", this.SimulationModel, this.UpdateCommand);
                 this.simMachine = value;
-                this.RaisePropertyChanged("UpdateCommand", this.SimulationModel, (object)this.UpdateCommand);
-                this.RaisePropertyChanged(nameof (SimulationModel), (object)this.SimulationModel, (object)value);
+                this.RaisePropertyChanged("UpdateCommand", this.SimulationModel, this.UpdateCommand);
+                this.RaisePropertyChanged(nameof (SimulationModel), this.SimulationModel, value);
             }
         }
 

@@ -45,27 +45,22 @@ namespace Seltevik.App.ViewModels
                     TaskName = "Loading... " + str;
 
                 num += 1.0;
-                ProgressValue = num * 100.0 / (double)this.StartupActions.Count;
+                ProgressValue = num * 100.0 / this.StartupActions.Count;
  
                 await Dispatcher.Yield(DispatcherPriority.Background);
-                Action<object> action = appAction;
-                if (action.Method.Name == "PreLoadView")
+                if (appAction.Method.Name == "PreLoadView")
                 {
-                    action.Invoke((object)null);
+                    appAction.Invoke(null);
                  }
                 else
-                    action.Invoke(
-                        (object)null);
+                    appAction.Invoke(null);
             }
             this.StartupComplete();
         }
 
         private void StartupComplete()
         {
-            EventHandler finished = this.Finished;
-            if (finished == null)
-                return;
-            finished((object)this, EventArgs.Empty);
+            Finished?.Invoke(this, EventArgs.Empty);
         }
 
         private double progressValue;
@@ -79,7 +74,7 @@ namespace Seltevik.App.ViewModels
                     return;
                 object oldValue = this.ProgressValue;
                 this.progressValue = value;
-                this.RaisePropertyChanged(nameof (ProgressValue), oldValue, (object)this.ProgressValue);
+                this.RaisePropertyChanged(nameof (ProgressValue), oldValue, this.ProgressValue);
             }
         }
 
