@@ -109,9 +109,9 @@ namespace Seltevik.App.ViewModels.Dialogs
         {
             try
             {
-                double num = 1.0;
+                double scale = 1.0;
                 if (Design.Document.Units == linearUnitsType.Meters)
-                    num = 1000.0;
+                    scale = 1000.0;
 
                 var selectedCurves = Design.Entities
                     .Where(e => e.Selected && (e is ICurve || e is BlockReference))
@@ -122,7 +122,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                     ErrorMessage = "";
                     if (selectedCurves[0] is LinearPath linearPath)
                     {
-                        ImportLinearPath(linearPath, num);
+                        ImportLinearPath(linearPath, scale);
                     }
                     else if (selectedCurves[0] is CompositeCurve composite)
                     {
@@ -185,29 +185,29 @@ namespace Seltevik.App.ViewModels.Dialogs
         private void ImportLinearPath(LinearPath e, double scale = 1.0)
         {
             LineSegment lineSegment = null;
-            LineSegment lineSegment2 = null;
+            LineSegment previousSegment = null;
 
             for (int i = 1; i < e.Vertices.Length; i++)
             {
                 lineSegment = new LineSegment(e.Vertices[i - 1].X, e.Vertices[i - 1].Y, e.Vertices[i].X, e.Vertices[i].Y);
 
-                if (lineSegment2 == null)
+                if (previousSegment == null)
                 {
-                    SequenceStep sequenceStep = new SequenceStep(Profile);
-                    sequenceStep.IsFirst = true;
-                    sequenceStep.Length = lineSegment.Length * scale;
-                    sequenceStep.Angle = MathUtil.Rad2Deg(lineSegment.Vector.Angle);
-                    Profile.Sequence.Add(sequenceStep);
+                    SequenceStep firstStep = new SequenceStep(Profile);
+                    firstStep.IsFirst = true;
+                    firstStep.Length = lineSegment.Length * scale;
+                    firstStep.Angle = MathUtil.Rad2Deg(lineSegment.Vector.Angle);
+                    Profile.Sequence.Add(firstStep);
                 }
                 else
                 {
-                    SequenceStep sequenceStep2 = new SequenceStep(Profile);
-                    sequenceStep2.IsFirst = false;
-                    sequenceStep2.Length = lineSegment.Length * scale;
-                    sequenceStep2.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(lineSegment2));
-                    Profile.Sequence.Add(sequenceStep2);
+                    SequenceStep step = new SequenceStep(Profile);
+                    step.IsFirst = false;
+                    step.Length = lineSegment.Length * scale;
+                    step.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(previousSegment));
+                    Profile.Sequence.Add(step);
                 }
-                lineSegment2 = lineSegment;
+                previousSegment = lineSegment;
             }
         }
 
@@ -216,7 +216,7 @@ namespace Seltevik.App.ViewModels.Dialogs
             double circleRadius = 0.0;
             double lineOffset = 0.0;
             LineSegment lineSegment = null;
-            LineSegment lineSegment2 = null;
+            LineSegment previousSegment = null;
 
             e.SortAndOrient();
 
@@ -231,44 +231,44 @@ namespace Seltevik.App.ViewModels.Dialogs
                     if (lineSegment.Length < 2.0)
                         lineSegment.OffsetEnd(2.0 - lineSegment.Length);
 
-                    if (lineSegment2 == null)
+                    if (previousSegment == null)
                     {
-                        SequenceStep sequenceStep = new SequenceStep(Profile);
-                        sequenceStep.IsFirst = true;
-                        sequenceStep.Length = lineSegment.Length;
-                        sequenceStep.Angle = MathUtil.Rad2Deg(lineSegment.Vector.Angle);
-                        Profile.Sequence.Add(sequenceStep);
+                        SequenceStep firstStep = new SequenceStep(Profile);
+                        firstStep.IsFirst = true;
+                        firstStep.Length = lineSegment.Length;
+                        firstStep.Angle = MathUtil.Rad2Deg(lineSegment.Vector.Angle);
+                        Profile.Sequence.Add(firstStep);
                     }
                     else
                     {
-                        SequenceStep sequenceStep2 = new SequenceStep(Profile);
-                        sequenceStep2.IsFirst = false;
-                        sequenceStep2.Length = lineSegment.Length + lineOffset;
+                        SequenceStep step = new SequenceStep(Profile);
+                        step.IsFirst = false;
+                        step.Length = lineSegment.Length + lineOffset;
                         lineOffset = 0.0;
-                        sequenceStep2.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(lineSegment2));
-                        Profile.Sequence.Add(sequenceStep2);
+                        step.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(previousSegment));
+                        Profile.Sequence.Add(step);
                     }
-                    lineSegment2 = lineSegment;
+                    previousSegment = lineSegment;
                 }
                 else if (e.CurveList[i] is Arc arc)
                 {
                     circleRadius = ((Circle)arc).Radius;
                     if (circleRadius > 2.0)
                     {
-                        Line line2 = new Line(((Circle)arc).StartPoint, ((Circle)arc).EndPoint);
+                        Line chord = new Line(((Circle)arc).StartPoint, ((Circle)arc).EndPoint);
                         lineSegment = new LineSegment(
                             ((Circle)arc).StartPoint.X, ((Circle)arc).StartPoint.Y,
                             ((Circle)arc).StartPoint.X + ((Circle)arc).StartTangent.X,
                             ((Circle)arc).StartPoint.Y + ((Circle)arc).StartTangent.Y);
 
-                        double num = MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(lineSegment2));
+                        double angle = MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(previousSegment));
 
                         Profile.AddSequenceCurve(
                             ((Circle)arc).StartPoint.DistanceTo(((Circle)arc).EndPoint),
-                            line2.MidPoint.DistanceTo(arc.MidPoint),
+                            chord.MidPoint.DistanceTo(arc.MidPoint),
                             ((Circle)arc).Length(),
-                            num,
-                            MathUtil.Rad2Deg(line2.Tangent.AngleInXY),
+                            angle,
+                            MathUtil.Rad2Deg(chord.Tangent.AngleInXY),
                             arc.Domain.t0 < 0.0,
                             false);
 
@@ -276,7 +276,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                             ((Circle)arc).EndPoint.X - ((Circle)arc).EndTangent.X,
                             ((Circle)arc).EndPoint.Y - ((Circle)arc).EndTangent.Y,
                             ((Circle)arc).EndPoint.X, ((Circle)arc).EndPoint.Y);
-                        lineSegment2 = lineSegment;
+                        previousSegment = lineSegment;
                     }
                     else
                     {
@@ -310,17 +310,17 @@ namespace Seltevik.App.ViewModels.Dialogs
 
         private bool IsCirculating(CompositeCurve curve)
         {
-            bool flag = true;
+            bool allLines = true;
             for (int i = 0; i < curve.CurveList.Count; i++)
             {
                 if (!(curve.CurveList[i] is Line))
                 {
-                    flag = false;
+                    allLines = false;
                     break;
                 }
             }
 
-            if (flag) return false;
+            if (allLines) return false;
 
             for (int j = 1; j < curve.CurveList.Count - 1; j++)
             {
@@ -333,77 +333,77 @@ namespace Seltevik.App.ViewModels.Dialogs
 
         private void ImportCirculatingCurve(CompositeCurve curve)
         {
-            int num = -1;
-            int num2 = -1;
+            int firstCap = -1;
+            int secondCap = -1;
             int count = curve.CurveList.Count;
 
             for (int i = 0; i < count; i++)
             {
-                ICurve curve2 = curve.CurveList[i];
-                ICurve curve3 = curve.CurveList[(i + 1) % count];
-                ICurve curve4 = curve.CurveList[(i + 2) % count];
+                ICurve previous = curve.CurveList[i];
+                ICurve middle = curve.CurveList[(i + 1) % count];
+                ICurve next = curve.CurveList[(i + 2) % count];
 
-                if (curve2 is Line && curve3 is Line && curve4 is Line)
+                if (previous is Line && middle is Line && next is Line)
                 {
-                    if (num == -1) num = (i + 1) % count; else num2 = (i + 1) % count;
+                    if (firstCap == -1) firstCap = (i + 1) % count; else secondCap = (i + 1) % count;
                 }
             }
 
-            var obj = new List<ICurve>[2];
-            obj[0] = new List<ICurve>();
-            obj[1] = new List<ICurve>();
+            var sides = new List<ICurve>[2];
+            sides[0] = new List<ICurve>();
+            sides[1] = new List<ICurve>();
 
-            if (num >= 0 && num2 >= 0)
+            if (firstCap >= 0 && secondCap >= 0)
             {
-                double num3 = ((Line)curve.CurveList[num]).Length();
+                double thickness = ((Line)curve.CurveList[firstCap]).Length();
 
-                int num4 = (num + 1) % count;
-                while (num4 != num2)
+                int index = (firstCap + 1) % count;
+                while (index != secondCap)
                 {
-                    obj[0].Add(curve.CurveList[num4]);
-                    num4 = (num4 + 1) % curve.CurveList.Count;
+                    sides[0].Add(curve.CurveList[index]);
+                    index = (index + 1) % curve.CurveList.Count;
                 }
 
-                num4 = (num2 - 1 + count) % count;
-                while (num4 != num)
+                index = (secondCap - 1 + count) % count;
+                while (index != firstCap)
                 {
-                    obj[1].Add(curve.CurveList[num4]);
-                    num4 = (num4 - 1 + curve.CurveList.Count) % curve.CurveList.Count;
+                    sides[1].Add(curve.CurveList[index]);
+                    index = (index - 1 + curve.CurveList.Count) % curve.CurveList.Count;
                 }
 
-                if (obj[0].Count == obj[1].Count && obj[0].Count >= 3)
+                if (sides[0].Count == sides[1].Count && sides[0].Count >= 3)
                 {
                     Profex profex = new Profex();
-                    profex.Thickness = Math.Round(num3, 3);
+                    profex.Thickness = Math.Round(thickness, 3);
                     profex.Name = Profile.ProfileName;
 
-                    double num6 = Math.Max(((Arc)obj[0][1]).Radius, ((Arc)obj[1][1]).Radius);
+                    double radius = Math.Max(((Arc)sides[0][1]).Radius, ((Arc)sides[1][1]).Radius);
 
-                    for (int j = 0; j < obj[0].Count - 1; j++)
+                    for (int j = 0; j < sides[0].Count - 1; j++)
                     {
                         if (j == 0)
                         {
-                            Line line = obj[0][j] as Line;
+                            Line line = sides[0][j] as Line;
                             profex.Edges.Add(new ProfexEdge(MathUtil.Rad2Deg(line.Direction.AngleInXY), line.Length()));
                         }
 
-                        if (j > 0 && obj[0][j] is Arc)
+                        if (j > 0 && sides[0][j] is Arc)
                         {
-                            Line line3 = obj[0][j + 1] as Line;
-                            Line line2 = obj[0][j - 1] as Line;
-                            LineSegment lineSegment = new LineSegment(
-                                line3.StartPoint.X, line3.StartPoint.Y,
-                                line3.EndPoint.X, line3.EndPoint.Y);
-                            LineSegment lineSegment2 = new LineSegment(
-                                line2.StartPoint.X, line2.StartPoint.Y,
-                                line2.EndPoint.X, line2.EndPoint.Y);
+                            Line nextLine = sides[0][j + 1] as Line;
+                            Line previousLine = sides[0][j - 1] as Line;
+                            LineSegment nextSegment = new LineSegment(
+                                nextLine.StartPoint.X, nextLine.StartPoint.Y,
+                                nextLine.EndPoint.X, nextLine.EndPoint.Y);
+                            LineSegment previousSegment = new LineSegment(
+                                previousLine.StartPoint.X, previousLine.StartPoint.Y,
+                                previousLine.EndPoint.X, previousLine.EndPoint.Y);
 
-                            double num10 = -Math.Round(MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(lineSegment2)), 1);
-                            double length = line3.Length();
+                            double angle = -Math.Round(MathUtil.Rad2Deg(nextSegment.AngleBetweenDir(previousSegment)), 1);
+                            double length = nextLine.Length();
 
-                            profex.Edges.Add(new ProfexEdge(num10, length));
+                            profex.Edges.Add(new ProfexEdge(angle, length));
 
-                            double lineOffset = ProfileHelper.GetLineOffset(Math.Abs(num10), num6, true);
+                            double lineOffset = ProfileHelper.GetLineOffset(Math.Abs(angle), radius, true);
                             profex.Edges[profex.Edges.Count - 1].Length = Math.Round(
                                 profex.Edges[profex.Edges.Count - 1].Length + lineOffset, 1);
                             profex.Edges[profex.Edges.Count - 2].Length = Math.Round(
