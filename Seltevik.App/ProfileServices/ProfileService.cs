@@ -399,7 +399,8 @@ namespace Seltevik.App.ProfileServices
                         JsonSerializer deserializer = new JsonSerializer
                         {
                             Culture = CultureInfo.InvariantCulture,
-                            TypeNameHandling = TypeNameHandling.All
+                            TypeNameHandling = TypeNameHandling.All,
+                            SerializationBinder = new ProfileSerializationBinder()
                         };
                         deserializer.Converters.Add(new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
@@ -459,7 +460,8 @@ namespace Seltevik.App.ProfileServices
                         JsonSerializer deserializer = new JsonSerializer
                         {
                             Culture = CultureInfo.InvariantCulture,
-                            TypeNameHandling = TypeNameHandling.All
+                            TypeNameHandling = TypeNameHandling.All,
+                            SerializationBinder = new ProfileSerializationBinder()
                         };
                         deserializer.Converters.Add(new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
