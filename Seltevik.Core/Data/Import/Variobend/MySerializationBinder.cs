@@ -22,7 +22,7 @@ public class MySerializationBinder : SerializationBinder
 		//New Contracts
 		if ( typeName == "Contracts.Enums.ProfileType" ) return typeof(ProfileType);
 		var type = Type.GetType ( typeName + ", " + assemblyName );
-		if ( type != null && !IsPermittedType ( type ) )
+		if ( type == null || !IsPermittedType ( type ) )
 			throw new SerializationException ( $"Type '{typeName}' is not permitted in profile data." );
 		return type;
 	}
