@@ -43,15 +43,6 @@ namespace Seltevik.App.Services
 
         public void GetTemporaryAccess(int challange, int result)
         {
-            int a = challange / 1000;
-            int b = challange % 1000 / 100;
-            int c = challange % 100 / 10;
-            int d = challange % 10;
-
-            if (d == 0)
-                d = 1;
-
-            string compareString = $"{a}{b}{(c + d) % 10}{Math.Abs(c - d) % 10}{c * d % 10}{c / d % 10}";
             string compareResult = $"{result:000000}";
 
             var key = "REPLACEWITHTOTPSECRETPLACEHOLDER";
@@ -61,7 +52,7 @@ namespace Seltevik.App.Services
             // Testwert für den aktuellen 30-Sekunden-Zeitraum berechnen
             var isValid = totp.VerifyTotp(compareResult, out _, new VerificationWindow(1, 1));
 
-            if (compareString == compareResult || isValid)
+            if (isValid)
                 Role = UserRole.Administrator;
             else
                 Role = UserRole.Operator;

@@ -220,6 +220,11 @@ public class AppModelTests
 
         Assert.Equal(UserRole.Operator, access.Role);
         Assert.False(access.AdminEnabled);
+
+        // a code worked out from the challenge alone, with no secret
+        access.GetTemporaryAccess(1234, 127120);
+
+        Assert.False(access.AdminEnabled);
     }
 
     private static long Scalar(SqliteConnection connection, string sql)
