@@ -945,6 +945,9 @@ namespace Seltevik.App.Core
         {
             Profile profile = (Profile)this.MemberwiseClone();
             profile.BendSetup = (BendSetup)profile.BendSetup.Clone();
+            profile.Sequence = new ObservableCollection<SequenceStep>(Sequence.Select(s => (SequenceStep)s.Clone()));
+            foreach (var step in profile.Sequence) step.Profile = profile;
+            profile.Variants = new List<ProfileVariant>(Variants);
             return profile;
         }
 

@@ -135,6 +135,11 @@ public class AppModelTests
         Assert.Equal((110.0, 10.0, 1000.0), (profile.Sequence[1].Length, profile.Sequence[1].Conicity, profile.ProfileLength));
         Assert.True(profile.IsVariant);
 
+        // a copy changes on its own
+        var copy = (Profile)profile.Clone();
+        copy.RemoveAllVariants();
+        Assert.Equal((3, 110.0), (profile.Variants.Count, profile.Sequence[1].Length));
+
         profile.RemoveAllVariants();
         Assert.Equal((100.0, 20.0, 2000.0), (profile.Sequence[1].Length, profile.Sequence[1].Conicity, profile.ProfileLength));
         Assert.Empty(profile.Variants);
