@@ -169,8 +169,11 @@ public partial class DraftingModel : Design
             {
                 CreateCommands();
             }
-            catch
+            catch (Exception e)
             {
+                // no part of a bend program that failed is kept, so that none of it is run
+                ViewModel.Profile.BendSetup.CommandSteps.Clear();
+                DialogService.ShowDialog(ViewModel.Profile.ProfileName, new Views.Dialogs.IncorrectPathDialogView("Unable to create the bend commands", e.Message));
             }
 
             image = DrawToBitmap(500, 500);
