@@ -270,6 +270,9 @@ namespace Seltevik.App.Drafting
             {
                 if (OutlineList[idx][i] is BendLine)
                 {
+                    // a disabled bend stands as a bar line: the lines on each side of it meet it with no arc
+                    if (i > 0 && OutlineList[idx][i - 1] is BendLine) arcs.Add(null);
+
                     BendLine l1 = OutlineList[idx][i].Clone() as BendLine;
                     BendLine l2 = OutlineList[idx1][i] as BendLine;
 
@@ -296,6 +299,14 @@ namespace Seltevik.App.Drafting
             {
                 BendLine currentLine = list1[i];
                 BendLine nextLine = list1[i + 1];
+
+                if (arcs[i] == null)
+                {
+                    if (i == 0) { OutlineList2[0].Add(currentLine); OutlineList2[1].Add(list2[i]); }
+                    OutlineList2[0].Add(nextLine);
+                    OutlineList2[1].Add(list2[i + 1]);
+                    continue;
+                }
 
                 BendArc arc = GetArc(currentLine, nextLine, side,false, arcs[i], dist);
                 currentLine.EndPoint = arc.StartPoint;
@@ -332,6 +343,9 @@ namespace Seltevik.App.Drafting
             {
                 if (OutlineList[idx][i] is BendLine)
                 {
+                    // a disabled bend stands as a bar line: the lines on each side of it meet it with no arc
+                    if (i > 0 && OutlineList[idx][i - 1] is BendLine) arcs.Add(null);
+
                     BendLine l1 = OutlineList[idx][i].Clone() as BendLine;
                     BendLine l2 = OutlineList[idx1][i] as BendLine;
 
@@ -377,6 +391,14 @@ namespace Seltevik.App.Drafting
             {
                 BendLine currentLine = list1[i];
                 BendLine nextLine = list1[i + 1];
+
+                if (arcs[i] == null)
+                {
+                    if (i == 0) { OutlineList2[0].Add(currentLine); OutlineList2[1].Add(list2[i]); }
+                    OutlineList2[0].Add(nextLine);
+                    OutlineList2[1].Add(list2[i + 1]);
+                    continue;
+                }
 
                 BendArc arc = GetArc(currentLine, nextLine, side,false, arcs[i], dist);
                 currentLine.EndPoint = arc.StartPoint;
