@@ -288,10 +288,10 @@ namespace Seltevik.App.ViewModels.Functions
                     value = CurrentMaterial.MaterialBendInfo.RadiusFine;
                 }
 
-                if (value.OverBend > 0)
+                if (value?.OverBend > 0)
                     Overbend = value.OverBend;
 
-                if (value.StepWidth > 0)
+                if (value?.StepWidth > 0)
                     StepWidth = value.StepWidth;
             }
         }
