@@ -127,13 +127,13 @@ namespace Seltevik.App.ViewModels.Dialogs
                     else if (selectedCurves[0] is CompositeCurve composite)
                     {
                         if (!composite.IsClosed && !IsCirculating(composite))
-                            ImportCompositeCurve(composite);
+                            ImportCompositeCurve(composite, scale);
                         else
-                            ImportCirculatingCurve(composite);
+                            ImportCirculatingCurve(composite, scale);
                     }
                     else if (selectedCurves[0] is BlockReference blockRef)
                     {
-                        ImportBlockReference(blockRef);
+                        ImportBlockReference(blockRef, scale);
                     }
 
                     if (Profile.Sequence.Count > 0)
@@ -157,9 +157,9 @@ namespace Seltevik.App.ViewModels.Dialogs
                     compositeCurve.Regen(0.01);
 
                     if (!compositeCurve.IsClosed)
-                        ImportCompositeCurve(compositeCurve);
+                        ImportCompositeCurve(compositeCurve, scale);
                     else
-                        ImportCirculatingCurve(compositeCurve);
+                        ImportCirculatingCurve(compositeCurve, scale);
 
                     if (Profile.Sequence.Count > 0)
                     {
@@ -211,7 +211,7 @@ namespace Seltevik.App.ViewModels.Dialogs
             }
         }
 
-        private void ImportCompositeCurve(CompositeCurve e)
+        private void ImportCompositeCurve(CompositeCurve e, double scale = 1.0)
         {
             double circleRadius = 0.0;
             double lineOffset = 0.0;
@@ -228,14 +228,14 @@ namespace Seltevik.App.ViewModels.Dialogs
                         line.StartPoint.X, line.StartPoint.Y,
                         line.EndPoint.X, line.EndPoint.Y);
 
-                    if (lineSegment.Length < 2.0)
-                        lineSegment.OffsetEnd(2.0 - lineSegment.Length);
+                    if (lineSegment.Length * scale < 2.0)
+                        lineSegment.OffsetEnd(2.0 / scale - lineSegment.Length);
 
                     if (previousSegment == null)
                     {
                         SequenceStep firstStep = new SequenceStep(Profile);
                         firstStep.IsFirst = true;
-                        firstStep.Length = lineSegment.Length;
+                        firstStep.Length = lineSegment.Length * scale;
                         firstStep.Angle = MathUtil.Rad2Deg(lineSegment.Vector.Angle);
                         Profile.Sequence.Add(firstStep);
                     }
@@ -243,7 +243,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                     {
                         SequenceStep step = new SequenceStep(Profile);
                         step.IsFirst = false;
-                        step.Length = lineSegment.Length + lineOffset;
+                        step.Length = lineSegment.Length * scale + lineOffset;
                         lineOffset = 0.0;
                         step.Angle = -MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(previousSegment));
                         Profile.Sequence.Add(step);
@@ -252,7 +252,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                 }
                 else if (e.CurveList[i] is Arc arc)
                 {
-                    circleRadius = ((Circle)arc).Radius;
+                    circleRadius = ((Circle)arc).Radius * scale;
                     if (circleRadius > 2.0)
                     {
                         Line chord = new Line(((Circle)arc).StartPoint, ((Circle)arc).EndPoint);
@@ -264,9 +264,9 @@ namespace Seltevik.App.ViewModels.Dialogs
                         double angle = MathUtil.Rad2Deg(lineSegment.AngleBetweenDir(previousSegment));
 
                         Profile.AddSequenceCurve(
-                            ((Circle)arc).StartPoint.DistanceTo(((Circle)arc).EndPoint),
-                            chord.MidPoint.DistanceTo(arc.MidPoint),
-                            ((Circle)arc).Length(),
+                            ((Circle)arc).StartPoint.DistanceTo(((Circle)arc).EndPoint) * scale,
+                            chord.MidPoint.DistanceTo(arc.MidPoint) * scale,
+                            ((Circle)arc).Length() * scale,
                             angle,
                             MathUtil.Rad2Deg(chord.Tangent.AngleInXY),
                             arc.Domain.t0 < 0.0,
@@ -288,7 +288,7 @@ namespace Seltevik.App.ViewModels.Dialogs
             }
         }
 
-        private void ImportBlockReference(BlockReference r)
+        private void ImportBlockReference(BlockReference r, double scale = 1.0)
         {
             Block block = Design.Blocks.FirstOrDefault(b => b.Name == r.BlockName);
             Entity entity = Design.Document.Entities[0];
@@ -303,9 +303,9 @@ namespace Seltevik.App.ViewModels.Dialogs
             CompositeCurve compositeCurve = new CompositeCurve(list);
 
             if (!compositeCurve.IsClosed && !IsCirculating(compositeCurve))
-                ImportCompositeCurve(compositeCurve);
+                ImportCompositeCurve(compositeCurve, scale);
             else
-                ImportCirculatingCurve(compositeCurve);
+                ImportCirculatingCurve(compositeCurve, scale);
         }
 
         private bool IsCirculating(CompositeCurve curve)
@@ -331,7 +331,7 @@ namespace Seltevik.App.ViewModels.Dialogs
             return false;
         }
 
-        private void ImportCirculatingCurve(CompositeCurve curve)
+        private void ImportCirculatingCurve(CompositeCurve curve, double scale = 1.0)
         {
             int firstCap = -1;
             int secondCap = -1;
@@ -355,7 +355,7 @@ namespace Seltevik.App.ViewModels.Dialogs
 
             if (firstCap >= 0 && secondCap >= 0)
             {
-                double thickness = ((Line)curve.CurveList[firstCap]).Length();
+                double thickness = ((Line)curve.CurveList[firstCap]).Length() * scale;
 
                 int index = (firstCap + 1) % count;
                 while (index != secondCap)
@@ -377,14 +377,14 @@ namespace Seltevik.App.ViewModels.Dialogs
                     profex.Thickness = Math.Round(thickness, 3);
                     profex.Name = Profile.ProfileName;
 
-                    double radius = Math.Max(((Arc)sides[0][1]).Radius, ((Arc)sides[1][1]).Radius);
+                    double radius = Math.Max(((Arc)sides[0][1]).Radius, ((Arc)sides[1][1]).Radius) * scale;
 
                     for (int j = 0; j < sides[0].Count - 1; j++)
                     {
                         if (j == 0)
                         {
                             Line line = sides[0][j] as Line;
-                            profex.Edges.Add(new ProfexEdge(MathUtil.Rad2Deg(line.Direction.AngleInXY), line.Length()));
+                            profex.Edges.Add(new ProfexEdge(MathUtil.Rad2Deg(line.Direction.AngleInXY), line.Length() * scale));
                         }
 
                         if (j > 0 && sides[0][j] is Arc)
@@ -399,7 +399,7 @@ namespace Seltevik.App.ViewModels.Dialogs
                                 previousLine.EndPoint.X, previousLine.EndPoint.Y);
 
                             double angle = -Math.Round(MathUtil.Rad2Deg(nextSegment.AngleBetweenDir(previousSegment)), 1);
-                            double length = nextLine.Length();
+                            double length = nextLine.Length() * scale;
 
                             profex.Edges.Add(new ProfexEdge(angle, length));
 
