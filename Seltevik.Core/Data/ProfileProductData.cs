@@ -46,14 +46,26 @@ namespace Seltevik.Core.Data
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            Name = reader.GetAttribute(nameof(Name));
             Thickness = double.Parse(reader.GetAttribute(nameof(Thickness)));
             MaterialName = reader.GetAttribute(nameof(MaterialName));
+            Color = (ColorSide)Enum.Parse(typeof(ColorSide), reader.GetAttribute(nameof(Color)));
+            BendRadius = double.Parse(reader.GetAttribute(nameof(BendRadius)));
+            Quantity = int.Parse(reader.GetAttribute(nameof(Quantity)));
+            StickTogether = bool.Parse(reader.GetAttribute(nameof(StickTogether)));
+            Length = double.Parse(reader.GetAttribute(nameof(Length)));
             reader.Skip();
         }
         public void WriteXml(System.Xml.XmlWriter writer)
         {
-            writer.WriteAttributeString(nameof(Thickness), Thickness.ToString("0.00"));
+            writer.WriteAttributeString(nameof(Name), Name);
+            writer.WriteAttributeString(nameof(Thickness), Thickness.ToString());
             writer.WriteAttributeString(nameof(MaterialName), MaterialName);
+            writer.WriteAttributeString(nameof(Color), Color.ToString());
+            writer.WriteAttributeString(nameof(BendRadius), BendRadius.ToString());
+            writer.WriteAttributeString(nameof(Quantity), Quantity.ToString());
+            writer.WriteAttributeString(nameof(StickTogether), StickTogether.ToString());
+            writer.WriteAttributeString(nameof(Length), Length.ToString());
         }
         #endregion
     }

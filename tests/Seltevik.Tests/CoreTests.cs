@@ -93,6 +93,20 @@ public class CoreTests : IDisposable
     }
 
     [Fact]
+    public void ProductDataKeepsAllItsValuesThroughXml()
+    {
+        var data = new ProfileProductData { Name = "Cap", Thickness = 0.625, MaterialName = "Zinc", Color = ColorSide.ColorDown, BendRadius = 1.5, Quantity = 3, StickTogether = true, Length = 2000 };
+        var serializer = new System.Xml.Serialization.XmlSerializer(typeof(ProfileProductData));
+        var text = new StringWriter();
+
+        serializer.Serialize(text, data);
+        var read = (ProfileProductData)serializer.Deserialize(new StringReader(text.ToString()));
+
+        Assert.Equal((data.Name, data.Thickness, data.MaterialName, data.Color, data.BendRadius, data.Quantity, data.StickTogether, data.Length),
+            (read.Name, read.Thickness, read.MaterialName, read.Color, read.BendRadius, read.Quantity, read.StickTogether, read.Length));
+    }
+
+    [Fact]
     public void VariobendProfileGivesEdgesAndBendOrder()
     {
         string file = Path.Combine(_dir, "profile.vb");
